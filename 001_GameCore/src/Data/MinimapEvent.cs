@@ -1,0 +1,14 @@
+namespace GameCore.Data
+{
+	/// <summary>
+	/// Implicit values starting at 0, so order matters.
+	/// </summary>
+	public enum MinimapEvent
+	{
+		Compass,
+		Explode,
+		ScreamFear,
+		ScreamPain,
+		Gate,
+	}
+}

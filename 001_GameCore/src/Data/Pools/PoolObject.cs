@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+
+namespace GameCore.Data.Pools
+{
+    public class PoolObject<T> where T : PoolObject<T>, new()
+    {
+        private static object sync = new object();
+        private bool inUse = false;
+        static List<T> pool = new List<T>();
+
+        /// <summary>
+        /// Returns the first free instance without marking it in use; callers must call Lock or the
+        /// same instance is handed out again.
+        /// </summary>
+        public static T FromPool()
+        {
+            lock (sync)
+            {
+                int count = pool.Count;
+                for (int i = 0; i < count; i++)
+                {
+                    T res = pool[i];
+                    if (!res.inUse)
+                        return res;
+                }
+                // Instances are never removed, so the pool grows to the highest number in use at
+                // once.
+                var ins = new T();
+                ins.Init();
+                pool.Add(ins);
+                return ins;
+            }
+        }
+
+        public bool isLocked
+        {
+            get { return inUse; }
+        }
+
+        protected virtual void Init()
+        {
+        }
+
+        public void Lock()
+        {
+            inUse = true;
+        }
+
+        public void Unlock()
+        {
+            inUse = false;
+        }
+    }
+}

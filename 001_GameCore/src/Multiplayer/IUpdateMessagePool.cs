@@ -1,0 +1,12 @@
+using GameCore;
+
+namespace GameCore.Multiplayer
+{
+	/// <summary>
+	/// Source of reusable update messages.
+	/// </summary>
+	public interface IUpdateMessagePool
+	{
+		IUpdateMessage Get();
+	}
+}

@@ -1,0 +1,163 @@
+using System.Collections;
+using GameCore.Common;
+using GameCore.Data;
+using GameCore.Tools;
+using GameCore.UI.LevelUp;
+using GameCore.UI.Rewards;
+using GameSimulation.Core;
+using GameSimulation.Utils;
+using UniRx;
+using UnityEngine;
+using Google.Protobuf;
+using Random = UnityEngine.Random;
+
+namespace GameCore.Multiplayer {
+	public class OfflineMultiplayer : MonoBehaviour, IMultiplayer {
+		const int SEND_RATE = 50;
+
+		private PlayerData _currentPlayer;
+		private Simulation _simulation;
+		private Coroutine _joinCoro;
+
+		public ICell<bool> badConnection => StaticCell<bool>.Intern(false);
+
+		public void Connect(long userId, bool reconnect) {
+			MultiplayerCarrier.instance.connectedStream.Send();
+			GameHost.OnEventCall = OnEventCall;
+		}
+
+		public void JoinLobby(long userId, string username, int characterId, int rank, int level, int skillLevel) {
+			_simulation = new Simulation(new GameHost(), SEND_RATE);
+			var aiSettings = Resources.Load<TextAsset>(string.Format("config/ai")).text;
+			_simulation.Init(aiSettings);
+
+			_currentPlayer = new PlayerData {
+				actorNr = 1,
+				userId = userId,
+				username = username,
+				characterId = characterId,
+				rank = rank,
+				level = level,
+				skillLevel = skillLevel,
+			};
+
+			foreach (var itemSlot in Profile.Inst.value.Characters.Get(characterId).Inventory.GetAll()) {
+				var item = itemSlot.Object.value;
+				_currentPlayer.items.Add(item != null
+					? new ItemSlot {
+						item = item.Id,
+						count = item.Count.value
+					}
+					: new ItemSlot());
+			}
+
+			MultiplayerCarrier.instance.FillSlot(_currentPlayer);
+
+			var map = EnumUtil.GetValues<Map>().Random();
+			var room = new Room(map);
+			_simulation.JoinRoom(_currentPlayer);
+
+			_joinCoro = ActionManager.Instance.StartCoroutine(JoinCoro());
+		}
+
+		public void LeaveRoom() {
+			_simulation.LeaveRoom(_currentPlayer.userId);
+		}
+
+		public void Disconnect() {
+		}
+
+		public void LeaveLobby() {
+			MultiplayerCarrier.instance.Disconnect();
+		}
+
+		public void Dispose() {
+			_currentPlayer = null;
+			_joinCoro = null;
+
+			_simulation.Dispose();
+			_simulation = null;
+			GameHost.OnEventCall = null;
+		}
+
+		public void PlayerReady() {
+			_simulation.PlayerReady(_currentPlayer.actorNr);
+		}
+
+		public void StartGame() {
+			Config.OfflineUserId = Profile.Inst.value.UserId.value;
+			ActionManager.Instance.StartCoroutine(SendRequestCoro());
+			GameCore.Common.StateMachine.Instance.InitGame();
+		}
+
+		public void EndGame() {
+		}
+
+		private void OnEventCall(byte eventCode, object content) {
+			LevelController.me.PlayerRelay.RTT.value = (uint) PhotonNetwork.GetPing();
+
+			switch (eventCode) {
+				case 1:
+					var msgStart = StartGameMessage.Parser.ParseFrom((byte[]) content);
+					LevelController.instance.Output(ActionManager.GameAction.Start, msgStart);
+					break;
+				case 2:
+					var msgUpdate = UpdateStateMessage.Parser.ParseFrom((byte[]) content);
+					LevelController.me.PlayerRelay.ApplyUpdate(msgUpdate);
+					LevelController.instance.Output(ActionManager.GameAction.Update);
+					break;
+				case 3:
+					var msgEnd = EndGameMessage.Parser.ParseFrom((byte[]) content);
+					StartCoroutine(SendRequestCoro(msgEnd));
+					break;
+			}
+		}
+
+		private IEnumerator SendRequestCoro(EndGameMessage endGameEvent) {
+			UILevelUp.locked = true;
+			UIRewards.instance.Prepare(LevelController.me.playerData.characterId);
+			LevelController.instance.Output(ActionManager.GameAction.End, endGameEvent);
+			yield break;
+		}
+
+		private IEnumerator SendRequestCoro() {
+			while (_simulation == null || _simulation.level == null)
+				yield return null;
+
+			var mapAsset = Resources.Load<TextAsset>(string.Format("levels/{0}", _simulation.Map)).text;
+			var levelData = JsonUtility.FromJson<LevelData>(mapAsset);
+			_simulation.StartGame(levelData);
+
+			_simulation.LevelReady.Listen(() => { LevelController.instance.Init(_simulation.level); }).AddTo(MultiplayerCarrier.instance.tails);
+			_simulation.OfflineGameEnded.Listen(msg => StartCoroutine(SendRequestCoro(msg))).AddTo(MultiplayerCarrier.instance.tails);
+			_joinCoro = null;
+			_simulation.StartCoroutine(RunCoro());
+		}
+
+		private IEnumerator RunCoro() {
+			while (_currentPlayer != null) {
+				MultiplayerCarrier.instance.SendInput(SendInputAction);
+				yield return WaitForSecondsCoro.Wait(SEND_RATE);
+			}
+		}
+
+		private void SendInputAction(byte actorNr, IMessage msg, int param, bool reliable) {
+			if (msg is MoveInput) {
+				_simulation.GameMoveInput(actorNr, (MoveInput) msg);
+			}
+			else if (msg is UseAbilityInput) {
+				_simulation.GameUseAbilityInput(actorNr, (UseAbilityInput) msg);
+			}
+			else if (msg is CancelAbilityInput) {
+				_simulation.GameCancelAbilityInput(actorNr, (CancelAbilityInput) msg);
+			}
+		}
+
+		private IEnumerator JoinCoro() {
+			while (_joinCoro != null) {
+				StartGame();
+				yield return new WaitForSecondsRealtime(2f);
+			}
+		}
+	}
+}

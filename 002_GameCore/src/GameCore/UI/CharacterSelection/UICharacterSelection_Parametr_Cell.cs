@@ -1,0 +1,71 @@
+using GameCore.Data;
+using Galvaro.Tools;
+using UnityEngine;
+
+namespace GameCore.UI.CharacterSelection
+{
+    public class UICharacterSelection_Parametr_Cell : MonoBehaviour
+    {
+        public UILabel labelParametrName;
+
+        public UILabel labelCurrentValue;
+
+        public UILabel labelNextValue;
+
+        public UI2DSprite gradient;
+
+        private TweenAlpha curAlpha;
+
+        private TweenAlpha nextAlpha;
+
+        private float delay = 0.35f;
+
+        public void Awake()
+        {
+            curAlpha = ((Component)labelCurrentValue).GetComponent<TweenAlpha>();
+            nextAlpha = ((Component)labelNextValue).GetComponent<TweenAlpha>();
+        }
+
+        /// <summary>
+        /// The labels show the value at the level before the current one, plus the gain to the
+        /// current level. For example, 10 at Level-1 and 13 at Level give "10" and "+3". _delay
+        /// staggers the fade-in of each row.
+        /// </summary>
+        public void Init(CharacterAttribute attribute, ICharacter character, float _delay, bool isActiveGradient = false)
+        {
+            Reset();
+            int attribute2 = character.Config.GetAttribute(character.Level.value - 1, (CharacterAttributeEnum)attribute.id);
+            labelParametrName.text = attribute.title;
+            labelCurrentValue.text = attribute2.ToString();
+            int attribute3 = character.Config.GetAttribute(character.Level.value, (CharacterAttributeEnum)attribute.id);
+            int num = attribute3 - attribute2;
+            if (num > 0)
+            {
+                labelNextValue.text = ((num <= 0) ? string.Empty : ("+" + num));
+            }
+            else
+            {
+                labelNextValue.text = string.Empty;
+            }
+
+            gradient.SetActiveSafe(isActiveGradient);
+            // With delay 0.35 and _delay 2: the current value starts at 0.7 + 0.25·2 = 1.2 s and
+            // the next value at 0.7 + 0.35·2 = 1.4 s.
+            curAlpha.delay = 0.7f + (delay - 0.1f) * _delay;
+            nextAlpha.delay = 0.7f + delay * _delay;
+            ((Behaviour)nextAlpha).enabled = true;
+            ((Behaviour)curAlpha).enabled = true;
+        }
+
+        /// <summary>
+        /// Hides both values and clears the tweens so Init can replay the fade-in.
+        /// </summary>
+        public void Reset()
+        {
+            labelNextValue.alpha = 0f;
+            labelCurrentValue.alpha = 0f;
+            ((Component)nextAlpha).GetComponent<TweenAlpha>().SetNull();
+            ((Component)curAlpha).GetComponent<TweenAlpha>().SetNull();
+        }
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using GameCore.Common.AudioSystem;
+using GameCore.Data;
+using GameCore.Net.Rest;
+using GameCore.UI.Common;
+using GameCore.UI.Shop;
+using ResourceCollection;
+using Galvaro.Tools;
+using UnityEngine;
+
+namespace GameCore.UI.CharacterSelection
+{
+    public class UICharacterSelection_Parametrs : MonoBehaviour
+    {
+        [Header("==== Кнопки управления ====", order = 1)]
+        public GalvaroSimpleButton levelUpBtn;
+
+        public GalvaroSimpleButton getInfoBtn;
+
+        public GalvaroSimpleButton closeInfo;
+
+        [Header("==== Информационная панель ====", order = 1)]
+        public GameObject infoPanel;
+
+        public UILabel labelCoin;
+
+        public UILabel labelDescription;
+
+        public UI2DSprite photoCard;
+
+        public UISlider scroll;
+
+        private ICharacter _character;
+
+        public static Role currentRole;
+
+        [Header("==== Спрайты кнопок ====", order = 1)]
+        public Sprite offBtn;
+
+        public Sprite onBtn;
+
+        private Role lastRole;
+
+        private bool isMaxLevel;
+
+        private bool isActiveButton;
+
+        /// <summary>
+        /// Handlers are added on every OnEnable and never removed, so enabling the panel again adds
+        /// duplicate click handlers and bindings.
+        /// </summary>
+        private static Action ahc = null;
+
+        private ConnectionCollector _connections = new ConnectionCollector();
+
+        private ConnectionCollector _charFrameConnections = new ConnectionCollector();
+
+        private ConnectionCollector _characterConnections = new ConnectionCollector();
+
+        [Header("==== Характеристики ====", order = 1)]
+        public List<UICharacterSelection_Parametr_InvetarCell> listLabelItems = new List<UICharacterSelection_Parametr_InvetarCell>();
+
+        public void OnEnable()
+        {
+            EventDelegate.Add(getInfoBtn.onClick, delegate
+            {
+                AudioManager.Play("departure_notification");
+                TooltipManager.instance.SetSpeachText(getInfoBtn.gameObject, "Информация о персонаже появится позже", 2f, TooltipManager.BubbleDir.Up_HorizontalAuto, Vector3.up * 45f);
+            });
+            EventDelegate.Add(closeInfo.onClick, delegate
+            {
+                infoPanel.SetActiveSafe(false);
+                AudioManager.Play("menu_click");
+            });
+            EventDelegate.Add(levelUpBtn.onClick, delegate
+            {
+                if (isActiveButton)
+                {
+                    // The price for the current level is read from the table entry keyed by the
+                    // current level, the same entry that sets the experience goal.
+                    int price = Profile.Inst.value.Config.LevelExperience[_character.Level.value].price;
+                    int value = Profile.Inst.value.Gold.value;
+                    if (value >= price)
+                    {
+                        AudioManager.Play("reward_click");
+                        // Gold is checked only locally here. The level change comes back through
+                        // the Level binding.
+                        RestClient.Inst.CallLevelUp(_character.Id);
+                    }
+                    else
+                    {
+                        AudioManager.Play("login_error");
+                        UIDialogs_Standart.inst.InitDialog("Недостаточно золота", "Вы можете приобрести золото в магазине", "Приобрести", delegate
+                        {
+                            UIShop.instance.Init();
+                            UIShop.instance.OpenGoldFolderForce();
+                        }, "Закрыть", null);
+                    }
+                }
+                else
+                {
+                    AudioManager.Play("departure_notification");
+                    TooltipManager.instance.SetSpeachText(levelUpBtn.gameObject, "Недостаточно опыта", 2f, TooltipManager.BubbleDir.Up_HorizontalAuto, Vector3.up * 45f);
+                }
+            });
+            UICharacterSelection.characterSelected.Bind(OnCharacterFrameChanged).AddTo((IConnectionCollector)_connections);
+        }
+
+        private void OnCharacterFrameChanged(UICharacterSelection_CharacterFrame frame)
+        {
+            _charFrameConnections.Dispose();
+            frame.Character.Bind(OnCharacterChanged).AddTo((IConnectionCollector)_charFrameConnections);
+        }
+
+        private void OnCharacterChanged(ICharacter character)
+        {
+            _characterConnections.Dispose();
+            // Resets the scroll position each time the character changes.
+            scroll.value = 0.012f;
+            _character = character;
+            currentRole = character.Role;
+            ResourceCollection.MainResourcesCollection.GetCharacterPhotoCard(character.Id, photoCard);
+            ResourceCollection.CharcaterDescription.DescriptionChar charInfoToId = ResourceCollection.CharcaterDescription.Instance.GetCharInfoToId(character.Id);
+            labelDescription.text = ((charInfoToId == null) ? "????" : charInfoToId.description);
+            int nextLevelExp = 0;
+            _character.Level.Bind(delegate (int level)
+            {
+                // The maximum level is reached when the table has no entry for the current level.
+                // The goal then becomes int.MaxValue, so the experience check can never pass.
+                isMaxLevel = !Profile.Inst.value.Config.LevelExperience.ContainsKey(level);
+                nextLevelExp = (isMaxLevel ? int.MaxValue : Profile.Inst.value.Config.LevelExperience[level].experience);
+                UpdateParams();
+            }).AddTo((IConnectionCollector)_characterConnections);
+            // The Merge fires on both exp and level changes. nextLevelExp is captured, and the
+            // Level binding above has already set it before the merge first evaluates.
+            CellReactiveApi.Merge(_character.Exp, _character.Level, (int exp, int level) => exp >= nextLevelExp).Bind(UpdateLevelUp).AddTo((IConnectionCollector)_characterConnections);
+        }
+
+        /// <summary>
+        /// Fills one row per attribute of the character's role, in dictionary order. listLabelItems
+        /// must have at least as many rows as that role has attributes.
+        /// </summary>
+        private void UpdateParams()
+        {
+            int num = 0;
+            foreach (KeyValuePair<int, CharacterAttribute> item in Config.Inst.CharacterAttributes)
+            {
+                CharacterAttribute value = item.Value;
+                if (value.role == _character.Role)
+                {
+                    int attribute = _character.Config.GetAttribute(_character.Level.value, (CharacterAttributeEnum)value.id);
+                    listLabelItems[num].labelParametrName.text = value.title;
+                    listLabelItems[num].labelCurrentValue.text = attribute.ToString();
+                    int attribute2 = _character.Config.GetAttribute(_character.Level.value + 1, (CharacterAttributeEnum)value.id);
+                    int num2 = attribute2 - attribute;
+                    // Gains of zero or less show nothing. At the maximum level this compares
+                    // against Level+1, which the config must still answer.
+                    listLabelItems[num].labelNextValue.text = ((num2 <= 0) ? string.Empty : ("+" + num2));
+                    num++;
+                }
+            }
+
+            if (!isMaxLevel)
+            {
+                labelCoin.text = Profile.Inst.value.Config.LevelExperience[_character.Level.value].price.ToString();
+            }
+
+            levelUpBtn.SetActiveSafe(!isMaxLevel);
+        }
+
+        private void UpdateLevelUp(bool enoughExp)
+        {
+            foreach (UICharacterSelection_Parametr_InvetarCell listLabelItem in listLabelItems)
+            {
+                ((Behaviour)((Component)((Component)listLabelItem).transform.GetChild(2)).GetComponent<UILabel>()).enabled = enoughExp;
+            }
+
+            isActiveButton = enoughExp;
+            ((Component)levelUpBtn).GetComponent<UI2DSprite>().sprite2D = ((!enoughExp) ? offBtn : onBtn);
+        }
+
+        private void OnDestroy()
+        {
+            _connections.Dispose();
+            _charFrameConnections.Dispose();
+            _characterConnections.Dispose();
+        }
+    }
+}
