@@ -1,0 +1,122 @@
+// Stand-in for the Unity engine: the scene references. In Unity a component's public and [SerializeField]
+// fields are filled from the scene file; there are no scene files here, so when a component is added
+// (before its Awake) this fills what Unity's serializer would have filled:
+//   - a null GameObject field: a blank child GameObject named after the field;
+//   - a null field of a (non-abstract) Component type: such a child carrying a component of that type
+//     (for Transform, the child's transform); the placeholder's own fields are filled the same way,
+//     down to MaxDepth levels of placeholders, so that references that point to each other end;
+//   - what the serializer never leaves null: a string is "", a List<T> or T[] is empty, a field of a
+//     [Serializable] class of the game gets a new instance (whose fields are filled in turn).
+// Arrays and lists are not given placeholder elements.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class ScenePlaceholders
+    {
+        /// <summary>Placeholders of placeholders are made down to this many levels below the code's own objects.</summary>
+        internal const int MaxDepth = 2;
+        private const int MaxNesting = 4;
+
+        internal static void Fill(Component component)
+        {
+            var owner = component.gameObject;
+            if (owner.placeholderDepth >= MaxDepth || IsEngineType(component.GetType()))
+                return;
+            FillFields(component, owner, 0);
+        }
+
+        private static void FillFields(object target, GameObject owner, int nesting)
+        {
+            foreach (var field in SerializedFields(target.GetType()))
+            {
+                if (field.FieldType.IsValueType || field.GetValue(target) != null)
+                    continue;
+                var value = MakeValue(field.FieldType, field.Name, owner, nesting);
+                if (value != null)
+                    field.SetValue(target, value);
+            }
+        }
+
+        private static object MakeValue(Type type, string fieldName, GameObject owner, int nesting)
+        {
+            if (type == typeof(GameObject))
+                return MakeChild(owner, fieldName);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract || type.ContainsGenericParameters)
+                    return null;
+                var child = MakeChild(owner, fieldName);
+                return type == typeof(Transform) ? child.transform : child.AddComponent(type);
+            }
+            if (type == typeof(string))
+                return "";
+            if (type.IsArray && type.GetArrayRank() == 1)
+                return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                return Activator.CreateInstance(type);
+            if (IsSerializableClass(type) && nesting < MaxNesting)
+            {
+                var instance = Activator.CreateInstance(type, true);
+                FillFields(instance, owner, nesting + 1);
+                return instance;
+            }
+            return null;
+        }
+
+        private static GameObject MakeChild(GameObject owner, string fieldName)
+        {
+            var child = new GameObject(fieldName, owner.isAsset);
+            child.placeholderDepth = owner.placeholderDepth + 1;
+            child.transform.SetParent(owner.transform, false);
+            return child;
+        }
+
+        // ---- what Unity's serializer sees (also used by Instantiate and JsonUtility) ----
+
+        /// <summary>Instance fields that Unity serializes: public ones and [SerializeField] ones, not [NonSerialized], not readonly.</summary>
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            var chain = new List<Type>();
+            for (var t = type; t != null && t != typeof(object) && t != typeof(MonoBehaviour) && t != typeof(Behaviour)
+                 && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
+                chain.Insert(0, t);
+            foreach (var t in chain)
+            {
+                foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+#pragma warning disable SYSLIB0050 // [NonSerialized] is what Unity's serializer reads too
+                    if (field.IsInitOnly || (field.Attributes & FieldAttributes.NotSerialized) != 0)
+                        continue;
+#pragma warning restore SYSLIB0050
+                    if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))
+                        yield return field;
+                }
+            }
+        }
+
+        /// <summary>A [Serializable] class of the game (not of the runtime library) that can be made with new().</summary>
+        internal static bool IsSerializableClass(Type type)
+        {
+            return type.IsClass && !type.IsAbstract && IsMarkedSerializable(type) && !type.ContainsGenericParameters
+                   && type.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(type)
+                   && !typeof(Object).IsAssignableFrom(type)
+                   && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+        }
+
+        /// <summary>Carries [Serializable].</summary>
+        internal static bool IsMarkedSerializable(Type type)
+        {
+#pragma warning disable SYSLIB0050 // [Serializable] is what Unity's serializer reads too
+            return (type.Attributes & TypeAttributes.Serializable) != 0;
+#pragma warning restore SYSLIB0050
+        }
+
+        internal static bool IsEngineType(Type type)
+        {
+            return type.Namespace != null && type.Namespace.StartsWith("UnityEngine", StringComparison.Ordinal);
+        }
+    }
+}
