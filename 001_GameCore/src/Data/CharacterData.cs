@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameCore.Finder;
 using UnityEngine;
 
 namespace GameCore.Data {

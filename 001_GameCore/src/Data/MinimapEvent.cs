@@ -10,5 +10,7 @@ namespace GameCore.Data
 		ScreamFear,
 		ScreamPain,
 		Gate,
+		// No event: such notifications skip the visibility and distance filters.
+		None,
 	}
 }

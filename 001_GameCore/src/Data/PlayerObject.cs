@@ -14,10 +14,7 @@ using GameCore.Data.Info;
 using GameCore.Data.MapObjects;
 using GameCore.Multiplayer;
 using GameCore.Tools;
-using Network;
-using PluginsRoot.ZergRush;
 using ZergRush.ReactiveCore;
-using ProtoBuf;
 using UnityEngine;
 using GameCore.Common.Game;
 
@@ -355,7 +352,7 @@ namespace GameCore.Data
             if (drop.entity.value != null && drop.entity.value.Type == DropEntityTypes.GoldReward)
             {
                 this.gold.value += drop.count.value;
-                PlayerItems.SendAddItem(itemType: 0, itemId: drop.count.value);
+                PlayerItems.SendAddItem(item: 0, count: drop.count.value);
             }
 
             return true;
@@ -507,7 +504,7 @@ namespace GameCore.Data
             {
                 if (PlayerAbilities != null) return;
                 if (data == null) return;
-                PlayerAbilities = new PlayerAbilities(carrier: this, config: Config.Inst.Characters[data.characterId]);
+                PlayerAbilities = new PlayerAbilities(player: this, data: Config.Inst.Characters[data.characterId]);
             }), tails);
             PlayerItems = new PlayerItems(this);
             PlayerEffects = new PlayerEffects(this);

@@ -55,14 +55,14 @@ namespace GameCore.Data
         }
         
         /// <summary>
-        /// Builds a new notification on each read. Fear maps to Scream_fear; every other type maps
-        /// to Scream_pain.
+        /// Builds a new notification on each read. Fear maps to ScreamFear; every other type maps
+        /// to ScreamPain.
         /// </summary>
         public MinimapNotification notification
         {
             get {
                 return new MinimapNotification {
-                        minimapEvent = type == ScreamType.Fear ? MinimapEvent.Scream_fear : MinimapEvent.Scream_pain,
+                        minimapEvent = type == ScreamType.Fear ? MinimapEvent.ScreamFear : MinimapEvent.ScreamPain,
                         target = player,
                         position =  position,
                         text = string.Format("Кто-то {0}", type == ScreamType.Fear ? "кричит от страха" : "вопит от боли")

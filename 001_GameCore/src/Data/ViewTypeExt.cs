@@ -1,4 +1,3 @@
-using GameCore.EntityComponent;
 
 namespace GameCore.Data
 {

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UniRx;
 using ZergRush;
-using ZergRush.CodeGen;
-using ZergRush.ConditionalReactive;
-using ZergRush.FormulaeR2;
 using GameSimulation.Core.Actions;
 using GameSimulation.Utils;
 using GameCore.Common.Game;
@@ -18,9 +15,9 @@ using GameCore.Common.Game.Stats;
 using GameCore.Data;
 using GameCore.Data.Info;
 using GameCore.Data.MapObjects;
-using GameCore.Data.Pool;
 using GameCore.Multiplayer;
-using GameCore.Net.Rest.Server.Game.Types;
+using static GameCore.Net.Rest.Server.Game.Types;
+using Stat = GameCore.Common.Game.Stats.Stat;
 using GameCore.Tools;
 
 namespace GameSimulation.Core
@@ -463,17 +460,17 @@ namespace GameSimulation.Core
 				}
 			}
 
-			// Frame counter drives update tiers: Often every tick, Middle every 2nd tick, Rare
-			// every 4th. Example: frame 4 sends all three, frame 6 sends Often and Middle.
+			// Frame counter drives update tiers: High every tick, Medium every 2nd tick, Min
+			// every 4th. Example: frame 4 sends all three, frame 6 sends High and Medium.
 			_frameIndex++;
 
-			var flags = StateUpdateFrequency.Often;
+			var flags = StateUpdateFrequency.HighFrequency;
 
 			if (_frameIndex % 2 == 0)
-				flags |= StateUpdateFrequency.Middle;
+				flags |= StateUpdateFrequency.MediumFrequency;
 
 			if (_frameIndex % 4 == 0)
-				flags |= StateUpdateFrequency.Rare;
+				flags |= StateUpdateFrequency.MinFrequency;
 
 			_updateContext.SendUpdates(flags);
 		}
@@ -499,7 +496,7 @@ namespace GameSimulation.Core
 			var wasteDistance = player.position.value.Distance(player.PlayerAbilities.AbilityStartPoint);
 			// Moving more than 0.75 from where the current ability started cancels it, but only
 			// while it is preparing or active and only if it allows joystick cancelling.
-			if (currentBaseAbility != null && wasteDistance > 0.75f && (currentAbilityState == PlayerAbilities.AbilityStates.Active || currentAbilityState == PlayerAbilities.AbilityStates.Preparing) && currentBaseAbility.canBeCanceledFromJoystick) currentBaseAbility.Cancel(false);
+			if (currentBaseAbility != null && wasteDistance > 0.75f && (currentAbilityState == PlayerAbilities.AbilityStates.Using || currentAbilityState == PlayerAbilities.AbilityStates.WaitingForServerApproval) && currentBaseAbility.canBeCanceledFromJoystick) currentBaseAbility.Cancel(false);
 
 			var buffer = inputMessage.Buffer;
 			if (buffer.Count > 0)
@@ -761,7 +758,7 @@ namespace GameSimulation.Core
 						break;
 					// The first stun only marks the survivor; each later one adds 0.3333 death
 					// progress, so the fourth stun reaches about 1 and starts DeadEffect.
-					case PlayerState.Stuned: // stuned
+					case PlayerState.Stunned: // stuned
 						if (player.wasStunned)
 							player.deathProgress.value += 0.3333f;
 						player.wasStunned = true;
@@ -808,10 +805,10 @@ namespace GameSimulation.Core
 			{
 				switch (state)
 				{
-					case PlayerState.Hited:
+					case PlayerState.Wounded:
 						player.healProgress.value = 0.0f;
 						break;
-					case PlayerState.Stuned:
+					case PlayerState.Stunned:
 						player.freeProgress.value = 0.0f;
 						break;
 					case PlayerState.Locked:
@@ -953,7 +950,7 @@ namespace GameSimulation.Core
 			for (int i = 1; i <= player.playerData.skillLevel; i++)
 			{
 				var skillData = skill[i];
-				if (skillData.type == SkillType.BonusItem)
+				if (skillData.type == SkillType.Item)
 				{
 					var itemData = Config.Inst.GetItemByName(skillData.subType);
 					if (itemData != null)
@@ -1098,7 +1095,7 @@ namespace GameSimulation.Core
 
 			if (player == null) return;
 
-			_updateContext.SendForceUpdate(player, StateUpdateFrequency.Rare);
+			_updateContext.SendForceUpdate(player, StateUpdateFrequency.MinFrequency);
 
 			UpdateStateMessage msg = null;
 			var playerCount = players.Count;

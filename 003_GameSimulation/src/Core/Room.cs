@@ -65,7 +65,7 @@ namespace GameSimulation.Core
                 // A full room becomes Ready only once all five players are ready.
                 return _players.FirstMatch(pl => !pl.ready) == null
                     ? RoomState.Ready
-                    : RoomState.WaitingForPlayers;
+                    : RoomState.WaitingForReady;
             }
         }
 

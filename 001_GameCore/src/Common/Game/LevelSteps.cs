@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UniRx;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
+using GameCore.Tools;
 
 namespace GameCore.Common.Game
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using ZergRush.ReactiveUI;
 using GameCore.Common.Game;
 using GameCore.Common.Game.Items;
 using GameCore.Data;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZergRush.ReactiveUI;
 using GameCore.Common.Game;
 using GameCore.Data;
 using GameCore.Tools;

@@ -1,5 +1,5 @@
-using GameCore.Net.Rest.Server.Game;
-using GameCore.Net.Rest.Server.Game.Types;
+using static GameCore.Net.Rest.Server.Game;
+using static GameCore.Net.Rest.Server.Game.Types;
 using Google.Protobuf;
 using System;
 using System.Collections.Generic;

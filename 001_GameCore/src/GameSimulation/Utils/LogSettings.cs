@@ -33,5 +33,15 @@ namespace GameSimulation.Utils
 		Methods     = 1 << 16,
 		Level      	= 1 << 17,
 		AI          = 1 << 18,
+
+		Bot         = 1 << 19,
+
+		Name        = 1 << 20,
+		Text        = 1 << 21,
+		EasyText    = 1 << 22,
+		HardText    = 1 << 23,
+		FrameProcessingError   = 1 << 24,
+		FrameProcessingTime    = 1 << 25,
+		FrameStartedProcessing = 1 << 26,
 	}
 }

@@ -30,18 +30,18 @@ namespace GameCore.Multiplayer.Wrappers {
                 UpdateMessagePool = new Offline.UpdateStateMessage.UpdateStateMessagePool();
 
             if (UpdateInfoPool == null)
-                UpdateInfoPool = new GameInstanceUpdateInfo.GameInstanceUpdateInfoPool();
+                UpdateInfoPool = new Offline.GameInstanceUpdateInfo.GameInstanceUpdateInfoPool();
 
             if (EventInfoPool == null)
-                EventInfoPool = new GameEventInfo.GameEventInfoPool();
+                EventInfoPool = new Offline.GameEventInfo.GameEventInfoPool();
         }
 
         private static void BindOffline() {
             UpdateMessagePool = new Offline.UpdateStateMessage.UpdateStateMessagePool();
 
-            UpdateInfoPool = new GameInstanceUpdateInfo.GameInstanceUpdateInfoPool();
+            UpdateInfoPool = new Offline.GameInstanceUpdateInfo.GameInstanceUpdateInfoPool();
 
-            EventInfoPool = new GameEventInfo.GameEventInfoPool();
+            EventInfoPool = new Offline.GameEventInfo.GameEventInfoPool();
         }
 
         public static IUpdateMessagePool UpdateMessagePool { get; private set; }

@@ -5,7 +5,7 @@ using GameCore.Data.Info;
 
 namespace GameSimulation.Core.Actions {
     /// <summary>
-    /// Applies hit effects to the target according to its state; only ALIVE and DOWNED targets get
+    /// Applies hit effects to the target according to its state; only Normal and Wounded targets get
     /// effects, any other state leaves the target untouched.
     /// </summary>
     public static class HitAction {
@@ -14,7 +14,7 @@ namespace GameSimulation.Core.Actions {
             if (!hitInfo.damage)
                 yield break;
             switch (hitInfo.target.state.value) {
-                case PlayerState.ALIVE:
+                case PlayerState.Normal:
                     if (hitInfo.instant) {
                         hitInfo.target.PlayerEffects.StartEffect<WoundedEffect>(0f);
                         hitInfo.target.PlayerEffects.StartEffect<StunnedEffect>(0f);
@@ -25,7 +25,7 @@ namespace GameSimulation.Core.Actions {
                         hitInfo.target.PlayerEffects.StartEffect<AdrenalineEffect>(5f);
                     }
                     break;
-                case PlayerState.DOWNED:
+                case PlayerState.Wounded:
                     hitInfo.target.PlayerEffects.StartEffect<WoundedEffect>(0f);
                     hitInfo.target.PlayerEffects.StartEffect<StunnedEffect>(0f);
                     break;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
+using GameCore.Tools;
 
 namespace GameCore.Common.Game.AI
 {

@@ -3,11 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using GameCore.Common.Game.Abilities.PlayerAbilities;
+using static GameCore.Common.Game.Abilities.PlayerAbilities;
 using GameCore.Common.Game.AI.Actions;
 using GameCore.Common.Game.Effects;
 using GameCore.Common.Game.Movement;
-using GameCore.Common.Network;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
 using GameCore.Tools;

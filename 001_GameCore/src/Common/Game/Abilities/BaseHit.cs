@@ -9,8 +9,6 @@ using GameCore.Data.Info;
 using GameCore.Data.MapObjects;
 using GameCore.Multiplayer;
 using ZergRush;
-using ZergRush.CodeGen;
-using ZergRush.ReactiveUI;
 
 namespace GameCore.Common.Game.Abilities
 {

@@ -2,13 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using GameCore.Common.Game.Items;
-using GameCore.Configuration;
 using GameCore.Data;
 using GameCore.Data.Info;
 using GameCore.Data.MapObjects;
 using GameCore.Tools;
-using SyncConfig;
-using ZergRush.CodeGen;
 using ZergRush.ReactiveCore;
 
 namespace GameCore.Common.Game.Abilities

@@ -5,7 +5,6 @@ using GameCore.Data.MapObjects;
 using GameCore.Multiplayer;
 using GameCore.Tools;
 using ZergRush;
-using ZergRush.CodeGen;
 
 namespace GameCore.Common.Game.Abilities
 {

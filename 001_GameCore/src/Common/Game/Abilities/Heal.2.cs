@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
-using ZergRush.ReactiveUI;
 
 namespace GameCore.Common.Game.Abilities
 {

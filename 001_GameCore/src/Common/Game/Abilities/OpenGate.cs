@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
 using GameCore.Tools;
-using ZergRush.ReactiveUI;
 
 namespace GameCore.Common.Game.Abilities
 {

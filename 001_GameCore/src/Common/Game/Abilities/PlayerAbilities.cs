@@ -6,7 +6,6 @@ using GameCore.Common.Game.Items;
 using GameCore.Common.Game.Movement;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
-using GameCore.Delegates;
 using GameCore.Multiplayer;
 using GameCore.Tools;
 using GameSimulation.Utils;

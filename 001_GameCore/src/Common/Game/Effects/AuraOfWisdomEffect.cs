@@ -1,14 +1,6 @@
 using UniRx;
-using GameSimulation.Mechanica.Model;
-using GameCore.Common.Data;
 using GameCore.Data;
-using GameCore.Data.Items;
-using GameCore.Data.Levels;
-using GameCore.Data.Logic;
-using GameCore.Data.Model;
-using GameCore.Data.Roles;
 using GameCore.Tools;
-using Randoms;
 using UnityEngine;
 
 namespace GameCore.Common.Game.Effects {

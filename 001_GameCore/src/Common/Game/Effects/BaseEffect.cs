@@ -1,6 +1,4 @@
-using GameCore.Common.Game.Maps;
 using GameCore.Data;
-using GameCore.JsonParsed;
 using GameCore.Tools;
 
 namespace GameCore.Common.Game.Effects

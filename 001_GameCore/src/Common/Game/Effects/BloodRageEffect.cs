@@ -1,5 +1,4 @@
 using System.Collections;
-using GameCore.Common.Game.Maps;
 using GameCore.Data;
 using GameCore.Tools;
 using UnityEngine;

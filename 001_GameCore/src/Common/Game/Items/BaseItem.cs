@@ -1,11 +1,8 @@
 using System;
-using Core;
-using Core.Timeline;
 using GameCore.Common.Game.Abilities;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
 using GameCore.Tools;
-using ZergRush.ReactiveUI;
 
 namespace GameCore.Common.Game.Items
 {

@@ -2,7 +2,6 @@ using GameCore.Common.Game.Abilities;
 using GameCore.Common.Game.Effects;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
-using ZergRush.ReactiveUI;
 
 namespace GameCore.Common.Game.Items
 {

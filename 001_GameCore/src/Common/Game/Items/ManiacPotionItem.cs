@@ -1,7 +1,6 @@
 using GameCore.Common.Game.Abilities;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
-using ZergRush.ReactiveUI;
 
 namespace GameCore.Common.Game.Items
 {

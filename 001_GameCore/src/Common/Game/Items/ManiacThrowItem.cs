@@ -2,7 +2,6 @@ using System;
 using GameCore.Common.Game.Abilities;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
-using ZergRush.ReactiveUI;
 
 namespace GameCore.Common.Game.Items
 {

@@ -6,7 +6,7 @@ using GameCore.Common.Game.Abilities;
 using GameCore.Common.Game.Effects;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
-using GameCore.Net.Rest.Server.Game.Types;
+using static GameCore.Net.Rest.Server.Game.Types;
 using GameCore.Tools;
 using UnityEngine;
 namespace GameCore.Common.Game.Items
@@ -320,7 +320,7 @@ namespace GameCore.Common.Game.Items
 				{
 					// Results are cached per interface type, so the carrier cells are built once
 					// and shared by later callers.
-					carriers.Add(_ref.MapWithDeepCells(item => item as TPropertyInterface, Player.level.GetInterfacesCellProperties<TPropertyInterface>()));
+					carriers.Add(_ref.MapWithDeepCells(item => item as TPropertyInterface, PropertyUtils.GetInterfacesCellProperties<TPropertyInterface>(Player.level)));
 				}
 				_propertyCarriers.Add(typeof (TPropertyInterface), carriers);
 			}

@@ -88,7 +88,7 @@ namespace GameCore.Common.Game.Movement
 
         public LogSettings GetPeerTypeLogSettings()
         {
-            return IsServer ? LogSettings.ServerPeer : IsLocal ? LogSettings.LocalPeer : LogSettings.RemotePeer;
+            return IsServer ? LogSettings.Server : IsLocal ? LogSettings.Local : LogSettings.Remote;
         }
 
         public static IMovementValidator movementValidator = new BaseMovementValidator();

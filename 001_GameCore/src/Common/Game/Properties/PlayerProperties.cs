@@ -228,10 +228,10 @@ namespace GameCore.Common.Game.Properties
         /// These selectors read the role when a cell is first built; the cached cells below do not
         /// follow a later role change.
         /// </summary>
-        private CharacterPropertyEnum speedProperty => Player.data.role == Role.Maniac ? CharacterPropertyEnum.Maniac_move_speed : CharacterPropertyEnum.Survivor_move_speed;
-        private CharacterPropertyEnum expProperty => Player.data.role == Role.Maniac ? CharacterPropertyEnum.Maniac_exp_modifier : CharacterPropertyEnum.Survivor_exp_modifier;
-        private CharacterPropertyEnum slotsProperty => Player.data.role == Role.Maniac ? CharacterPropertyEnum.Maniac_equipment_slots : CharacterPropertyEnum.Survivor_equipment_slots;
-        private CharacterPropertyEnum itemChanceProperty => Player.data.role == Role.Maniac ? CharacterPropertyEnum.Maniac_item_drop : CharacterPropertyEnum.Survivor_reward_chance;
+        private CharacterPropertyEnum speedProperty => Player.data.role == Role.Maniac ? CharacterPropertyEnum.Maniac_speed : CharacterPropertyEnum.Survivor_speed;
+        private CharacterPropertyEnum expProperty => Player.data.role == Role.Maniac ? CharacterPropertyEnum.Maniac_exp_bonus : CharacterPropertyEnum.Survivor_exp_bonus;
+        private CharacterPropertyEnum slotsProperty => Player.data.role == Role.Maniac ? CharacterPropertyEnum.Maniac_slots : CharacterPropertyEnum.Survivor_slots;
+        private CharacterPropertyEnum itemChanceProperty => Player.data.role == Role.Maniac ? CharacterPropertyEnum.Maniac_item_chance : CharacterPropertyEnum.Survivor_item_chance;
 
         /// <summary>
         /// A move-deny from any effect, item or skill forces speed to 0, whatever the speed stat
@@ -252,9 +252,9 @@ namespace GameCore.Common.Game.Properties
                     // switches source whenever the player state changes.
                     Player.state.Bind(state =>
                     {
-                        var property = state == PlayerState.Self
-                            ? CharacterPropertyEnum.Survivor_self_steps
-                            : CharacterPropertyEnum.Survivor_far_steps;
+                        var property = state == PlayerState.Wounded
+                            ? CharacterPropertyEnum.Survivor_steps_wounded_time
+                            : CharacterPropertyEnum.Survivor_steps_time;
                         stepsCell.SetInputCell(GetProperty(property));
                     }).AddTo(Player.tails);
                     _steps = stepsCell;

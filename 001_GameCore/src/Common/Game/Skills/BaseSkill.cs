@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GameCore.Data;
-using GameCore.Data.Time;
 
 namespace GameCore.Common.Game.Skills
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using GameCore.Common;
 using GameCore.Common.Game.Skills;
 using GameCore.Data;
-using GameCore.Data.Time;
 using GameCore.Tools;
 
 namespace GameCore.Common.Game.Skills

@@ -1,0 +1,9 @@
+namespace GameCore.Common.Game
+{
+    /// <summary>
+    /// Makes the player invisible to others.
+    /// </summary>
+    public interface IInvisibilityProperty : IPropertyCarrier
+    {
+    }
+}
