@@ -118,12 +118,12 @@ public static class CellReactiveApi
         }, array);
     }
 
-    /// <summary>The largest selected number over the cells that hold a value; null if none does.</summary>
-    public static ICell<int?> MergeMaxNullable<T>(this IEnumerable<ICell<T>> cells, Func<T, int> selector)
+    /// <summary>The largest selected number over the cells that hold a value; 0 if none does.</summary>
+    public static ICell<int> MergeMaxNullable<T>(this IEnumerable<ICell<T>> cells, Func<T, int> selector)
         where T : class
     {
         var array = cells.ToArray();
-        return new FuncCell<int?>(() =>
+        return new FuncCell<int>(() =>
         {
             int? max = null;
             foreach (var cell in array)
@@ -133,7 +133,7 @@ public static class CellReactiveApi
                 var number = selector(value);
                 if (max == null || number > max) max = number;
             }
-            return max;
+            return max ?? default(int);
         }, array);
     }
 

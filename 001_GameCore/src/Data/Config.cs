@@ -468,7 +468,7 @@ namespace GameCore.Data
             // receive null.
             if (result == null)
             {
-                throw new Exception("Config.GetRandomItem(" + role + ", " + (rare ? "rare" : "not rare") + ")" + Environment.NewLine +
+                throw new Exception("Config.GetRandomItem(" + role + ", " + (rare ? "rare" : "not rare") + ")" + System.Environment.NewLine +
                     "_rareItemsByRole.Count = " + _rareItemsByRole[(int)role].Count + ", _itemsByRole.Count = " + _itemsByRole[(int)role].Count);
             }
             return result;

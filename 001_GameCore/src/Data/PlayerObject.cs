@@ -570,9 +570,9 @@ namespace GameCore.Data
                 painProgressTracker.Subscribe(CheckPlayerPain);
             }
 
-            // Bots get AI only in offline local play. The relay is started only for a local player
-            // in an online game.
-            if (IsBot && IsOfflineLocal)
+            // Bots get AI where the match is simulated (the server, or the client playing offline).
+            // The relay is started only for a local player in an online game.
+            if (IsBot && isServer)
             {
                 PlayerAI = new PlayerAI(this);
             }
