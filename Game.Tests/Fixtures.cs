@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameCore.Common.Game.Abilities;
+using GameCore.Data;
+using GameCore.Data.MapObjects;
+using GameCore.Tools;
+using GameSimulation.Core;
+using GameSimulation.Utils;
+using Google.Protobuf;
+using Xunit;
+using static GameCore.Net.Rest.Server.Game.Types;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// What the tests share: the game config (synced once per process, as a server does) and a game
+    /// clock that the tests move by hand.
+    /// </summary>
+    public static class Game
+    {
+        public static double Now;
+
+        static Game()
+        {
+            GameTimer.clock = () => Now;
+            Config.Inst.OnSync(JsonParser.Default.Parse<GameCore.Net.Rest.GameConfig>(Resource("config/game.json")));
+        }
+
+        public static string Resource(string path)
+        {
+            return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", path));
+        }
+
+        /// <summary>Lets seconds of game time pass in ticks of 0.05 s, as the server's driver does.</summary>
+        public static void Run(float seconds, Func<bool> until = null)
+        {
+            for (var t = 0f; t < seconds && (until == null || !until()); t += 0.05f)
+            {
+                Now += 0.05;
+                lock (GameTimer.sync) GameTimer.tickStream.Send(0.05f);
+            }
+        }
+    }
+
+    /// <summary>An IGameHost that keeps what the match sends.</summary>
+    public class RecordingHost : IGameHost
+    {
+        public readonly List<(IList<int> actors, byte code, IMessage message)> Sent = new List<(IList<int>, byte, IMessage)>();
+
+        public void Log(string text) { }
+        public void BroadcastEvent(byte evCode, IMessage message) { Sent.Add((null, evCode, message)); }
+        public void BroadcastEvent(IList<int> recieverActors, byte evCode, IMessage message) { Sent.Add((recieverActors, evCode, message)); }
+        public void SendStartMatch(int map, Dictionary<long, int> characters, Action callback) { callback(); }
+        public void SendAddItem(AddItem data) { }
+        public void SendUseItem(UseItem data) { }
+        public void SendOpenChest(OpenChest data) { }
+        public void SendMatchResults(List<Result.Types.MatchResult> results, Action callback) { callback(); }
+
+        public IEnumerable<T> Messages<T>(byte code) where T : IMessage
+        {
+            return Sent.Where(s => s.code == code).Select(s => s.message).OfType<T>();
+        }
+    }
+
+    /// <summary>
+    /// A match on the server side: a lobby room of four survivors (characters 1–4) and a maniac
+    /// (101), a Simulation bound to it, started on a map. Players are people unless bots is set.
+    /// </summary>
+    public class Match : IDisposable
+    {
+        public readonly RecordingHost Host = new RecordingHost();
+        public readonly Simulation Simulation;
+        public readonly List<PlayerData> Players;
+
+        public Match(Map map = Map.Bunker, bool bots = false, int level = 1)
+        {
+            _ = Game.Now;
+            var room = new Room(map);
+            var characters = new[] {1, 2, 3, 4, 101};
+            Players = characters.Select((id, i) => new PlayerData
+            {
+                userId = 100 + i, actorNr = i + 1, characterId = id, username = "P" + i, level = level, rank = 1,
+                isFilled = true, isBot = bots, ready = true
+            }).ToList();
+            Players.ForEach(p => room.AddPlayer(p));
+            Simulation = new Simulation(Host, 50);
+            Simulation.Init(Game.Resource("config/ai.json"));
+            Simulation.RestoreRoom(room.RoomId);
+            Simulation.StartGame(UnityEngine.JsonUtility.FromJson<LevelData>(Game.Resource("levels/" + map + ".json")));
+            Simulation.StartGame();
+        }
+
+        public GameCore.Common.Game.Level Level => Simulation.level;
+        public PlayerObject Survivor(int i) => Level.survivors[i];
+        public PlayerObject Maniac => Level.maniacs[0];
+
+        private uint _inputId;
+
+        /// <summary>Walks the player to the point through move inputs, as its client would.</summary>
+        public void MoveTo(PlayerObject player, Point point)
+        {
+            var delta = new MoveInput.Types.MoveDelta {Id = (int) ++_inputId};
+            point.Serialize(delta);
+            Simulation.GameMoveInput(player.playerData.actorNr, new MoveInput {Buffer = {delta}});
+            Game.Run(30, () => player.position.value.Distance(point) < 0.1f);
+        }
+
+        /// <summary>Sends the player's use of an ability on the target, as its client would.</summary>
+        public void Use<TAbility>(PlayerObject player, GameInstance target, GameInstance source = null) where TAbility : BaseAbility
+        {
+            Simulation.GameUseAbilityInput(player.playerData.actorNr, new UseAbilityInput
+            {
+                Id = ++_inputId,
+                AbilityId = player.PlayerAbilities.GetAbility<TAbility>().ability.id,
+                TargetId = target.instanceId,
+                SourceId = source != null ? source.instanceId : 0
+            });
+        }
+
+        public void Dispose()
+        {
+            Simulation.ResetGame();
+            Simulation.Dispose();
+        }
+    }
+}
