@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using GameCore.Net.Rest;
 using GameCore.Common.Game.Abilities;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
@@ -9,6 +12,7 @@ using GameCore.Tools;
 using GameSimulation.Core;
 using GameSimulation.Utils;
 using Google.Protobuf;
+using Photon.Hive;
 using Xunit;
 using static GameCore.Net.Rest.Server.Game.Types;
 
@@ -42,6 +46,76 @@ namespace Game.Tests
             {
                 Now += 0.05;
                 lock (GameTimer.sync) GameTimer.tickStream.Send(0.05f);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The match server as the program runs it: the Backend stand-in on 127.0.0.1 (started once per
+    /// process; the plugins find it through GAME_API_URL) and a Photon server stand-in that loads
+    /// the game's plugins. Clients are ServerPeers whose messages land in their inboxes.
+    /// </summary>
+    public class ServerWorld
+    {
+        private static readonly string Api = StartBackend();
+        private static readonly HttpClient Http = new HttpClient();
+        private static int _devices;
+
+        public readonly PhotonServer Server = PhotonServer.Load("Game", "GameSimulation.Plugins.PluginFactory");
+
+        public ServerWorld()
+        {
+            _ = Game.Now;
+        }
+
+        private static string StartBackend()
+        {
+            var url = Backend.BackendServer.Start();
+            System.Environment.SetEnvironmentVariable("GAME_API_URL", url);
+            return url;
+        }
+
+        /// <summary>A new user of the backend, as a first start of the client makes one.</summary>
+        public static StateUser NewUser()
+        {
+            var body = new RequestContainer {Data = new Auth.Types.Start {DeviceId = "device" + ++_devices}.ToByteString()};
+            var answer = Http.PostAsync(Api + "/auth/start", new ByteArrayContent(body.ToByteArray())).Result;
+            return StateMain.Parser.ParseFrom(answer.Content.ReadAsByteArrayAsync().Result).User;
+        }
+
+        public Client Connect(long userId)
+        {
+            var client = new Client {UserId = userId};
+            client.Peer = Server.Connect(message => client.Inbox.Add(message));
+            return client;
+        }
+
+        /// <summary>Lets server time pass in steps, handing each client what was sent to it.</summary>
+        public void Run(float seconds, IEnumerable<Client> clients)
+        {
+            for (var t = 0f; t < seconds; t += 0.05f)
+            {
+                Server.Advance(0.05f);
+                foreach (var client in clients) client.Peer.Service();
+            }
+        }
+
+        public class Client
+        {
+            public long UserId;
+            public ServerPeer Peer;
+            public readonly List<object[]> Inbox = new List<object[]>();
+
+            public void Join(string room, string plugin, Hashtable properties)
+            {
+                properties["userId"] = UserId;
+                Peer.JoinOrCreateRoom(room, plugin, 0, 30000, UserId.ToString(), properties);
+            }
+
+            /// <summary>The contents of the events with the code that reached this client.</summary>
+            public List<T> Events<T>(byte code, MessageParser<T> parser) where T : IMessage<T>
+            {
+                return Inbox.Where(m => (string) m[0] == "event" && (byte) m[1] == code).Select(m => parser.ParseFrom((byte[]) m[2])).ToList();
             }
         }
     }

@@ -25,18 +25,20 @@ namespace GameSimulation.Plugins
             {
                 var url = System.Environment.GetEnvironmentVariable("GAME_API_URL");
                 if (!string.IsNullOrEmpty(url)) return url.TrimEnd('/') + "/";
-                return "http://127.0.0.1:" + (System.Environment.GetEnvironmentVariable("BACKEND_PORT") ?? "8085") + "/";
+                return "http://127.0.0.1:" + (System.Environment.GetEnvironmentVariable("BACKEND_PORT") ?? "8380") + "/";
             }
         }
 
         /// <summary>
-        /// The AI config, read once; the first call also syncs the game config from the backend.
+        /// The AI config, read once; the first call also syncs the game config from the backend,
+        /// unless the process has it already.
         /// </summary>
         public static string Init()
         {
             if (_aiConfig != null) return _aiConfig;
             Config.IsOfflineSimulation = false;
-            Config.Inst.OnSync(Call("getConfig", new Game.Types.GetConfig(), GameConfig.Parser));
+            if (!Config.Inst.loaded)
+                Config.Inst.OnSync(Call("getConfig", new Game.Types.GetConfig(), GameConfig.Parser));
             _aiConfig = ReadResource("config/ai.json");
             return _aiConfig;
         }
