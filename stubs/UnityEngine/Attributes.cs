@@ -18,6 +18,7 @@ namespace UnityEngine
     public class HeaderAttribute : Attribute
     {
         public readonly string header;
+        public int order { get; set; }
 
         public HeaderAttribute(string header)
         {

@@ -16,6 +16,16 @@ namespace UnityEngine
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         public Shader replacementShader { get; private set; }
 
+        /// <summary>Takes the other camera's settings.</summary>
+        public void CopyFrom(Camera other)
+        {
+            fieldOfView = other.fieldOfView;
+            nearClipPlane = other.nearClipPlane;
+            farClipPlane = other.farClipPlane;
+            orthographic = other.orthographic;
+            orthographicSize = other.orthographicSize;
+        }
+
         /// <summary>The first enabled camera tagged "MainCamera" on an active object.</summary>
         public static Camera main
         {
@@ -217,6 +227,7 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
     }
 
     public class Light : Behaviour

@@ -59,6 +59,15 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The application's id, as a store knows it: the program's name.</summary>
+        public static string identifier { get { return System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Game"; } }
+
+        /// <summary>There is no browser or store here: the address is written to the console.</summary>
+        public static void OpenURL(string url)
+        {
+            Console.WriteLine("OpenURL " + url);
+        }
+
         /// <summary>Sends OnApplicationQuit to every live behaviour, then raises quitting.</summary>
         public static void Quit()
         {
