@@ -1,7 +1,7 @@
 using System;
 using ZergRush;
 using ZergRush.ReactiveCore;
-using RestBase;
+using static RestBase;
 using Google.Protobuf;
 
 namespace GameCore.Net.Rest

@@ -1,5 +1,5 @@
 using GameCore.Net.Rest;
-using RestBase;
+using static RestBase;
 using Google.Protobuf;
 using UnityEngine;
 

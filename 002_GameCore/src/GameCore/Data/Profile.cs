@@ -5,7 +5,7 @@ using System.Linq;
 using GameCore.Common;
 using GameCore.Data.ProfileModel;
 using GameCore.Net.Rest;
-using GameCore.Net.Rest.User.Types;
+using static GameCore.Net.Rest.User.Types;
 using Google.Protobuf.Collections;
 using UnityEngine;
 
@@ -97,6 +97,9 @@ namespace GameCore.Data
 
         private static void SaveProfile(Profile profile)
         {
+            profile._version = _currentVersion;
+            profile.PrepareBeforeSaving();
+            File.WriteAllText(_path, JsonUtility.ToJson(profile));
         }
 
         public static void DeleteProfile()
@@ -282,13 +285,13 @@ namespace GameCore.Data
             }
 
             // Gold offers are replaced only when the server sends some. An empty list keeps the
-            // old offers instead of clearing them, and only offers priced in Rmb are kept.
+            // old offers instead of clearing them, and only offers priced in Rub are kept.
             if (state.GoldPrices.Count > 0)
             {
                 profile.GoldProducts.Products.Clear();
                 foreach (var stateGold in state.GoldPrices)
                 {
-                    if (stateGold.Currency == Currency.Rmb)
+                    if (stateGold.Currency == Currency.Rub)
                     {
                         profile.GoldProducts.Products.Add(new GoldProduct(stateGold.Id, stateGold.Gold, stateGold.Bonus, stateGold.Price, stateGold.Currency));
                     }
