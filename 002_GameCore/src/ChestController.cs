@@ -45,9 +45,9 @@ public class ChestController : MonoBehaviour, IMapObjectController
             // chests stay invisible.
             gameObject.SetActiveSafe(true);
             if (animator != null) {
-                // Every progress update plays the kick animation, but only for the Wolf role.
+                // Every progress update plays the kick animation, but only for the Maniac role.
                 _chest.unlockProgress.ListenUpdates(val => {
-                        if (role == Role.Wolf) {
+                        if (role == Role.Maniac) {
                             animator.Play("Kick");
                         }
                     })

@@ -109,7 +109,7 @@ public class DoorController : MonoBehaviour, IMapObjectController
 
                     var doorPosition = openTween.transform.position.ConvertTopDownTo2D();
                     var doorVec1 = _door.Position.value - doorPosition;
-                    var doorVec2 = LevelController.GetMoveController(_door.opener.value).playerObject.position.value - doorPosition;
+                    var doorVec2 = LevelController.GetMoveController(_door.opener.value.instanceId).playerObject.position.value - doorPosition;
                     // The sign of the 2D cross product tells which side of the hinge the opener
                     // stands on, so the door swings away from them.
                     var sign = doorVec1.x * doorVec2.y - doorVec1.y * doorVec2.x; // cross product

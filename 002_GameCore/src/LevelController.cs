@@ -210,7 +210,7 @@ public class LevelController : MonoBehaviour
             PlayerStatusbarManager.inst.InitTarget(gate, gatePrefab.spawnPoint.gameObject);
             gate.openStartStream.Listen(() => {
                 var notification = new MinimapNotification {
-                    minimapEvent = MinimapEvent.GateOpen,
+                    minimapEvent = MinimapEvent.Gate,
                     target = gate,
                     position = gate.Position.value,
                     text = "Выжившие открывают ворота"
@@ -237,7 +237,7 @@ public class LevelController : MonoBehaviour
             generator.explodeStream.Listen(notify => {
                 if (!notify) return;
                 var notification = new MinimapNotification {
-                    minimapEvent = MinimapEvent.GeneratorExplode,
+                    minimapEvent = MinimapEvent.Explode,
                     target = generator,
                     position = generator.Position.value,
                     text = "Генератор взорвался"
@@ -287,7 +287,7 @@ public class LevelController : MonoBehaviour
                     }
 
                     if (player == me) {
-                        if (scream.type == ScreamType.Scare) {
+                        if (scream.type == ScreamType.Fear) {
                             UIMapTopLine.inst.SetInfo("[A5A5A5FF]Вы кричите от страха", 3);
                         } else {
                             UIMapTopLine.inst.SetInfo("[A5A5A5FF]Вы кричите от боли", 3);
@@ -404,12 +404,12 @@ public class LevelController : MonoBehaviour
         CreateCharController(playerObject);
         characterController = characters[playerObject];
 
-        // The camera snaps back to the own character whenever the state returns to Idle or
-        // Walking, after spectating another player.
+        // The camera snaps back to the own character whenever the state returns to Normal or
+        // Wounded, after spectating another player.
         characterController.playerObject.state.Bind(state => {
                 switch (state) {
-                    case PlayerState.Idle:
-                    case PlayerState.Walking:
+                    case PlayerState.Normal:
+                    case PlayerState.Wounded:
                         cameraController.ShowPlayer(characterController);
                         break;
                 }
@@ -425,10 +425,11 @@ public class LevelController : MonoBehaviour
         if (me.playerData.role == Role.Maniac) {
             playerObject.successAttack.Listen(hit => {
                     switch (hit) {
-                        case HitResultTypes.Miss:
+                        case HitResultTypes.MissRange:
+                        case HitResultTypes.MissDodge:
                             UIMapNumericAnimationHit.inst.Init("Промах");
                             break;
-                        case HitResultTypes.CritSuccess:
+                        case HitResultTypes.SuccessCritical:
                             UIMapNumericAnimationHit.inst.Init("Крит", true);
                             break;
                     }
@@ -436,12 +437,12 @@ public class LevelController : MonoBehaviour
                 .AddTo(tails);
 
             // Footsteps close to the maniac spawn (within 7.5 units) or made under adrenaline are
-            // never shown. The maniac sees every player's steps, idle or walking, for as long as
+            // never shown. The maniac sees every player's steps, normal or wounded, for as long as
             // their steps property lasts.
             steps.Listen(step => {
                     if (step.position.Distance(level.maniacSpawn.position) < 7.5f) return;
-                    if (step.player.state.value != PlayerState.Walking &&
-                        step.player.state.value != PlayerState.Idle) return;
+                    if (step.player.state.value != PlayerState.Normal &&
+                        step.player.state.value != PlayerState.Wounded) return;
                     if (step.player.PlayerEffects.GetEffect<AdrenalineEffect>().active.value) return;
 
                     step.time = step.player.PlayerProperties.steps.value;
@@ -457,10 +458,11 @@ public class LevelController : MonoBehaviour
 
             playerObject.attackedStream.Listen(hit => {
                     switch (hit) {
-                        case HitResultTypes.Miss:
+                        case HitResultTypes.MissRange:
+                        case HitResultTypes.MissDodge:
                             UIMapNumericAnimationHit.inst.Init("Промах", true);
                             break;
-                        case HitResultTypes.CritSuccess:
+                        case HitResultTypes.SuccessCritical:
                             UIMapNumericAnimationHit.inst.Init("Крит");
                             break;
                     }
@@ -471,7 +473,7 @@ public class LevelController : MonoBehaviour
                     // A survivor sees only its own walking steps, and their duration is capped at
                     // 2.5 seconds.
                     if (step.position.Distance(level.maniacSpawn.position) < 7.5f) return;
-                    if (step.state != PlayerState.Walking) return;
+                    if (step.state != PlayerState.Normal && step.state != PlayerState.Wounded) return;
                     if (step.player.PlayerEffects.GetEffect<AdrenalineEffect>().active.value) return;
                     if (playerObject != step.player) return;
 
@@ -568,7 +570,7 @@ public class LevelController : MonoBehaviour
         listOfChars.Add(controller);
 
         controller.playerObject.state.Bind(state => {
-                if (state == PlayerState.Killed) {
+                if (state == PlayerState.Locked) {
                     if (cameraController.currentPlayer != controller) {
                         UIDialogs.AddMessageToList("[F43D3DFF]Маньяк поймал " + controller.playerData.username);
                     } else {
@@ -636,7 +638,7 @@ public class LevelController : MonoBehaviour
                         case DropEntityTypes.Item:
                             PrefabObject.InstantiatePrefab(thisDrop.Item.item.name, view.item);
                             break;
-                        case DropEntityTypes.Treasure:
+                        case DropEntityTypes.GoldReward:
                             PrefabObject.InstantiatePrefab("Gold", view.item);
                             break;
                     }

@@ -4,7 +4,7 @@ using Marshall = System.Runtime.InteropServices.Marshal;
 namespace GameCore.Data
 {
 	/// <summary>
-	/// Value 6 is not used; keep the existing numbers stable.
+	/// Keep the existing numbers stable.
 	/// </summary>
 	[Serializable]
 	public enum RewardType
@@ -15,6 +15,7 @@ namespace GameCore.Data
 		Gold = 3,
 		Item = 4,
 		Level = 5,
+		SkillPoint = 6,
 		Map = 7,
 		Chest = 8,
 		FriendMode = 9,

@@ -1,8 +1,6 @@
 using GameCore.Data;
 using UnityEngine;
 using GameCore.Common;
-using GameCore.Serializer2;
-using GameCore.Handlers;
 
 namespace GameCore.Common {
 	public class SaveManager : MonoBehaviour {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using GameCore.Common;
 using GameCore.Data;
-using GameCore.Net.Rest.Server.Game.Types;
+using static GameCore.Net.Rest.Server.Game.Types;
 using GameSimulation.Core;
 using GameSimulation.Utils;
 using UnityEngine;

@@ -3,10 +3,8 @@ using System.Linq;
 using GameCore.Common;
 using GameCore.Data;
 using GameCore.Tools;
-using GameCore.UI.Login;
 using GameSimulation.Core;
 using GameSimulation.Utils;
-using PluginsRoot.ZergRush;
 using UnityEngine;
 using Google.Protobuf;
 
@@ -44,7 +42,7 @@ namespace GameCore.Multiplayer {
 
 		public void JoinLobby(long userId, string username, int characterId, int rank, int level, int skillLevel) {
 			for (int i = 0; i < 5; i++) {
-				slots.Add(new PlayerSlot {id = i, role = (i < 4 ? Role.Surv : Role.Maniac)});
+				slots.Add(new PlayerSlot {id = i, role = (i < 4 ? Role.Survivor : Role.Maniac)});
 			}
 
 			_multiplayer.JoinLobby(userId, username, characterId, rank, level, skillLevel);

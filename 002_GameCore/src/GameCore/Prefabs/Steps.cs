@@ -26,13 +26,13 @@ namespace GameCore.Prefabs
         {
             // Steps whose time has already run out are never shown.
             if (stepObj.time <= 0) return;
-            var isReady = stepObj.state == PlayerState.Standart;
+            var isReady = stepObj.state == PlayerState.Normal;
             var step = PoolObject<StepPoolObject>.FromPool();
             // Raised 0.03 above the ground height so the sprite does not z-fight with the ground.
             step.gameObject.transform.position = GeomUtils.HeightRaycast(stepObj.position, default(Point)) + Vector3.up * 0.03f;
             step.gameObject.transform.rotation = Quaternion.AngleAxis(stepObj.rotation, Vector3.up);
             step.step = stepObj;
-            // Green is used for any state other than Standart.
+            // Green is used for any state other than Normal.
             step.sprite.sprite = !isReady ? step_green : step_red;
             step.sprite.flipX = stepObj.flip;
             steps.Add(step);

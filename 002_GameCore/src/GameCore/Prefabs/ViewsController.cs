@@ -21,7 +21,7 @@ namespace GameCore.Prefabs
         public View CurrentView { get; private set; }
 
         private View _defaultView;
-        public CharacterViewTypes DefaultViewType { get { return _defaultView != null ? _defaultView.ViewType : CharacterViewTypes.HUMAN; } }
+        public CharacterViewTypes DefaultViewType { get { return _defaultView != null ? _defaultView.ViewType : CharacterViewTypes.Runner; } }
 
         [NonSerialized]
         private ConnectionCollector _currentViewConnections = new ConnectionCollector();
@@ -69,10 +69,10 @@ namespace GameCore.Prefabs
         {
             // Registered so the level destroys the view on reset.
             LevelController.instance.toDestroy.Add(view.GameObject);
-            if (_controller.playerObject.playerData.role == Role.Player)
+            if (_controller.playerObject.playerData.role == Role.Survivor)
             {
                 var allExit = GameObject.FindGameObjectsWithTag("Exit");
-                // Local-role players walk through exit colliders.
+                // Survivors walk through exit colliders.
                 for (var i = 0; i < allExit.Length; i++)
                     Physics.IgnoreCollision(view.CharacterController, allExit[i].GetComponent<Collider>());
 
@@ -100,8 +100,8 @@ namespace GameCore.Prefabs
         {
             _controller.playerObject.state.Bind(val =>
             {
-                // Collision is off while the player is dead or in the Counter state.
-                view.CharacterController.enabled = val != PlayerState.Die && val != PlayerState.Counter;
+                // Collision is off while the player is dead.
+                view.CharacterController.enabled = val != PlayerState.Dead;
             }).AddTo(_currentViewConnections);
 
             // One physics controller per player instance; it is replaced on each view switch.

@@ -6,13 +6,13 @@ namespace GameCore.Tools
 {
     public static class GeomUtils
     {
-        public static Vector3 Convert2DToTopDown(Point input, float y = 0f)
+        public static Vector3 Convert2DToTopDown(this Point input, float y = 0f)
         {
             // An empty point becomes the origin, not a position on the map.
             return input.empty ? Vector3.zero : new Vector3(input.x, y, -input.y);
         }
 
-        public static Point ConvertTopDownTo2D(Vector3 input)
+        public static Point ConvertTopDownTo2D(this Vector3 input)
         {
             return new Point(input.x, -input.z);
         }

@@ -1,7 +1,6 @@
 using GameCore.Common.AudioSystem;
-using GameCore.Common.StateMachine;
+using GameCore.Common;
 using GameCore.UI.Common;
-using ReactiveUI;
 using Galvaro.Tools;
 using UnityEngine;
 
@@ -11,7 +10,7 @@ namespace GameCore.UI
     {
         public static UIHelp instance
         {
-            get { return PanelPool.GetPopup<UIHelp>(); }
+            get { return StateMachine.PanelPool.GetPopup<UIHelp>(); }
         }
 
         private const string path = "help";

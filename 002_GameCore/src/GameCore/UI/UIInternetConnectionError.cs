@@ -1,18 +1,16 @@
 using GameCore.Common.AudioSystem;
-using GameCore.Common.StateMachine;
+using GameCore.Common;
 using GameCore.Net.Rest;
 using GameCore.UI.Common;
 using Net;
-using ReactiveUI;
 using Galvaro.Tools;
-using Ui.Overlay;
 using UnityEngine;
 
 namespace GameCore.UI
 {
     public class UIInternetConnectionError : MonoBehaviour, IUIPopUpWindow
     {
-        public static UIInternetConnectionError instance { get { return PanelPool.GetPopup<UIInternetConnectionError>(); } }
+        public static UIInternetConnectionError instance { get { return StateMachine.PanelPool.GetPopup<UIInternetConnectionError>(); } }
 
         private const float timerHideForm = 2f;
         private int errorCounter;

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameCore.Common.AudioSystem;
-using GameCore.Common.StateMachine;
+using static GameCore.Common.StateMachine;
 using GameCore.Data;
-using GameCore.Multiplayer.NetExtraData;
 using GameCore.UI.Common;
-using ReactiveUI;
 using Galvaro.Tools;
 using UnityEngine;
 

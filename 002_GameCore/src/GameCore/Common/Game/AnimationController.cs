@@ -43,8 +43,8 @@ namespace GameCore.Common.Game
             playerObject.damageStream.Listen(OnHit).AddTo(tails);
             playerObject.screamInternalStream.Listen(OnScream).AddTo(tails);
             // Adrenaline overrides the synced state, so an adrenalised player always animates as
-            // Run whatever the state cell holds.
-            playerObject.state.Merge(playerObject.PlayerEffects.AdrenalineEffect.active, (state, adrenaline) => adrenaline ? PlayerState.Run : state).BindHistoric(OnChangeState).AddTo(tails);
+            // Adrenaline whatever the state cell holds.
+            playerObject.state.Merge(playerObject.PlayerEffects.AdrenalineEffect.active, (state, adrenaline) => adrenaline ? PlayerState.Adrenaline : state).BindHistoric(OnChangeState).AddTo(tails);
             playerObject.activity.Bind(OnChangeActivity).AddTo(tails);
             playerObject.speedStream.Listen(OnChangeSpeed).AddTo(tails);
             playerObject.abilitySpeed.Bind(OnChangeAbilitySpeed).AddTo(tails);
@@ -78,8 +78,8 @@ namespace GameCore.Common.Game
             animator.SetInteger("previousState", (int)previousState);
             animator.SetInteger("state", (int)state);
             switch (state) {
-                case PlayerState.Fall:
-                if (playerObject.playerData.role == Role.Civilian) {
+                case PlayerState.Stunned:
+                if (playerObject.playerData.role == Role.Survivor) {
                     StartCoroutine(Fall());
                 }
                 break;
@@ -90,7 +90,7 @@ namespace GameCore.Common.Game
             if (!active) {
                 return;
             }
-            if (playerObject.playerData.role == Role.Civilian) {
+            if (playerObject.playerData.role == Role.Survivor) {
                 animator.SetInteger("activity", (int)activity);
             }
         }
@@ -123,13 +123,13 @@ namespace GameCore.Common.Game
             Play(action);
         }
         
-        private void OnSuccessAttack(Multiplayer.HitResultTypes value) {
+        private void OnSuccessAttack(GameCore.Multiplayer.HitResultTypes value) {
             if (!active) {
                 return;
             }
-            // Mutually and None both count as a landed hit; every other result plays the miss
+            // A normal or critical success counts as a landed hit; every other result plays the miss
             // trigger.
-            if (value == Multiplayer.HitResultTypes.Mutually || value == Multiplayer.HitResultTypes.None) {
+            if (value == GameCore.Multiplayer.HitResultTypes.SuccessNormal || value == GameCore.Multiplayer.HitResultTypes.SuccessCritical) {
                 animator.SetTrigger("hitSuccess");
                 return;
             }
@@ -165,14 +165,14 @@ namespace GameCore.Common.Game
             if (!active) {
                 return;
             }
-            // A fallen or dead player gets activity None, so no activity animation keeps running
+            // A fallen or dead player gets activity Idle, so no activity animation keeps running
             // on the body.
-            if (playerObject.state.value == PlayerState.Fall || playerObject.state.value == PlayerState.Death) {
-                OnChangeActivity(PlayerActivity.None);
+            if (playerObject.state.value == PlayerState.Stunned || playerObject.state.value == PlayerState.Dead) {
+                OnChangeActivity(PlayerActivity.Idle);
             }
             // The pain scream is delayed half a second after the hit.
             Invoke("PlaySoundScreamPain", 0.5f);
-            if (type == DamageType.Attack) {
+            if (type == DamageType.Blood) {
                 return;
             }
             string particleName = type.ToString("G");
@@ -194,7 +194,7 @@ namespace GameCore.Common.Game
             if (!active) {
                 return;
             }
-            if (scream.type == GameCore.Data.ScreamType.Attack) {
+            if (scream.type == GameCore.Data.ScreamType.Fear) {
                 PlaySoundScream();
             } else {
                 PlaySoundScreamPain();
@@ -207,7 +207,7 @@ namespace GameCore.Common.Game
         }
         
         /// <summary>
-        /// For civilians, busy stays true from the Play call until the animator enters a transition
+        /// For survivors, busy stays true from the Play call until the animator enters a transition
         /// on layer 0.
         /// </summary>
         private void Play(string state)
@@ -215,7 +215,7 @@ namespace GameCore.Common.Game
             if (!active) {
                 return;
             }
-            if (playerObject.playerData.role == Role.Civilian) {
+            if (playerObject.playerData.role == Role.Survivor) {
                 animator.SetBool("busy", true);
             }
             animator.Play(state);
@@ -235,7 +235,7 @@ namespace GameCore.Common.Game
             while (!animator.IsInTransition(0)) {
                 yield return null;
             }
-            if (playerObject.playerData.role == Role.Civilian) {
+            if (playerObject.playerData.role == Role.Survivor) {
                 animator.SetBool("busy", false);
             }
         }

@@ -45,11 +45,11 @@ namespace GameCore.Common.Game
         
         private void Update() {
             if (currentPlayer != null) {
-                // A frozen player switches to first person unless the old camera mode is forced.
-                cameraState.value = UIMap.oldCamera ? 0 : (currentPlayer.playerObject.state.value == PlayerState.Frozen ? 2 : 1);
-                // The flashlight shows only when the setting is on and the local role is Civilian;
+                // A locked player switches to first person unless the old camera mode is forced.
+                cameraState.value = UIMap.oldCamera ? 0 : (currentPlayer.playerObject.state.value == PlayerState.Locked ? 2 : 1);
+                // The flashlight shows only when the setting is on and the local role is Survivor;
                 // the point light shows only for the Maniac.
-                flashlight.SetActiveSafe(UISettings.EnableFlashLight && LevelController.me.data.role == Role.Civilian);
+                flashlight.SetActiveSafe(UISettings.EnableFlashLight && LevelController.me.data.role == Role.Survivor);
                 pointlight.SetActiveSafe(UISettings.EnableFlashLight && LevelController.me.data.role == Role.Maniac);
             }
         }

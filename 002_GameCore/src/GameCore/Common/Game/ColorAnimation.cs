@@ -19,8 +19,8 @@ namespace GameCore.Common.Game
             render = GetComponent<Renderer>();
             controller = LevelController.instance.characterController;
             // The overlay is set up only when the great-grandparent transform carries the local
-            // character's name and that character is a Civilian.
-            if (this.transform.parent.parent.parent.name == controller.transform.name && controller.playerData.role == Role.Civilian) {
+            // character's name and that character is a Survivor.
+            if (this.transform.parent.parent.parent.name == controller.transform.name && controller.playerData.role == Role.Survivor) {
                 isActive = true;
                 var materials = GetComponent<SkinnedMeshRenderer>().materials;
                 Material[] materialsArray = new Material[materials.Length + 1];
@@ -39,7 +39,7 @@ namespace GameCore.Common.Game
         
         private void FixedUpdate() {
             controller = LevelController.instance.cameraController.currentPlayer;
-            if (controller != null && isActive && controller.playerData.role == Role.Civilian) {
+            if (controller != null && isActive && controller.playerData.role == Role.Survivor) {
                 // The alpha is half the fear value, rounded to two decimals: fear 0.73 gives
                 // round(36.5) = 37 (Mathf.Round goes to the even number on .5), so 0.37.
                 float alpha = (Mathf.Round(controller.playerObject.fear.value * 0.5f * 100));

@@ -2,11 +2,8 @@ using System;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
 using GameCore.Tools;
-using GameCore.Tools.Udp;
 using UnityEngine;
-using Patterns;
 using GameCore.Common;
-using Patterns.Commands;
 using GameCore.Common.AudioSystem;
 
 namespace GameCore.Common.Game {
@@ -44,11 +41,7 @@ namespace GameCore.Common.Game {
 				return;
 			}
 
-			// Spectators and invisible players make sound but leave no footprints.
-			if(_player.playerData.role == Role.SPECTATOR) {
-				return;
-			}
-
+			// Invisible players make sound but leave no footprints.
 			if (_player.PlayerProperties.invisibility.value) {
 				return;
 			}

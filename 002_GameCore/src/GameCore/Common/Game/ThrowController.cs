@@ -1,5 +1,4 @@
 using UnityEngine;
-using Patterns;
 using GameCore.Data;
 using GameCore.Tools;
 using GameCore.Data.Info;

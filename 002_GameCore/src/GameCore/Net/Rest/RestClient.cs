@@ -56,7 +56,7 @@ namespace GameCore.Net.Rest
 		readonly IApiCallProcessFactory __factory = new ApiCallUWRProcess.Factory();
 		protected override IApiCallProcessFactory _factory { get { return __factory; } }
 
-		[SerializeField] Environment _environment = GameCore.Environment.Production;
+		[SerializeField] Environment _environment = Environment.Production;
 		[SerializeField] int _protocolVersion = 2;
 		[SerializeField] int _build = 1;
 
@@ -233,7 +233,7 @@ namespace GameCore.Net.Rest
 				// The next request id follows the server's last seen id, so ids keep counting from
 				// the server's value rather than from any local count. On a parse failure null is
 				// returned and the id is left as it was.
-				_requestId = result.LastRequestId + 1;
+				_requestId = (uint)(result.LastRequestId + 1);
 				return result;
 			}
 			catch (Exception ex)

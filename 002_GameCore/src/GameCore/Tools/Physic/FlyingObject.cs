@@ -2,6 +2,7 @@ using UnityEngine;
 using GameCore.Common;
 using GameCore.Common.AudioSystem;
 using GameCore.Common.Game;
+using GameCore.Common.Game.Controller;
 using GameCore.Common.Game.Objects;
 using GameCore.Data.Info;
 
@@ -88,12 +89,12 @@ namespace GameCore.Tools.Physic
             var newPos = Vector3.SmoothDamp(transform.position, to, ref _realSpeed, Time.deltaTime, _speed, Time.deltaTime);
             transform.position = newPos;
 
-            // Arrival within 0.1 units; a player target receives regular damage.
+            // Arrival within 0.1 units; a player target receives Blood damage.
             if ((newPos - to).sqrMagnitude <= 0.01f)
             {
                 if (_to is Data.PlayerObject)
                 {
-                    (_to as Data.PlayerObject).damageStream.Send(Data.DamageType.Regular);
+                    (_to as Data.PlayerObject).damageStream.Send(Data.DamageType.Blood);
                 }
                 _finished = true;
                 Destroy(gameObject);

@@ -2,18 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameCore.Common.AudioSystem;
-using GameCore.Common.StateMachine;
+using GameCore.Common;
 using GameCore.Data;
 using GameCore.Net.Rest;
-using GameCore.Net.Snapshot;
 using GameCore.Tools;
-using GameCore.UI.CharacterSelection.DesignHelpers;
 using GameCore.UI.Common;
 using GameCore.UI.Lobby;
 using JetBrains.Annotations;
 using ResourceCollection;
 using Galvaro.Tools;
-using Galvaro.Utils;
 using UnityEngine;
 
 namespace GameCore.UI.CharacterSelection
@@ -27,7 +24,7 @@ namespace GameCore.UI.CharacterSelection
 
 		public static UICharacterSelection instance
 		{
-			get { return PanelPool.Get<UICharacterSelection>(); }
+			get { return StateMachine.PanelPool.Get<UICharacterSelection>(); }
 		}
 		
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using GameCore.Common.AudioSystem;
 using GameCore.Common.Game.Items;
 using GameCore.Data;
-using GameCore.Data.Analytics;
 using Galvaro.Tools;
 using UnityEngine;
 

@@ -310,8 +310,8 @@ namespace GameCore.UI.CharacterSelection
         }
 
         /// <summary>
-        /// Walks skills from index 1 up to lvl. If several BlackMarket skills apply, the last one
-        /// wins. For example, BlackMarket skills at levels 1 and 3 at level 4 give the level-3 item
+        /// Walks skills from index 1 up to lvl. If several Item skills apply, the last one
+        /// wins. For example, Item skills at levels 1 and 3 at level 4 give the level-3 item
         /// and its count. The skills collection must contain every index up to lvl.
         /// </summary>
         private void GetSkillItem(ICharacter character, int lvl)
@@ -320,7 +320,7 @@ namespace GameCore.UI.CharacterSelection
             for (int i = 1; i <= lvl; i++)
             {
                 CharacterSkillData characterSkillData = character.Config.skills[i];
-                if (characterSkillData.type == SkillType.BlackMarket)
+                if (characterSkillData.type == SkillType.Item)
                 {
                     skillItem = Config.Inst.GetItemByName(characterSkillData.subType);
                     count = (float)characterSkillData.value;
@@ -340,7 +340,7 @@ namespace GameCore.UI.CharacterSelection
                 // Uses the cached field directly, so it relies on sprFrame having been read
                 // before, which Init does.
                 _sprFrame.SetActiveSafe(false);
-                sprIco.sprite2D = ResourceCollection.MainResourcesCollection.GetItem_Icon(skillItem, useBg: false);
+                sprIco.sprite2D = ResourceCollection.MainResourcesCollection.GetItem_Icon(skillItem);
                 sprIco.alpha = 0.4f;
                 BG.SetActiveSafe(true);
                 ((Component)BG).GetComponent<UI2DSprite>().sprite2D = null;
@@ -372,7 +372,7 @@ namespace GameCore.UI.CharacterSelection
             {
                 PlusIcon.SetActiveSafe(false);
                 _sprFrame.SetActiveSafe(false);
-                sprIco.sprite2D = ResourceCollection.MainResourcesCollection.GetItem_Icon(item.Config, useBg: false);
+                sprIco.sprite2D = ResourceCollection.MainResourcesCollection.GetItem_Icon(item.Config);
                 ((Behaviour)((Component)sprIco).GetComponent<Galvaro_SimpleDragObject>()).enabled = true;
                 ((Behaviour)((Component)sprIco).GetComponent<UIDragObject>()).enabled = true;
                 sprIco.alpha = 1f;

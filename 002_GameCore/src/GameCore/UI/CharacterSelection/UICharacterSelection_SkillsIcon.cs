@@ -105,25 +105,16 @@ namespace GameCore.UI.CharacterSelection
             var s = string.Empty;
             switch (type)
             {
-                case GameCore.Data.SkillType.HpBoost:
+                case GameCore.Data.SkillType.AttributeBonus:
                     s = "+" + value;
                     break;
-                case GameCore.Data.SkillType.AttackMod:
-                case GameCore.Data.SkillType.DualJumpGain:
+                case GameCore.Data.SkillType.AttributeModifier:
+                case GameCore.Data.SkillType.PropertyModifier:
                     s = "+" + (value*100f) + "%";
                     break;
-                case GameCore.Data.SkillType.GainGold:
-                case GameCore.Data.SkillType.ShieldBonus:
+                case GameCore.Data.SkillType.Item:
+                case GameCore.Data.SkillType.PropertyBonus:
                     s = value.ToString();
-                    break;
-                case GameCore.Data.SkillType.ArmorMod:
-                    // Zero shows nothing; above 1 is a flat bonus; negatives print raw; values in
-                    // (0, 1] are fractions, e.g. 0.15 gives "+15%".
-                    s = value == 0 ? string.Empty : (value > 1) ? "+" + value : (value < 0) ? value.ToString() : "+" + (value*100f) + "%";
-                    break;
-                case GameCore.Data.SkillType.MoveSpeedMod:
-                    // 1 or more is a flat bonus, below 1 a fraction, e.g. 0.1 gives "+10%".
-                    s = value >= 1 ? "+" + value : "+" + (value*100f) + "%";
                     break;
             }
             label.text = s;

@@ -2,7 +2,7 @@
 /// Класс для вывода сообщения об подключении к серверу
 /// </summary>
 
-using GameCore.Common.StateMachine;
+using static GameCore.Common.StateMachine;
 using GameCore.Data;
 using GameCore.Net.Rest;
 using UnityEngine;

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using GameCore.UI.Prefab;
 using UnityEngine;
 using Galvaro.Tools;
-using GameCore.AddComponents;
 
 namespace GameCore.UI.Common
 {

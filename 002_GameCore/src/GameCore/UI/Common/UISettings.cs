@@ -2,11 +2,9 @@ using System.Collections;
 using System.Text.RegularExpressions;
 using GameCore.Common;
 using GameCore.Common.AudioSystem;
-using GameCore.Common.StateMachine;
 using GameCore.Data;
 using GameCore.Enums;
 using GameCore.Net.Rest;
-using GameCore.UI.CharacterChoosing;
 using GameCore.UI.MainMenu;
 using GameCore.UI.Prefab;
 using Galvaro.Tools;
@@ -20,7 +18,7 @@ namespace GameCore.UI.Common
     /// </summary>
     public class UISettings : MonoBehaviour, IUIRootNode
     {
-        public static UISettings instance => PanelPool.Get<UISettings>();
+        public static UISettings instance => StateMachine.PanelPool.Get<UISettings>();
         public GalvaroPopupAnimator popupWindow;
         public GalvaroSimpleButton closeButton;
         public GalvaroSimpleButton btnOtherGames;

@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using GameCore.Common.AudioSystem;
-using GameCore.Common.StateMachine;
+using GameCore.Common;
 using GameCore.Data;
 using GameCore.Tools;
 using GameCore.UI.CharacterSelection;
 using GameCore.UI.Common;
-using ReactiveUI;
 using Galvaro.Tools;
-using Timer = GUIController.Timer;
 using UnityEngine;
 
 namespace GameCore.UI.LevelUp
@@ -17,7 +15,7 @@ namespace GameCore.UI.LevelUp
     {
         public static UILevelUp instance
         {
-            get { return PanelPool.GetPopup<UILevelUp>(); }
+            get { return StateMachine.PanelPool.GetPopup<UILevelUp>(); }
         }
 
         public class CharacterLevelUpData

@@ -1,6 +1,5 @@
 using GameCore.Common.AudioSystem;
-using GameCore.Common.StateMachine;
-using ReactiveUI;
+using static GameCore.Common.StateMachine;
 using Galvaro.Tools;
 using UnityEngine;
 

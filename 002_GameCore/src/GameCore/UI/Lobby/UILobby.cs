@@ -1,9 +1,8 @@
 using GameCore.Common.AudioSystem;
-using GameCore.Common.StateMachine;
+using GameCore.Common;
 using GameCore.Data;
 using GameCore.Multiplayer;
 using GameCore.UI.Common;
-using ReactiveUI;
 using Galvaro.Tools.Extensions;
 using UnityEngine;
 
@@ -13,7 +12,7 @@ namespace GameCore.UI.Lobby
     {
         public static UILobby instance
         {
-            get { return PanelPool.Get<UILobby>(); }
+            get { return StateMachine.PanelPool.Get<UILobby>(); }
         }
 
         public UILabel labelCounter;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GameCore.Common.AudioSystem;
 using GameCore.Data;
-using ReactiveUI;
 using Galvaro.Tools;
 using UnityEngine;
 

@@ -1,11 +1,9 @@
 using System;
-using ReactiveUI;
 using GameCore.Common.AudioSystem;
-using GameCore.Common.StateMachine;
+using static GameCore.Common.StateMachine;
 using GameCore.UI.Common;
 using Galvaro.Tools;
 using UnityEngine;
-using Timer = GUIController.Timer;
 
 namespace GameCore.UI.Lobby
 {

@@ -1,6 +1,5 @@
 using GameCore.Common;
-using GameCore.Common.StateMachine;
-using GameCore.Common.StateMachine.States;
+using AudioSystem = GameCore.Common.AudioSystem;
 using GameCore.UI.CharacterSelection;
 using GameCore.UI.Common;
 using GameCore.UI.Map;
@@ -31,7 +30,7 @@ namespace GameCore.UI.MainMenu
 		public Galvaro.Tools.GalvaroSimpleButton btnGoToShop;
 		public UILabel labelVersion;
 
-		public static UIMainMenu instance { get { return PanelPool.Get<UIMainMenu>(); } }
+		public static UIMainMenu instance { get { return StateMachine.PanelPool.Get<UIMainMenu>(); } }
 
 		private int countTap;
 		ConnectionCollector _connections = new ConnectionCollector();

@@ -31,7 +31,7 @@ namespace GameCore.UI.Map
             enabled = true;
             username.text = player.playerData.username;
             // Green for survivors, red for every other role.
-            username.color = player.playerData.role != Role.Survival ? new Color(0.71f, 0.15f, 0.19f, 1f) : new Color(0.11f, 0.71f, 0.24f, 1f);
+            username.color = player.playerData.role != Role.Survivor ? new Color(0.71f, 0.15f, 0.19f, 1f) : new Color(0.11f, 0.71f, 0.24f, 1f);
         }
     }
 }

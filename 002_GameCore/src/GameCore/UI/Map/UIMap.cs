@@ -2,7 +2,7 @@ namespace GameCore.UI.Map
 {
     using GameCore.Common;
     using GameCore.Common.AudioSystem;
-    using GameCore.Common.StateMachine;
+    using GameCore.Data;
     using GameCore.Multiplayer;
     using GameCore.UI.Common;
     using Galvaro.Tools;
@@ -26,7 +26,7 @@ namespace GameCore.UI.Map
         {
             get
             {
-                return PanelPool.Get<UIMap>();
+                return StateMachine.PanelPool.Get<UIMap>();
             }
         }
 
@@ -51,7 +51,7 @@ namespace GameCore.UI.Map
             panelMain.GetComponent<UIPanel>().alpha = 0.02f;
 
             UIMapTopLine.inst.Init();
-            UIMapBottomLine.inst.Init(plRole == Role.Survival);
+            UIMapBottomLine.inst.Init(plRole == Role.Survivor);
 
             joystick.Reset();
 

@@ -2,7 +2,6 @@ namespace GameCore.UI.Map
 {
     using GameCore.Common;
     using GameCore.Common.AudioSystem;
-    using GameCore.Common.StateMachine;
     using GameCore.Data;
     using GameCore.UI.Map.Abilities;
     using Galvaro.Tools;
@@ -44,7 +43,7 @@ namespace GameCore.UI.Map
         {
             get
             {
-                return PanelPool.Get<UIMap>().GetComponent<UIMapBottomLine>();
+                return StateMachine.PanelPool.Get<UIMap>().GetComponent<UIMapBottomLine>();
             }
         }
 
@@ -85,13 +84,13 @@ namespace GameCore.UI.Map
             {
                 AudioManager.Play("menu_click");
                 // Every button except btnSwitchManiac cycles through survivors.
-                LevelController.instance.ShowNextPlayer(Role.Survival);
+                LevelController.instance.ShowNextPlayer(Role.Survivor);
             }));
 
             btnSwitchSurvivor.onClick.Add(new EventDelegate(() =>
             {
                 AudioManager.Play("menu_click");
-                LevelController.instance.ShowNextPlayer(Role.Survival);
+                LevelController.instance.ShowNextPlayer(Role.Survivor);
             }));
 
             btnSwitchManiac.onClick.Add(new EventDelegate(() =>
@@ -103,7 +102,7 @@ namespace GameCore.UI.Map
             btnSwitchObserverChar.onClick.Add(new EventDelegate(() =>
             {
                 AudioManager.Play("menu_click");
-                LevelController.instance.ShowNextPlayer(Role.Survival);
+                LevelController.instance.ShowNextPlayer(Role.Survivor);
             }));
 
             sprSurvivalEyeTemp.gameObject.SetActive(!ActionManager.Instance.isReleaseVersion);
@@ -114,7 +113,7 @@ namespace GameCore.UI.Map
         {
             var observateController = LevelController.instance.cameraController.currentPlayer;
 
-            if (observateController != null && observateController.playerData.role == Role.Survival)
+            if (observateController != null && observateController.playerData.role == Role.Survivor)
             {
                 bool specialInput = observateController == LevelController.instance.characterController;
 
@@ -130,8 +129,8 @@ namespace GameCore.UI.Map
                         var amplitude = minHeartbitAmplitude + (maxHeartbitAmplitude - minHeartbitAmplitude) * minimizer;
                         sprSurvivalHeartbit.GetComponent<TweenScale>().duration = heartbitTime;
                         sprSurvivalHeartbit.GetComponent<TweenScale>().to = Vector3.one * amplitude;
-                        // The tween beats only in the normal, speed and deathmatch states.
-                        UpdateHeartBeat(minimizer > 0 && observateController.playerObject.CheckState(PlayerState.Normal, PlayerState.SpeedMode, PlayerState.DeathMatch));
+                        // The tween beats only in the normal and adrenaline states.
+                        UpdateHeartBeat(minimizer > 0 && observateController.playerObject.CheckState(PlayerState.Normal, PlayerState.Adrenaline));
                     }
                 }
 

@@ -3,10 +3,8 @@ using GameCore.Common.AudioSystem;
 using GameCore.Common.Game;
 using GameCore.Common.Game.Controller;
 using GameCore.Data;
-using Zergrush;
 using GameCore;
 using Galvaro.Tools;
-using MessagesContext = GameCore.MessagesContext;
 using System.Linq;
 
 namespace GameCore.UI.Map {

@@ -1,14 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameCore.Common.Game.Character;
 using GameCore.Common.Game.Effects;
 using GameCore.Common.Game.Items;
-using Zergrush;
 using GameCore;
-using GameCore.Common.DataLogic;
-using GameCore.Common.Visual.Su50RenderHelpers;
 using System.Linq;
-using MessagesContext = GameCore.MessagesContext;
 
 namespace GameCore.UI.Map {
     /// <summary>
@@ -78,7 +73,7 @@ namespace GameCore.UI.Map {
 
         /// <summary>
         /// An EffectType with no case gets a null sprite; EnergyDrink and Adrenaline, and
-        /// MedKitSmall and Heal, share an icon.
+        /// HealItemSmall and Assistance, share an icon.
         /// </summary>
         private Sprite getSpriteByState(EffectType ttype) {
             switch (ttype) {
@@ -86,31 +81,31 @@ namespace GameCore.UI.Map {
                 case EffectType.Adrenaline: {
                     return sprEnergyDrink;
                 }
-                case EffectType.Slowing: {
+                case EffectType.Slow: {
                     return sprSlow;
                 }
-                case EffectType.Afraid: {
+                case EffectType.Fear: {
                     return sprFear;
                 }
-                case EffectType.Blindness: {
+                case EffectType.Stunned: {
                     return sprStun;
                 }
                 case EffectType.Flashlight: {
                     return sprFlashlight;
                 }
-                case EffectType.Fanatism: {
+                case EffectType.Madness: {
                     return sprRage;
                 }
-                case EffectType.Frenzy: {
+                case EffectType.Fury: {
                     return sprFury;
                 }
-                case EffectType.BloodFrenzy: {
+                case EffectType.BloodRage: {
                     return sprBloodRage;
                 }
-                case EffectType.Alone: {
+                case EffectType.Loneliness: {
                     return sprAlone;
                 }
-                case EffectType.Holy: {
+                case EffectType.HolyWater: {
                     return sprHolyWater;
                 }
                 case EffectType.Invisibility: {
@@ -119,22 +114,22 @@ namespace GameCore.UI.Map {
                 case EffectType.Mask: {
                     return sprMask;
                 }
-                case EffectType.Despondency: {
+                case EffectType.Heart: {
                     return sprBrokenHeart;
                 }
-                case EffectType.MedKitSmall: {
+                case EffectType.HealItemSmall: {
                     return sprHealItemSmall;
                 }
-                case EffectType.MedKit: {
+                case EffectType.HealItem: {
                     return sprHealItem;
                 }
-                case EffectType.MedRepair: {
+                case EffectType.RepeairItem: {
                     return sprRepairItem;
                 }
-                case EffectType.MedUnlock: {
+                case EffectType.UnlockItem: {
                     return sprUnlockItem;
                 }
-                case EffectType.Heal: {
+                case EffectType.Assistance: {
                     return sprHealItemSmall;
                 }
 
@@ -158,28 +153,28 @@ namespace GameCore.UI.Map {
                 case EffectType.Adrenaline: {
                     return colorEnergyDrink;
                 }
-                case EffectType.Slowing: {
+                case EffectType.Slow: {
                     return colorSlow;
                 }
-                case EffectType.Afraid: {
+                case EffectType.Fear: {
                     return colorFear;
                 }
-                case EffectType.Blindness: {
+                case EffectType.Stunned: {
                     return colorStun;
                 }
                 case EffectType.Flashlight: {
                     return colorFlashlight;
                 }
-                case EffectType.Fanatism: {
+                case EffectType.Madness: {
                     return colorRage;
                 }
-                case EffectType.Frenzy: {
+                case EffectType.Fury: {
                     return colorFury;
                 }
-                case EffectType.Alone: {
+                case EffectType.Loneliness: {
                     return colorAlone;
                 }
-                case EffectType.Holy: {
+                case EffectType.HolyWater: {
                     return colorHolyWater;
                 }
                 case EffectType.Invisibility: {
@@ -188,25 +183,25 @@ namespace GameCore.UI.Map {
                 case EffectType.Mask: {
                     return colorMask;
                 }
-                case EffectType.Despondency: {
+                case EffectType.Heart: {
                     return colorBrokenHeart;
                 }
-                case EffectType.MedKitSmall: {
+                case EffectType.HealItemSmall: {
                     return colorHealItemSmall;
                 }
-                case EffectType.MedKit: {
+                case EffectType.HealItem: {
                     return colorHealItem;
                 }
-                case EffectType.MedRepair: {
+                case EffectType.RepeairItem: {
                     return colorRepairItem;
                 }
-                case EffectType.MedUnlock: {
+                case EffectType.UnlockItem: {
                     return colorUnlockItem;
                 }
-                case EffectType.BloodFrenzy: {
+                case EffectType.BloodRage: {
                     return colorBloodRage;
                 }
-                case EffectType.Heal: {
+                case EffectType.Assistance: {
                     return colorHealItemSmall;
                 }
                 case EffectType.AuraOfWisdom: {
@@ -241,25 +236,25 @@ namespace GameCore.UI.Map {
         /// Only effect types listed here are shown; Show ignores all others.
         /// </summary>
         private static Dictionary<EffectType, string> dictOfTexts = new Dictionary<EffectType, string>() {
-            {EffectType.Slowing, "Замедление"},
-            {EffectType.Afraid, "Вам страшно"},
+            {EffectType.Slow, "Замедление"},
+            {EffectType.Fear, "Вам страшно"},
             {EffectType.EnergyDrink, "Энергетик"},
             {EffectType.Adrenaline, "Адреналин"},
-            {EffectType.Blindness, "Оглушение"},
+            {EffectType.Stunned, "Оглушение"},
             {EffectType.Flashlight, "Ослепление"},
-            {EffectType.Fanatism, "Безумие"},
-            {EffectType.Frenzy, "Ярость"},
-            {EffectType.BloodFrenzy, "Преследование"},
-            {EffectType.Alone, "Одиночество"},
-            {EffectType.Holy, "Святая вода"},
+            {EffectType.Madness, "Безумие"},
+            {EffectType.Fury, "Ярость"},
+            {EffectType.BloodRage, "Преследование"},
+            {EffectType.Loneliness, "Одиночество"},
+            {EffectType.HolyWater, "Святая вода"},
             {EffectType.Invisibility, "Невидимость"},
             {EffectType.Mask, "Маскировка"},
-            {EffectType.Despondency, "Безмолвие"},
-            {EffectType.MedKit, "Мед. набор"},
-            {EffectType.MedKitSmall, "Бинты"},
-            {EffectType.MedRepair, "Инж. набор"},
-            {EffectType.MedUnlock, "Отмычки"},
-            {EffectType.Heal, "Скорая помощь"},
+            {EffectType.Heart, "Безмолвие"},
+            {EffectType.HealItem, "Мед. набор"},
+            {EffectType.HealItemSmall, "Бинты"},
+            {EffectType.RepeairItem, "Инж. набор"},
+            {EffectType.UnlockItem, "Отмычки"},
+            {EffectType.Assistance, "Скорая помощь"},
             {EffectType.AuraOfWisdom, "Аура мудрости"},
             {EffectType.ManiacSlowdown, "Замедление"}
         };

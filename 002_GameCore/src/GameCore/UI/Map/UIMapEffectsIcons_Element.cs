@@ -1,6 +1,4 @@
 using UnityEngine;
-using Zergrush.ReactiveUI;
-using Zergrush;
 using GameCore;
 
 namespace GameCore.UI.Map {

@@ -1,12 +1,9 @@
 using System;
 using UnityEngine;
-using Zergrush.ReactiveUI;
-using Zergrush;
 using GameCore;
 using Random = UnityEngine.Random;
 using Galvaro.Tools;
 using Object = UnityEngine.Object;
-using MessagesContext = GameCore.MessagesContext;
 
 namespace GameCore.UI.Map {
     public class UIMapEmotionAnimation : MonoBehaviour {

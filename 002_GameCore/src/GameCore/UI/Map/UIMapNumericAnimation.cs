@@ -1,13 +1,10 @@
 using System;
 using UnityEngine;
 using System.Linq;
-using Zergrush.ReactiveUI;
-using Zergrush;
 using GameCore;
 using Random = UnityEngine.Random;
 using Galvaro.Tools;
 using Object = UnityEngine.Object;
-using MessagesContext = GameCore.MessagesContext;
 
 namespace GameCore.UI.Map {
 /// <summary>

@@ -3,13 +3,10 @@ using UnityEngine;
 using System.Linq;
 using GameCore.Common.Game;
 using GameCore.UI.Common.Gizmos;
-using Zergrush.ReactiveUI;
-using Zergrush;
 using GameCore;
 using Random = UnityEngine.Random;
 using Galvaro.Tools;
 using Object = UnityEngine.Object;
-using MessagesContext = GameCore.MessagesContext;
 
 namespace GameCore.UI.Map {
 /// <summary>

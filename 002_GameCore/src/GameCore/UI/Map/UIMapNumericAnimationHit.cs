@@ -1,12 +1,9 @@
 using System;
 using UnityEngine;
-using Zergrush.ReactiveUI;
-using Zergrush;
 using GameCore;
 using Random = UnityEngine.Random;
 using Galvaro.Tools;
 using Object = UnityEngine.Object;
-using MessagesContext = GameCore.MessagesContext;
 
 namespace GameCore.UI.Map {
 /// <summary>
@@ -33,7 +30,7 @@ public class UIMapNumericAnimationHit : MonoBehaviour {
         /// Draws the text unchanged above the local character; nothing is shown for an empty string
         /// or a missing character.
         /// </summary>
-        public void Init(string text, bool isGood) {
+        public void Init(string text, bool isGood = false) {
             if (LevelController.instance.characterController == null) {
                 return;
             }

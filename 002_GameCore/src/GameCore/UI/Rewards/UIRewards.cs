@@ -162,11 +162,11 @@ namespace GameCore.UI.Rewards {
 
             if (_isManiak) {
                 switch (_endGameReason) {
-                    case GameSimulation.Core.EndGameReason.PlayerLeave:
+                    case GameSimulation.Core.EndGameReason.PlayerLeft:
                         labelTitle.text = "Вы вышли";
                         labelTitleSecond.text = string.Empty;
                         break;
-                    case GameSimulation.Core.EndGameReason.Intruders:
+                    case GameSimulation.Core.EndGameReason.NoAliveSurvivors:
                         // The title follows how many survivors escaped (0-4); any other count
                         // leaves both titles with their earlier text.
                         switch (_escapedSurvivors) {
@@ -204,11 +204,11 @@ namespace GameCore.UI.Rewards {
             }
             else {
                 switch (_endGameReason) {
-                    case GameSimulation.Core.EndGameReason.PlayerLeave:
+                    case GameSimulation.Core.EndGameReason.PlayerLeft:
                         labelTitle.text = "Вы вышли";
                         labelTitleSecond.text = string.Empty;
                         break;
-                    case GameSimulation.Core.EndGameReason.TimeOver:
+                    case GameSimulation.Core.EndGameReason.ManiacLeft:
                         labelTitle.text = "Маньяк ушел";
                         labelTitleSecond.text = string.Empty;
                         break;
@@ -232,7 +232,7 @@ namespace GameCore.UI.Rewards {
                         }
 
                         break;
-                    case GameSimulation.Core.EndGameReason.Killed:
+                    case GameSimulation.Core.EndGameReason.Dead:
                         labelTitle.text = "Вас убили";
                         // The player was killed, so every escaped survivor is an ally.
                         switch (_escapedSurvivors) {

@@ -106,7 +106,7 @@ namespace GameCore.UI.Shop
 		       if (!ActionManager.Instance.isReleaseVersion)
 		       {
 			       RestClient rest = RestClient.Inst;
-			       Payment request = new Payment { Market = Payment.Types.Market.GooglePlay, ProductId = data.id };
+			       Payment request = new Payment { Market = Payment.Types.Market.Google, ProductId = data.id };
 			       rest.CallPaymentProcess(request);
 
 		       }

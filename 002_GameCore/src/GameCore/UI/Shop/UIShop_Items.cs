@@ -6,7 +6,6 @@ using GameCore.Data.Shop;
 using GameCore.Tools;
 using Galvaro.Tools;
 using UnityEngine;
-using GameCore.Data.Profiles;
 using JetBrains.Annotations;
 
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using GameCore.Common.AudioSystem;
 using GameCore.Common.Game.Items;
 using GameCore.Data;
-using GameCore.Data.Profiles;
 using GameCore.Tools;
 
 namespace GameCore.UI.Shop

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using GameCore.Common.AudioSystem;
 using GameCore.Data;
 using GameCore.Common.Game.Items;
-using GameCore.Common.Game.Budgets;
-using GameCore.Data.Profiles;
 using GameCore.Data.Shop;
 using Galvaro.Tools;
 using UnityEngine;

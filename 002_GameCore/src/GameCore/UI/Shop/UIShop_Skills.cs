@@ -1,6 +1,5 @@
 using GameCore.Common.Game.Items;
 using GameCore.Data;
-using GameCore.Data.Profiles;
 using GameCore.Data.Shop;
 using GameCore.Tools;
 using UnityEngine;

@@ -1,9 +1,7 @@
 using GameCore.Common.AudioSystem;
 using GameCore.Data;
-using GameCore.Data.Profiles;
 using GameCore.Data.Shop;
 using GameCore.Tools;
-using GameCore.UI.Victory;
 using Galvaro.Tools;
 using UnityEngine;
 

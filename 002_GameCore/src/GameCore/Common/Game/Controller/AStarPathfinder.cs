@@ -24,11 +24,11 @@ namespace GameCore.Common.Game.Controller
             Pathfinding.Path p = null;
             switch (type)
             {
-                case PathType.Pursue:
+                case PathType.Simple:
                     p = Pathfinding.ABPath.Construct(start, end);
                     break;
                 //to move away
-                case PathType.FleeActive:
+                case PathType.EscapeStrong:
                     // Flee search with a larger length, weaker aim and wider spread than the
                     // passive variant.
                     var move_away = Pathfinding.FleePath.Construct(start, end, 20000);
@@ -36,7 +36,7 @@ namespace GameCore.Common.Game.Controller
                     move_away.spread = 8000;
                     p = move_away;
                     break;
-                case PathType.FleePassive:
+                case PathType.EscapeSimple:
                     var move_away2 = Pathfinding.FleePath.Construct(start, end, 15*1000);
                     move_away2.aimStrength = 1f;
                     p = move_away2;

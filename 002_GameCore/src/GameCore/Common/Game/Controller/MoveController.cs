@@ -6,7 +6,6 @@ using GameCore.Tools;
 using GameCore.UI.Prefab;
 using UnityEngine;
 using System.Collections.Generic;
-using GameCore.Data.Configs;
 using GameCore.Common.Game.Effects;
 using GameCore.Common.AudioSystem;
 
@@ -78,7 +77,7 @@ namespace GameCore.Common.Game.Controller
                     poison.transform.localPosition = Vector3.zero;
                     AudioManager.Play("Stab_Knife_01");
                     AudioManager.AddSound3D(AudioManager.lastUsedSource, this.transform);
-                } else if (damageT == DamageType.Attack) {
+                } else if (damageT == DamageType.Blood) {
                     var blood = NGUITools.AddChild(gameObject, PrefabCollection.GetPrefab("Blood"));
                     blood.transform.localPosition = Vector3.zero;
                     AudioManager.Play("pvp_attack");
@@ -92,12 +91,12 @@ namespace GameCore.Common.Game.Controller
                 Level.PathfindingControllers.Add(playerObject.instanceId, this.Seeker);
             else Level.PathfindingControllers[playerObject.instanceId] = this.Seeker;
 
-            // The local player is never hidden on disconnect; dead or frozen bodies also stay
+            // The local player is never hidden on disconnect; dead or locked bodies also stay
             // visible.
             if (playerObject != LevelController.me) {
                 playerObject.connected.Bind(val => {
                     var state = playerObject.state.value;
-                    if (state == PlayerState.Death || state == PlayerState.Frozen) {
+                    if (state == PlayerState.Dead || state == PlayerState.Locked) {
                         return;
                     }
                     this.gameObject.SetActiveSafe(val);
@@ -172,42 +171,16 @@ namespace GameCore.Common.Game.Controller
         }
         
         private void UpdateSounds(bool isCancelAll) {
-            // Activity None also stops the loop.
-            if (!isCancelAll && playerObject.activity.value == PlayerActivity.None) {
+            // Activity Idle also stops the loop.
+            if (!isCancelAll && playerObject.activity.value == PlayerActivity.Idle) {
                 isCancelAll = true;
             }
             if (isCancelAll && audioSource != null) {
                 audioSource.loop = false;
                 audioSource.Stop();
                 audioSource = null;
-            } else {
-                if (playerObject.activity.value == PlayerActivity.Attack || playerObject.activity.value == PlayerActivity.Death || playerObject.activity.value == PlayerActivity.KnifePoison || playerObject.activity.value == PlayerActivity.Teleportation) {
-                    // A new loop starts only when there is no looping source still playing.
-                    if (audioSource == null || !audioSource.isPlaying || !audioSource.loop) {
-                        float pitchSpeed = 1f;
-                        switch (playerObject.activity.value) {
-                            case PlayerActivity.Attack:
-                            case PlayerActivity.Death:
-                                AudioManager.Play("action-squelch02");
-                                pitchSpeed = 0.6f;
-                                break;
-                            case PlayerActivity.KnifePoison:
-                                AudioManager.Play("Bonecrack_03");
-                                pitchSpeed = 0.5f;
-                                break;
-                            case PlayerActivity.Teleportation:
-                                AudioManager.Play("arena_item_drop");
-                                pitchSpeed = 0.4f;
-                                break;
-                        }
-                        audioSource = AudioManager.lastUsedSource;
-                        AudioManager.AddSound3D(audioSource, this.transform);
-                        audioSource.loop = true;
-                        audioSource.pitch = pitchSpeed;
-                    }
-                }
             }
-            if (LevelController.instance.characterController == this && playerData.role == Role.Civilian) {
+            if (LevelController.instance.characterController == this && playerData.role == Role.Survivor) {
                 // The cooldown counts down by fixedDeltaTime even though this runs in Update.
                 lastManiakEvent -= Time.fixedDeltaTime;
                 PlayerObject maniac = playerObject.level.maniacs.FirstMatch();

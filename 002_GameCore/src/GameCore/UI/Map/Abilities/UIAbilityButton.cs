@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using GameCore.Common.Game.Abilities;
 using GameCore.Common.Game.Controller;
+using AudioSystem = GameCore.Common.AudioSystem;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
 using GameCore.UI.Common;
@@ -261,9 +262,9 @@ namespace GameCore.UI.Map.Abilities
 			{
 				if (!follow.isFreezed)
 				{
-					// A hooked survivor gets an extra 100 upward offset, so the button rises above
+					// A caged survivor gets an extra 100 upward offset, so the button rises above
 					// them.
-					if (survivalTarget.state.value == PlayerState.Hooking)
+					if (survivalTarget.state.value == PlayerState.Locked)
 						follow.offsetPosition = Vector3.up * 100;
 					else
 						follow.offsetPosition = Vector3.zero;

@@ -1,6 +1,5 @@
 using GameCore.Common.Game.Items;
-using GameCore.Common.Game.Items.ReactiveExt;
-using GameCore.Common.Game.Items.Slot;
+using AudioSystem = GameCore.Common.AudioSystem;
 using GameCore.UI.Common;
 using Galvaro.Tools;
 using UnityEngine;

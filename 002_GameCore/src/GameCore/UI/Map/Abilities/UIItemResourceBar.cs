@@ -1,4 +1,3 @@
-using GameCore.Common.Game.Items.ReactiveExt;
 using UnityEngine;
 
 namespace GameCore.UI.Map.Abilities

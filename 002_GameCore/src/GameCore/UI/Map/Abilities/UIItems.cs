@@ -1,4 +1,3 @@
-using GameCore.Common.Game.Items.Slot;
 using GameCore.Data;
 using GameCore.UI.Prefab;
 using UnityEngine;

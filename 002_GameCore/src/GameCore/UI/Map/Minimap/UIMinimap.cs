@@ -2,7 +2,7 @@ namespace GameCore.UI.Map.Minimap
 {
     using System.Collections;
     using System.Collections.Generic;
-    using GameCore.Common.StateMachine;
+    using static GameCore.Common.StateMachine;
     using GameCore.Data;
     using UnityEngine;
 

@@ -62,7 +62,7 @@ namespace GameCore.Common.Game.Controller.Player
 
                     // The previous target is stopped before a new one step ahead in the smoothed
                     // direction is set every frame.
-                    playerObject.PlayerMovement.StopMovement(StopReason.ByJoystick);
+                    playerObject.PlayerMovement.StopMovement(StopReason.UsedJoystick);
 
                     playerObject.PlayerMovement.SetFinalTarget(playerPosition + nextDir);
                     playerObject.PlayerMovement.SetRotation((short)nextDir.Direction());
@@ -70,8 +70,8 @@ namespace GameCore.Common.Game.Controller.Player
                 else
                 {
                     // With the stick released the character halts in place, unless an ability is
-                    // executing.
-                    if (playerObject.PlayerAbilities.CurrentAbilityState.value != Abilities.PlayerAbilities.AbilityStates.Executing)
+                    // in use.
+                    if (playerObject.PlayerAbilities.CurrentAbilityState.value != Abilities.PlayerAbilities.AbilityStates.Using)
                     {
 
 
