@@ -239,8 +239,7 @@ namespace GameSimulation.Core
         public bool Disposed { get; private set; }
 
         /// <summary>
-        /// _room is cleared before ResetGame, so the room is not disposed here and stays in the
-        /// static registry. Only the game is disposed.
+        /// Disposes the game and the room, which leaves the static registry.
         /// </summary>
         public void Dispose()
         {
@@ -248,7 +247,6 @@ namespace GameSimulation.Core
             Disposed = true;
 
             _host = null;
-            _room = null;
             LevelReady.DisposeSafe();
             _connections.Dispose();
             _connections = null;
