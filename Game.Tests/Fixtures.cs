@@ -31,7 +31,8 @@ namespace Game.Tests
         static Game()
         {
             GameTimer.clock = () => Now;
-            Config.Inst.OnSync(JsonParser.Default.Parse<GameCore.Net.Rest.GameConfig>(Resource("config/game.json")));
+            if (!Config.Inst.loaded)
+                Config.Inst.OnSync(JsonParser.Default.Parse<GameCore.Net.Rest.GameConfig>(Resource("config/game.json")));
         }
 
         public static string Resource(string path)
@@ -199,6 +200,68 @@ namespace Game.Tests
         {
             Simulation.ResetGame();
             Simulation.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The client as the start program runs it: the Backend stand-in (the one ServerWorld uses), a new device
+    /// with its own PlayerPrefs, the start program's boot scene, and the engine stepped by hand in frames of
+    /// 0.05 s. Each instance is a new play session; Dispose ends it.
+    /// </summary>
+    public sealed class ClientWorld : IDisposable
+    {
+        private static readonly string Data = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Environment.ProcessId);
+        private static int _devices;
+
+        public ClientWorld()
+        {
+            System.Environment.SetEnvironmentVariable("GAME_API_URL", Backend.BackendServer.Start());
+            System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Data);
+            System.Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH", Path.Combine(Data, "PlayerPrefs" + ++_devices + ".json"));
+            System.Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", "client" + _devices + "-" + System.Environment.ProcessId);
+            Start();
+        }
+
+        public static bool MainMenuShown()
+        {
+            var menu = GameCore.Common.StateMachine.PanelPool.Get<GameCore.UI.MainMenu.UIMainMenu>();
+            return menu != null && menu.gameObject.activeInHierarchy;
+        }
+
+        /// <summary>Runs frames until the condition holds (true) or the seconds have passed (false).</summary>
+        public bool Run(Func<bool> until, float seconds = 10f)
+        {
+            for (var t = 0f; t < seconds; t += 0.05f)
+            {
+                if (until())
+                    return true;
+                UnityEngine.EngineLoop.Step(0.05f);
+            }
+            return until();
+        }
+
+        /// <summary>Closes the client, as quitting does (the profile is saved and let go), and starts it again on the same device.</summary>
+        public void Restart()
+        {
+            Close();
+            Start();
+        }
+
+        private static void Start()
+        {
+            UnityEngine.EngineLoop.Reset();
+            Player.BootScene.Build();
+        }
+
+        private static void Close()
+        {
+            (Profile.Inst.value as Profile)?.Dispose();
+        }
+
+        public void Dispose()
+        {
+            Close();
+            UnityEngine.EngineLoop.Reset();
         }
     }
 }

@@ -7,6 +7,8 @@
 //       port chosen at start when DefaultPort is taken. Each start begins with no users.
 //   BackendServer.Url   the URL while it runs, else null.
 //   BackendServer.Stop()
+//   BackendServer.Ban(long userId, DateTime till)   an operator's ban of a user (its bannedTill, UTC): until then
+//       the user's client calls answer the inner error 402; false if there is no such user.
 //
 // The client finds it through its own settings: GAME_API_URL (the whole URL), or Environment.Local with
 // BACKEND_PORT (default DefaultPort). Every call is a POST of a request container; an unknown path is
@@ -77,6 +79,14 @@ namespace Backend
                 _listener = null;
                 _service = null;
                 Url = null;
+            }
+        }
+
+        public static bool Ban(long userId, DateTime till)
+        {
+            lock (_sync)
+            {
+                return _service != null && _service.Ban(userId, till);
             }
         }
 
@@ -174,6 +184,17 @@ namespace Backend
             _users = new Users(data);
             AddClientCalls();
             AddServerCalls();
+        }
+
+        public bool Ban(long userId, DateTime till)
+        {
+            lock (this)
+            {
+                var user = _users.ById(userId);
+                if (user != null)
+                    user.BannedTill = till;
+                return user != null;
+            }
         }
 
         public Reply Call(string path, byte[] body)

@@ -2,8 +2,9 @@
 // is a client RequestContainer (token, version, build, requestId, data = the request message below); the
 // answer is HTTP 200 with a StateMain that carries lastRequestId (the request's id), time and what the call
 // changed. A refused call answers StateMain.error (a code, not 0) with descript, which the client reads as an
-// inner error. Codes: 400 unknown token or bad request, 403 not allowed, 404 no such character/item/offer,
-// 406 not enough gold, 407 device already registered, 412 name taken.
+// inner error. Codes: 400 unknown token or bad request, 402 the token's user is banned (every call, while
+// the ban lasts: BackendServer.Ban), 403 not allowed, 404 no such character/item/offer, 406 not enough gold,
+// 407 device already registered, 412 name taken.
 //
 //   /auth/start                  Auth.Start      a new user for an unknown device → token, user; a known device → 407
 //   /auth/login                  Auth.Login      the user of the container's token, else of googleId/appleId,
@@ -42,6 +43,7 @@ namespace Backend
     internal sealed partial class BackendService
     {
         private const int BadRequest = 400;
+        private const int Banned = 402;
         private const int NotAllowed = 403;
         private const int NotFound = 404;
         private const int NotEnoughGold = 406;
@@ -131,7 +133,12 @@ namespace Backend
                 {
                     request = RequestContainer.Parser.ParseFrom(body);
                     var user = _users.ByToken(request.Token);
-                    state = needsUser && user == null ? Error(BadRequest, "unknown token") : answer(request, user);
+                    if (needsUser && user == null)
+                        state = Error(BadRequest, "unknown token");
+                    else if (user != null && user.BannedTill > DateTime.UtcNow)
+                        state = Error(Banned, "banned till " + user.BannedTill.ToString("u"));
+                    else
+                        state = answer(request, user);
                 }
                 catch (InvalidProtocolBufferException e)
                 {

@@ -6,8 +6,9 @@
 // errorData (the reason).
 //
 //   /server/getConfig    Game.GetConfig    → GameConfig (the server form of game.json)
-//   /server/getUserInfo  Game.GetUserInfo  → StateUser (gold, daily gold, name, every character with its
-//                                          slots as items in slot order, empty ones as id 0, and all maps)
+//   /server/getUserInfo  Game.GetUserInfo  → StateUser (gold, daily gold, name, bannedTill in Unix ms while
+//                                          banned, every character with its slots as items in slot order,
+//                                          empty ones as id 0, and all maps)
 //   /server/startMatch   Game.StartMatch   → StateMatch with a new match id (the map and the characters kept)
 //   /server/result       Game.Result       each MatchResult: gold (also counted as the day's gold) to the user,
 //                                          the sum of its stats (the exp of each stat) to the character's exp
@@ -148,6 +149,8 @@ namespace Backend
         private StateUser ServerUser(Account user)
         {
             var state = new StateUser { Id = user.State.Id, Gold = user.State.Gold, DailyGold = user.State.DailyGold, Name = user.State.Name };
+            if (user.BannedTill > DateTime.UtcNow)
+                state.BannedTill = new DateTimeOffset(user.BannedTill, TimeSpan.Zero).ToUnixTimeMilliseconds();
             state.Maps.AddRange(_data.ClientConfig.Maps.Keys);
             foreach (var character in user.State.Characters.Values)
             {

@@ -16,6 +16,8 @@ namespace Backend
         public string GoogleId;
         public string AppleId;
         public StateUser State;
+        /// <summary>Banned until then (UTC): the user's client calls are refused.</summary>
+        public DateTime BannedTill;
         /// <summary>The day (UTC) that State.DailyGold counts for.</summary>
         public DateTime DailyGoldDay;
     }

@@ -59,7 +59,7 @@ namespace UnityEngine
         BeforeSceneLoad = 1
     }
 
-    /// <summary>Unity calls such static methods when the game starts; the start program does it here if it needs to.</summary>
+    /// <summary>Unity calls such static methods when the game starts; here EngineLoop does, as each play session starts.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {

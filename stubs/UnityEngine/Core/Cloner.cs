@@ -75,6 +75,7 @@ namespace UnityEngine
             go.tag = source.tag;
             go.layer = source.layer;
             go.placeholderDepth = source.placeholderDepth;
+            go.sceneStandIn = source.sceneStandIn;
             go.SetActiveRaw(source.activeSelf);
             var t = go.transform;
             t.localPosition = source.transform.localPosition;

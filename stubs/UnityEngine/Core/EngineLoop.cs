@@ -14,8 +14,15 @@
 //   EngineLoop.Run(float seconds, float deltaTime)  steps frames of deltaTime until seconds have passed.
 //   EngineLoop.Reset()                             destroys every object and clears the engine's statics
 //                                                  (time, coroutines, invokes, loaded resources, scene,
-//                                                  PlayerPrefs cache), so that a test starts clean.
+//                                                  PlayerPrefs cache), so that a test starts clean: a new
+//                                                  play session (without reloading the code).
 //   EngineLoop.SendApplicationPause(bool paused)   sends OnApplicationPause to every live behaviour.
+//   EngineLoop.SceneObject(string name, Transform parent = null)
+//                                                  a new active object that the host builds in place of a scene
+//                                                  file's, under parent: a blank scene stand-in (see
+//                                                  ScenePlaceholders.cs for what that means to lookups).
+// A play session starts with the host's first SceneObject or Step: the game's static methods marked
+// [RuntimeInitializeOnLoadMethod] run then, once per session, as Unity runs them when the game starts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,8 +38,11 @@ namespace UnityEngine
         private static readonly List<KeyValuePair<Object, float>> _destroyQueue = new List<KeyValuePair<Object, float>>();
         private static readonly List<AsyncOperation> _operations = new List<AsyncOperation>();
 
+        private static bool _sessionStarted;
+
         public static void Step(float deltaTime)
         {
+            StartSession();
             Time.Advance(deltaTime);
             CompleteOperations(deltaTime);
             RunStarts();
@@ -69,6 +79,20 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             SceneManagement.SceneManager.Reset();
             Application.Reset();
+            _sessionStarted = false;
+        }
+
+        private static void StartSession()
+        {
+            if (_sessionStarted)
+                return;
+            _sessionStarted = true;
+            var engine = typeof(EngineLoop).Assembly.GetName().Name;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == engine)))
+                foreach (var type in assembly.GetTypes())
+                    foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (method.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false))
+                            method.Invoke(null, null);
         }
 
         public static void SendApplicationPause(bool paused)
@@ -76,6 +100,16 @@ namespace UnityEngine
             foreach (var behaviour in _behaviours.ToArray())
                 if (behaviour.awoken && !behaviour.destroyed && behaviour.gameObject.activeInHierarchy)
                     MessageDispatch.Send(behaviour, "OnApplicationPause", paused);
+        }
+
+        public static GameObject SceneObject(string name, Transform parent = null)
+        {
+            StartSession();
+            var go = new GameObject(name);
+            go.sceneStandIn = true;
+            if (parent != null)
+                go.transform.SetParent(parent, false);
+            return go;
         }
 
         // ---- the scene ----

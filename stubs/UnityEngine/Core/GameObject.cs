@@ -31,6 +31,8 @@ namespace UnityEngine
         internal bool isAsset;
         /// <summary>0 for objects the code makes; n for the scene placeholders made n levels down.</summary>
         internal int placeholderDepth;
+        /// <summary>Built by the host in place of a scene file's object (EngineLoop.SceneObject): a blank stand-in.</summary>
+        internal bool sceneStandIn;
 
         public GameObject() : this("New Game Object")
         {
@@ -138,7 +140,8 @@ namespace UnityEngine
             foreach (var component in components)
                 if (component is T && !component.destroyed)
                     return (T)(object)component;
-            return default(T);
+            var made = ScenePlaceholders.MissingComponent(this, typeof(T));
+            return made != null ? (T)(object)made : default(T);
         }
 
         public Component GetComponent(Type type)
@@ -146,7 +149,7 @@ namespace UnityEngine
             foreach (var component in components)
                 if (type.IsInstanceOfType(component) && !component.destroyed)
                     return component;
-            return null;
+            return ScenePlaceholders.MissingComponent(this, type);
         }
 
         public T[] GetComponents<T>()
@@ -232,7 +235,7 @@ namespace UnityEngine
             {
                 if (go.objectName != first || (fromRoot && go.transform.parent != null))
                     continue;
-                var found = string.IsNullOrEmpty(rest) ? go.transform : go.transform.Find(rest);
+                var found = string.IsNullOrEmpty(rest) ? go.transform : go.transform.Find(rest, false);
                 if (found != null && found.gameObject.activeInHierarchy)
                     return found.gameObject;
             }

@@ -8,6 +8,16 @@
 //   - what the serializer never leaves null: a string is "", a List<T> or T[] is empty, a field of a
 //     [Serializable] class of the game gets a new instance (whose fields are filled in turn).
 // Arrays and lists are not given placeholder elements.
+//
+// One rule for what the code looks up in such objects: a blank scene stand-in (an object made here for a
+// null reference, or one that the host built in place of a scene file's object with EngineLoop.SceneObject)
+// has what the code looks for in it, blank, as the scene would have held it:
+//   - Transform.Find of a child it lacks makes a blank stand-in child of that name (each part of a path),
+//     and Transform.GetChild(i) past its last child makes blank stand-in children "Child<n>" up to i;
+//   - GetComponent of a behaviour type it lacks (a concrete MonoBehaviour that is not the engine's own)
+//     adds one, filled as above.
+// GameObject.Find, GetComponents and GetComponent(s)InChildren only find what is there; objects that the
+// code makes with new GameObject or Instantiate (of a prefab that is not a stand-in) are not stand-ins.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -64,6 +74,37 @@ namespace UnityEngine
                 return instance;
             }
             return null;
+        }
+
+        /// <summary>Made for a null reference or a lookup, or built by the host in place of a scene file's object.</summary>
+        internal static bool IsStandIn(GameObject go)
+        {
+            return go.placeholderDepth > 0 || go.sceneStandIn;
+        }
+
+        /// <summary>The blank child that a stand-in has under any name asked for; null for other objects.</summary>
+        internal static Transform MissingChild(GameObject owner, string name)
+        {
+            return IsStandIn(owner) && !owner.destroyed ? MakeChild(owner, name).transform : null;
+        }
+
+        /// <summary>The child at the index that a stand-in has, making blank ones up to it; null for other objects.</summary>
+        internal static Transform MissingChild(GameObject owner, int index)
+        {
+            if (!IsStandIn(owner) || owner.destroyed)
+                return null;
+            while (owner.transform.childCount <= index)
+                MakeChild(owner, "Child" + owner.transform.childCount);
+            return owner.transform.GetChild(index);
+        }
+
+        /// <summary>The behaviour that a stand-in has of any (concrete, not engine) MonoBehaviour type asked for; null otherwise.</summary>
+        internal static Component MissingComponent(GameObject owner, Type type)
+        {
+            if (!IsStandIn(owner) || owner.destroyed || !typeof(MonoBehaviour).IsAssignableFrom(type) || type == typeof(MonoBehaviour)
+                || type.IsAbstract || type.ContainsGenericParameters || IsEngineType(type))
+                return null;
+            return owner.AddComponent(type);
         }
 
         private static GameObject MakeChild(GameObject owner, string fieldName)

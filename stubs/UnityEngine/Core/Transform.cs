@@ -39,8 +39,11 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
 
+        /// <summary>The child at the index; a blank scene stand-in makes the children it lacks (see ScenePlaceholders).</summary>
         public Transform GetChild(int index)
         {
+            if (index >= children.Count && index >= 0 && owner != null)
+                return ScenePlaceholders.MissingChild(owner, index) ?? children[index];
             return children[index];
         }
 
@@ -93,8 +96,16 @@ namespace UnityEngine
             children.Add(child);
         }
 
-        /// <summary>A descendant by name or by path "A/B/C" (inactive ones too), or null.</summary>
+        /// <summary>
+        /// A descendant by name or by path "A/B/C" (inactive ones too), or null; a blank scene stand-in makes
+        /// the children it lacks (see ScenePlaceholders).
+        /// </summary>
         public Transform Find(string n)
+        {
+            return Find(n, true);
+        }
+
+        internal Transform Find(string n, bool standIns)
         {
             var current = this;
             foreach (var part in n.Split('/'))
@@ -110,6 +121,8 @@ namespace UnityEngine
                         break;
                     }
                 }
+                if (next == null && standIns)
+                    next = ScenePlaceholders.MissingChild(current.gameObject, part);
                 if (next == null)
                     return null;
                 current = next;

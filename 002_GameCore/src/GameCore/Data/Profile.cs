@@ -264,7 +264,7 @@ namespace GameCore.Data
         {
             var profile = _inst.value as Profile ?? new Profile();
             profile._config = Data.Config.Inst;
-            if (state.Config != null)
+            if (state.Config != null && !profile.Config.loaded)
             {
                 profile.Config.OnSync(state.Config);
             }
