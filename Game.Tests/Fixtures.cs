@@ -68,7 +68,9 @@ namespace Game.Tests
 
     /// <summary>
     /// A match on the server side: a lobby room of four survivors (characters 1–4) and a maniac
-    /// (101), a Simulation bound to it, started on a map. Players are people unless bots is set.
+    /// (101), a Simulation bound to it, started on a map. Players are people unless bots is set;
+    /// setup may change each player's data (skills, items) before the match starts, and dice, if
+    /// given, are the source of the level's rolls.
     /// </summary>
     public class Match : IDisposable
     {
@@ -76,7 +78,8 @@ namespace Game.Tests
         public readonly Simulation Simulation;
         public readonly List<PlayerData> Players;
 
-        public Match(Map map = Map.Bunker, bool bots = false, int level = 1)
+        public Match(Map map = Map.Bunker, bool bots = false, int level = 1, Action<PlayerData> setup = null,
+            Random dice = null)
         {
             _ = Game.Now;
             var room = new Room(map);
@@ -86,11 +89,13 @@ namespace Game.Tests
                 userId = 100 + i, actorNr = i + 1, characterId = id, username = "P" + i, level = level, rank = 1,
                 isFilled = true, isBot = bots, ready = true
             }).ToList();
+            if (setup != null) Players.ForEach(setup);
             Players.ForEach(p => room.AddPlayer(p));
             Simulation = new Simulation(Host, 50);
             Simulation.Init(Game.Resource("config/ai.json"));
             Simulation.RestoreRoom(room.RoomId);
             Simulation.StartGame(UnityEngine.JsonUtility.FromJson<LevelData>(Game.Resource("levels/" + map + ".json")));
+            if (dice != null) Simulation.level.random = new GameRandom(dice);
             Simulation.StartGame();
         }
 
@@ -107,6 +112,19 @@ namespace Game.Tests
             point.Serialize(delta);
             Simulation.GameMoveInput(player.playerData.actorNr, new MoveInput {Buffer = {delta}});
             Game.Run(30, () => player.position.value.Distance(point) < 0.1f);
+        }
+
+        /// <summary>
+        /// Lets game time pass while each human player's client keeps sending its move input (empty
+        /// while it stands still), as an idle client does; the server drops a player idle for 60 s.
+        /// </summary>
+        public void Run(float seconds, Func<bool> until = null)
+        {
+            Game.Run(seconds, () =>
+            {
+                Players.Where(p => !p.isBot).ToList().ForEach(p => Simulation.GameMoveInput(p.actorNr, new MoveInput()));
+                return until != null && until();
+            });
         }
 
         /// <summary>Sends the player's use of an ability on the target, as its client would.</summary>

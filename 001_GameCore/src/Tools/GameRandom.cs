@@ -7,7 +7,20 @@ namespace GameCore.Tools
     /// </summary>
     public class GameRandom : IDisposable
     {
-        private Random _random = new Random();
+        private Random _random;
+
+        public GameRandom() : this(new Random())
+        {
+        }
+
+        /// <summary>
+        /// Rolls from the given source, so the rolls of a match can be fixed (a seeded source, or
+        /// dice that never come up in a test).
+        /// </summary>
+        public GameRandom(Random random)
+        {
+            _random = random;
+        }
 
         /// <summary>
         /// A float from min to max.
