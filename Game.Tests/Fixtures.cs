@@ -142,7 +142,8 @@ namespace Game.Tests
 
     /// <summary>
     /// A match on the server side: a lobby room of four survivors (characters 1–4) and a maniac
-    /// (101), a Simulation bound to it, started on a map. Players are people unless bots is set.
+    /// (101), a Simulation bound to it, started on a map (or on the given level data). Players are
+    /// people unless bots is set.
     /// </summary>
     public class Match : IDisposable
     {
@@ -150,7 +151,7 @@ namespace Game.Tests
         public readonly Simulation Simulation;
         public readonly List<PlayerData> Players;
 
-        public Match(Map map = Map.Bunker, bool bots = false, int level = 1)
+        public Match(Map map = Map.Bunker, bool bots = false, int level = 1, LevelData levelData = null)
         {
             _ = Game.Now;
             var room = new Room(map);
@@ -164,7 +165,7 @@ namespace Game.Tests
             Simulation = new Simulation(Host, 50);
             Simulation.Init(Game.Resource("config/ai.json"));
             Simulation.RestoreRoom(room.RoomId);
-            Simulation.StartGame(UnityEngine.JsonUtility.FromJson<LevelData>(Game.Resource("levels/" + map + ".json")));
+            Simulation.StartGame(levelData ?? UnityEngine.JsonUtility.FromJson<LevelData>(Game.Resource("levels/" + map + ".json")));
             Simulation.StartGame();
         }
 
