@@ -142,9 +142,9 @@ namespace Game.Tests
 
     /// <summary>
     /// A match on the server side: a lobby room of four survivors (characters 1–4) and a maniac
-    /// (101), a Simulation bound to it, started on a map. Players are people unless bots is set;
-    /// setup may change each player's data (skills, items) before the match starts, and dice, if
-    /// given, are the source of the level's rolls.
+    /// (101), a Simulation bound to it, started on a map (or on the given level data). Players are
+    /// people unless bots is set; setup may change each player's data (skills, items) before the
+    /// match starts, and dice, if given, are the source of the level's rolls.
     /// </summary>
     public class Match : IDisposable
     {
@@ -153,7 +153,7 @@ namespace Game.Tests
         public readonly List<PlayerData> Players;
 
         public Match(Map map = Map.Bunker, bool bots = false, int level = 1, Action<PlayerData> setup = null,
-            Random dice = null)
+            Random dice = null, LevelData levelData = null)
         {
             _ = Game.Now;
             var room = new Room(map);
@@ -168,7 +168,7 @@ namespace Game.Tests
             Simulation = new Simulation(Host, 50);
             Simulation.Init(Game.Resource("config/ai.json"));
             Simulation.RestoreRoom(room.RoomId);
-            Simulation.StartGame(UnityEngine.JsonUtility.FromJson<LevelData>(Game.Resource("levels/" + map + ".json")));
+            Simulation.StartGame(levelData ?? UnityEngine.JsonUtility.FromJson<LevelData>(Game.Resource("levels/" + map + ".json")));
             if (dice != null) Simulation.level.random = new GameRandom(dice);
             Simulation.StartGame();
         }
