@@ -43,12 +43,9 @@ namespace GameCore.Common {
 			}
 		}
 
-		/// <summary>
-		/// The getter always returns false, whatever the setter stored.
-		/// </summary>
 		public bool isOffline {
 			get {
-				return false;
+				return PlayerPrefs.GetInt("isOffline", 0) == 1;
 			}
 			set {
 				PlayerPrefs.SetInt("isOffline", value ? 1 : 0);

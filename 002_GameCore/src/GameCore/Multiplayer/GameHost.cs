@@ -20,11 +20,11 @@ namespace GameCore.Multiplayer {
 		}
 
 		public void BroadcastEvent(byte evCode, IMessage message) {
-			OnEventCall(evCode, message);
+			OnEventCall(evCode, message.ToByteArray());
 		}
 
 		public void BroadcastEvent(IList<int> recieverActors, byte evCode, IMessage message) {
-			OnEventCall(evCode, message);
+			OnEventCall(evCode, message.ToByteArray());
 		}
 
 		public void SendStartMatch(int map, Dictionary<long, int> characters, Action callback) {

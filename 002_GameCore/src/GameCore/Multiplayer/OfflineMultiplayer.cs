@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using GameCore.Common;
 using GameCore.Data;
 using GameCore.Tools;
@@ -55,7 +56,25 @@ namespace GameCore.Multiplayer {
 
 			var map = EnumUtil.GetValues<Map>().Random();
 			var room = new Room(map);
+			_simulation.RestoreRoom(room.RoomId);
 			_simulation.JoinRoom(_currentPlayer);
+
+			// The other places go to bots of the player's rank and level.
+			foreach (var slot in MultiplayerCarrier.instance.slots.Where(s => s.value == null).ToList()) {
+				var bot = new PlayerData {
+					actorNr = slot.id + 2,
+					userId = -slot.id - 1,
+					username = "Bot " + (slot.id + 1),
+					characterId = Config.Inst.GetRandomCaracter(slot.role).id,
+					rank = rank,
+					level = level,
+					isFilled = true,
+					isBot = true,
+					ready = true
+				};
+				MultiplayerCarrier.instance.FillSlot(bot);
+				_simulation.JoinRoom(bot);
+			}
 
 			_joinCoro = ActionManager.Instance.StartCoroutine(JoinCoro());
 		}
@@ -94,8 +113,6 @@ namespace GameCore.Multiplayer {
 		}
 
 		private void OnEventCall(byte eventCode, object content) {
-			LevelController.me.PlayerRelay.RTT.value = (uint) PhotonNetwork.GetPing();
-
 			switch (eventCode) {
 				case 1:
 					var msgStart = StartGameMessage.Parser.ParseFrom((byte[]) content);
@@ -121,7 +138,7 @@ namespace GameCore.Multiplayer {
 		}
 
 		private IEnumerator SendRequestCoro() {
-			while (_simulation == null || _simulation.level == null)
+			while (_simulation == null || !_simulation.CheckRoom())
 				yield return null;
 
 			var mapAsset = Resources.Load<TextAsset>(string.Format("levels/{0}", _simulation.Map)).text;
@@ -132,12 +149,13 @@ namespace GameCore.Multiplayer {
 			_simulation.OfflineGameEnded.Listen(msg => StartCoroutine(SendRequestCoro(msg))).AddTo(MultiplayerCarrier.instance.tails);
 			_joinCoro = null;
 			_simulation.StartCoroutine(RunCoro());
+			_simulation.StartGame();
 		}
 
 		private IEnumerator RunCoro() {
 			while (_currentPlayer != null) {
 				MultiplayerCarrier.instance.SendInput(SendInputAction);
-				yield return WaitForSecondsCoro.Wait(SEND_RATE);
+				yield return WaitForSecondsCoro.Wait(SEND_RATE / 1000f);
 			}
 		}
 
