@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using GameCore.Net.Rest;
 using GameCore.Common.Game.Abilities;
 using GameCore.Data;
@@ -268,7 +269,35 @@ namespace Game.Tests
         private static void Start()
         {
             UnityEngine.EngineLoop.Reset();
+            ForgetSceneObjects();
             Player.BootScene.Build();
+        }
+
+        /// <summary>
+        /// A new play session starts without the last one's scene: as Unity reloads the scripts between
+        /// sessions, the statics in which the scene's scripts keep scene objects let them go (a field of an
+        /// engine object's type becomes null, a list or dictionary of such objects is emptied), so that the
+        /// screens' registries (frames, slots, anchors) fill again from the new scene.
+        /// </summary>
+        private static void ForgetSceneObjects()
+        {
+            var scripts = typeof(GameCore.Common.StateMachine).Assembly.GetTypes()
+                .Where(t => typeof(UnityEngine.Component).IsAssignableFrom(t) && !t.ContainsGenericParameters);
+            foreach (var field in scripts.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+            {
+                if (field.IsInitOnly || field.IsLiteral)
+                    continue;
+                var type = field.FieldType;
+                var held = type.IsGenericType ? type.GetGenericArguments().Last() : null;
+                if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+                    field.SetValue(null, null);
+                else if (held != null && typeof(UnityEngine.Object).IsAssignableFrom(held))
+                {
+                    var objects = field.GetValue(null);
+                    (objects as IList)?.Clear();
+                    (objects as IDictionary)?.Clear();
+                }
+            }
         }
 
         private static void Close()

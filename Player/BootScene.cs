@@ -14,7 +14,7 @@ namespace Player
     /// and last /StateMachine, whose Awake starts the boot. Only the links that the code needs and a scene
     /// would hold are set here; every other reference gets the engine's blank placeholder.
     /// </summary>
-    public static class BootScene
+    public static partial class BootScene
     {
         public static void Build()
         {
@@ -51,6 +51,8 @@ namespace Player
             resources.AddComponent<MainResourcesCollection>();
             resources.AddComponent<CharcaterDescription>();
             resources.AddComponent<AttributionDescription>();
+
+            BuildMenus(uiRoot);
 
             var stateMachine = EngineLoop.SceneObject("StateMachine");
             stateMachine.AddComponent<SettingsController>();

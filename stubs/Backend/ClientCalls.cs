@@ -10,7 +10,8 @@
 //   /auth/login                  Auth.Login      the user of the container's token, else of googleId/appleId,
 //                                                else of deviceId → token, user; none → 400
 //   /auth/save                   Auth.Save       keeps the googleId/appleId for later logins → user
-//   /main                        Main            user, config (the client GameConfig of game.json)
+//   /main                        Main            user, config (the client GameConfig of game.json), goldPrices (the
+//                                                gold packs of gold.json)
 //   /user/info                   (none)          user
 //   /user/saveName               User.SaveName   → user; empty → 400; another user's name → 412
 //   /user/moveItem               User.MoveItem   moves the stack of a slot (charId 0 / 100 = the survivor / maniac
@@ -22,9 +23,10 @@
 //                                                → user (exp minus the level's exp, level + 1)
 //   /user/character/upgradeSkill ...UpgradeSkill the next skill (skillLevel + 1) needs its charLevel, spends its
 //                                                price in gold → user
-//   /shop/buyItem                Shop.BuyItem    spends the offer's price, gives its Item / Gold rewards (items to
-//                                                the inventory of their role) → user; 406 without the gold, 403
-//                                                without room (force is not read)
+//   /shop/buyItem                Shop.BuyItem    spends the offer's price, gives its Item / Gold / SkillPoint (6)
+//                                                rewards (items to the inventory of their role; a skill point is
+//                                                the character's next skill: skillLevel + 1) → user; 406 without
+//                                                the gold, 403 without room or without a skill left (force is not read)
 //   /payment                     Payment         the payment stand-in takes no money: payResult unpaid → user
 //   /admin/levelUp|resetLevel|rankUp|rankDown|upgradeSkill|resetSkill   Admin.* {charId} → user
 //   /admin/clearInventory        empties both inventories and every character's slots → user
@@ -49,6 +51,8 @@ namespace Backend
         private const int NotEnoughGold = 406;
         private const int AlreadyRegistered = 407;
         private const int NameTaken = 412;
+        /// <summary>The reward type of a skill point (the client's RewardType.SkillPoint), which the protocol's enum does not name.</summary>
+        private const GameConfig.Types.Reward.Types.RewardType SkillPoint = (GameConfig.Types.Reward.Types.RewardType)6;
 
         private void AddClientCalls()
         {
@@ -63,7 +67,7 @@ namespace Backend
                     user.AppleId = save.AppleId;
                 return UserState(user);
             });
-            Client("/main", true, (request, user) => new StateMain { User = user.State, Config = _data.ClientConfig });
+            Client("/main", true, (request, user) => new StateMain { User = user.State, Config = _data.ClientConfig, GoldPrices = { _data.GoldPrices } });
             Client("/user/info", true, (request, user) => UserState(user));
             Client("/user/saveName", true, SaveName);
             Client("/user/moveItem", true, (request, user) => MoveItem(user, User.Types.MoveItem.Parser.ParseFrom(request.Data)));
@@ -285,6 +289,15 @@ namespace Backend
             {
                 if (reward.Type == GameConfig.Types.Reward.Types.RewardType.Gold)
                     bought.State.Gold += reward.Amount;
+                else if (reward.Type == SkillPoint)
+                {
+                    StateCharacter character;
+                    if (!bought.State.Characters.TryGetValue(reward.CustomId, out character))
+                        return Error(NotFound, "no such character");
+                    if (character.SkillLevel + reward.Amount > _data.ClientConfig.Characters[reward.CustomId].Skills.Count)
+                        return Error(NotAllowed, "no skill left to learn");
+                    character.SkillLevel += reward.Amount;
+                }
                 else if (reward.Type != GameConfig.Types.Reward.Types.RewardType.Item)
                     return Error(NotAllowed, "the stand-in gives no " + reward.Type + " rewards");
                 else if (!_users.AddToInventory(bought, reward.CustomId, reward.Amount))

@@ -149,6 +149,12 @@ public class UIInput : MonoBehaviour
         }
     }
 
+    /// <summary>NGUI sends it when a touch gives the field the focus (true) and when the focus leaves it (false).</summary>
+    private void OnSelect(bool selected)
+    {
+        isSelected = selected;
+    }
+
     private void OnDisable()
     {
         isSelected = false;
@@ -192,6 +198,14 @@ public class UIDragObject : MonoBehaviour
     public Transform target;
     /// <summary>How far the target keeps sliding after the touch is released.</summary>
     public float momentumAmount = 35f;
+
+    /// <summary>NGUI sends it while a touch that pressed this object moves: the target follows the touch (the
+    /// UI is not scaled here, so the touch's pixels are the UI's units).</summary>
+    private void OnDrag(Vector2 delta)
+    {
+        if (enabled && target != null)
+            target.position += new Vector3(delta.x, delta.y, 0f);
+    }
 }
 
 /// <summary>NGUI's event system on a camera that sees the UI.</summary>

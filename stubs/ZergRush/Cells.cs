@@ -63,6 +63,12 @@ public class Cell<T> : ICell<T>
         Value = value;
     }
 
+    /// <summary>A cell written as text is its value's text (the screens put cells straight into labels).</summary>
+    public override string ToString()
+    {
+        return value == null ? string.Empty : value.ToString();
+    }
+
     public virtual T value
     {
         get { return Value; }

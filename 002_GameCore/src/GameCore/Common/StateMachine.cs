@@ -65,6 +65,9 @@ namespace GameCore.Common
             get { return _state; }
             set
             {
+                // The shop's back button returns to the screen that the shop was opened from.
+                if (value == GameState.Shop && _state != GameState.Shop)
+                    UIShop.lastState = _state;
                 _state = value;
                 PanelPool.Activate(_screens[value]);
             }

@@ -14,9 +14,10 @@ namespace GameCore.UI.CharacterSelection
             if (character == null)
                 return;
 
+            // The skill's item first, so that an empty slot shows this character's skill item, not the last one's.
             Slot = character.Inventory.Get(itemPos + 1);
-            Slot.Object.Bind(OnItemChanged).AddTo(_characterConnections);
             character.SkillLevel.Bind(level => GetSkillItem(character, level)).AddTo(_characterConnections);
+            Slot.Object.Bind(OnItemChanged).AddTo(_characterConnections);
         }
     }
 }
