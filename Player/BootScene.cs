@@ -1,6 +1,8 @@
 using System.Linq;
 using GameCore.Common;
+using GameCore.Multiplayer;
 using GameCore.UI.Common;
+using GameCore.UI.Map;
 using ResourceCollection;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -11,13 +13,15 @@ namespace Player
     /// The boot scene's named root objects that the client looks up, as the scene file would hold them:
     /// /UI Root with a screen per child (each IUIRootNode / IUIPopUpWindow behaviour on an inactive child
     /// named after it, for StateMachine's PanelPool to show) and /UI Root/Dialogs, /Map, /ResourceCollection,
-    /// and last /StateMachine, whose Awake starts the boot. Only the links that the code needs and a scene
+    /// /MultiplayerCarrier, and last /StateMachine, whose Awake starts the boot. Only the links that the code needs and a scene
     /// would hold are set here; every other reference gets the engine's blank placeholder.
     /// </summary>
     public static class BootScene
     {
         public static void Build()
         {
+            // The build's inspector value isReleaseVersion: the setting RELEASE_VERSION=0 makes a developer build.
+            ActionManager.Instance.isReleaseVersion = System.Environment.GetEnvironmentVariable("RELEASE_VERSION") != "0";
             var uiRoot = EngineLoop.SceneObject("UI Root").transform;
             var screens = typeof(StateMachine).Assembly.GetTypes()
                 .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract
@@ -42,15 +46,25 @@ namespace Player
             dialog.popupWindow.objDeactivateOnHide = window;
             window.SetActive(false);
 
+            // The match's item bar holds an anchor for each of a player's (at most four) item slots.
+            var items = uiRoot.Find("UIMap").gameObject.AddComponent<UIMapBottomLine>().Items;
+            items.slots = Enumerable.Range(0, 4).Select(i => EngineLoop.SceneObject("slot" + i, items.transform)).ToArray();
+
             // The player's and the maniac's move controllers are made with the match's level, not held by the scene.
             var level = EngineLoop.SceneObject("Map").AddComponent<LevelController>();
             Object.DestroyImmediate(level.characterController.gameObject);
             Object.DestroyImmediate(level.ManiacMoveController.gameObject);
 
             var resources = EngineLoop.SceneObject("ResourceCollection");
-            resources.AddComponent<MainResourcesCollection>();
+            var collection = resources.AddComponent<MainResourcesCollection>();
+            // A locked character's frame shows a default avatar (art that the scene holds: one blank each).
+            collection.defaultSurvivalsAvatars.Add(new Sprite());
+            collection.defaultManiaksAvatars.Add(new Sprite());
             resources.AddComponent<CharcaterDescription>();
             resources.AddComponent<AttributionDescription>();
+
+            // The match's connection (online or offline, by the settings); it makes itself known in Start.
+            EngineLoop.SceneObject("MultiplayerCarrier").AddComponent<MultiplayerCarrier>();
 
             var stateMachine = EngineLoop.SceneObject("StateMachine");
             stateMachine.AddComponent<SettingsController>();

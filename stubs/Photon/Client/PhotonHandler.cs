@@ -1,6 +1,6 @@
 // Replacement for Photon PUN 1 ("classic"): PhotonHandler, the hidden MonoBehaviour that runs the
 // connection each frame, and NetworkingPeer's ConnectingError. Both as this game's PUN had them, beyond
-// stock PUN: PhotonHandler.SP.BeforeSendStream fires before each send tick (sendRate times a second),
+// stock PUN: PhotonHandler.SP.BeforeSendStream fires before each send tick (sendRate times a second, in a room),
 // and NetworkingPeer.ConnectingError is raised when connecting fails.
 using System;
 using UnityEngine;
@@ -9,7 +9,7 @@ public class PhotonHandler : MonoBehaviour
 {
     static PhotonHandler _sp;
 
-    /// <summary>Fires before each send tick, sendRate times a second while connected.</summary>
+    /// <summary>Fires before each send tick, sendRate times a second while in a room.</summary>
     public readonly EmptyStream BeforeSendStream = new EmptyStream();
 
     float _untilSend;
@@ -33,14 +33,22 @@ public class PhotonHandler : MonoBehaviour
         _sp = go.AddComponent<PhotonHandler>();
     }
 
+    /// <summary>The handler lives as long as the application (it is kept across scenes): the connection drops with it.</summary>
+    void OnDestroy()
+    {
+        if (_sp == this)
+            PhotonNetwork.Close();
+    }
+
     /// <summary>Server time moves on, what arrived is dispatched, and a send tick comes when it is due.</summary>
     void Update()
     {
         PhotonNetwork.AdvanceServer(Time.unscaledDeltaTime);
         PhotonNetwork.Dispatch();
 
-        // At most one tick a frame; the time over is carried, so that ticks keep to sendRate on average.
-        if (!PhotonNetwork.connected)
+        // At most one tick a frame; the time over is carried, so that ticks keep to sendRate on average. There is
+        // nothing to send outside a room.
+        if (PhotonNetwork.room == null)
         {
             _untilSend = 0f;
             return;

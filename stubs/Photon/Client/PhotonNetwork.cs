@@ -140,6 +140,15 @@ public static class PhotonNetwork
         Report("connectionFail", DisconnectCause.DisconnectByClientTimeout);
     }
 
+    /// <summary>The application ends: its connection drops (the server keeps its actor for a rejoin), with no callback.</summary>
+    internal static void Close()
+    {
+        if (_peer != null)
+            _peer.Disconnect();
+        Reset();
+        isMessageQueueRunning = true;
+    }
+
     /// <summary>Sends an event to the room: the server relays it to the others or hands it to the room's plugin.</summary>
     public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
     {
