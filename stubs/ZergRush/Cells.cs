@@ -44,7 +44,9 @@ public class EqualityChecker<T>
 
 /// <summary>
 /// A cell that holds its value. Setting a different value notifies the listeners once; setting an
-/// equal one does nothing. SetInputCell makes it follow another cell instead.
+/// equal one does nothing. A listener that sets the cell again has the newer value sent to every
+/// listener, and what is left of the older send is dropped, so no listener ends with a stale
+/// value. SetInputCell makes it follow another cell instead.
 /// </summary>
 public class Cell<T> : ICell<T>
 {
@@ -53,6 +55,7 @@ public class Cell<T> : ICell<T>
 
     EmptyStream _dirty = new EmptyStream();
     IDisposable _input;
+    int _version;
 
     public Cell()
     {
@@ -70,8 +73,9 @@ public class Cell<T> : ICell<T>
         {
             if (EqualityChecker.Equals(Value, value)) return;
             Value = value;
+            var version = ++_version;
             if (_dirty != null) _dirty.Send();
-            if (update != null) update.Send(value);
+            if (update != null) update.Send(value, () => _version != version);
         }
     }
 

@@ -83,6 +83,16 @@ public class Stream<T> : IStream<T>, IDisposable
         }
     }
 
+    /// <summary>Like Send, but stops before the next listener once superseded returns true.</summary>
+    internal void Send(T value, Func<bool> superseded)
+    {
+        foreach (var listener in _listeners.Snapshot())
+        {
+            if (superseded()) return;
+            if (listener.Alive) listener.action(value);
+        }
+    }
+
     public void Dispose()
     {
         _listeners.Clear();

@@ -756,11 +756,11 @@ namespace GameSimulation.Core
 						player.PlayerEffects.CancelEffect<AdrenalineEffect>();
 						player.PlayerEffects.CancelEffect<InvisibilityEffect>();
 						break;
-					// The first stun only marks the survivor; each later one adds 0.3333 death
-					// progress, so the fourth stun reaches about 1 and starts DeadEffect.
+					// The first stun only marks the survivor; each later one adds a third of the
+					// death progress, so the fourth stun reaches 1 and starts DeadEffect.
 					case PlayerState.Stunned: // stuned
 						if (player.wasStunned)
-							player.deathProgress.value += 0.3333f;
+							player.deathProgress.value += 1f / 3;
 						player.wasStunned = true;
 
 						// A stunned survivor is locked into a random free cage; with no free cage

@@ -25,18 +25,19 @@ namespace GameCore.Data.MapObjects
         public void Lock(PlayerObject player)
         {
             Release();
-            locked.value = true;
 
             var position = Position.value;
             player.PlayerMovement.Teleport(position);
             player.position.value = position;
 
-            _prisonerState = player.state.ListenUpdates(state =>
+            // Bound to the state the prisoner is in now: a fourth stun kills the survivor before
+            // the cage is chosen, and a prisoner who is already dead leaves the cage free.
+            _prisonerState = player.state.Bind(state =>
             {
-                if (state == PlayerState.Stunned || state == PlayerState.Locked) return;
-                Release();
-                locked.value = false;
+                locked.value = state == PlayerState.Stunned || state == PlayerState.Locked;
+                if (!locked.value) Release();
             });
+            if (!locked.value) Release();
         }
 
         private void Release()

@@ -75,7 +75,9 @@ namespace GameCore.Data.MapObjects
 
         /// <summary>
         /// On the server, each repairer's share also feeds the repairer's repair tracker, which
-        /// rolls Survivor_explosion_chance as the progress grows (see OnActorAdded).
+        /// rolls Survivor_explosion_chance as the progress grows (see OnActorAdded). Nothing is
+        /// repaired once the power is on, like Repair, which is inactive then: power needs exactly
+        /// generatorsNeeded repaired, so another one finished in the same tick would turn it off.
         /// </summary>
         public override void Update(float delta)
         {
@@ -85,7 +87,7 @@ namespace GameCore.Data.MapObjects
             base.Update(delta);
 
             if (!isServer) return;
-            if (repairProgress.value >= 1) return;
+            if (repairProgress.value >= 1 || level.powerOn.value) return;
 
             repairProgress.value += ActorsProgress(repairActors, delta,
                 (player, share) => player.repairProgressTracker.value += share);

@@ -231,10 +231,9 @@ namespace GameCore.Common.Game.AI
 			for(int i = 0 ; i < actionsCount ; i++)
 			{
 				var action = availableActions[i];
-				// This returns out of the whole check, not just this action, once any action is
-				// found that cannot break the current one. Later actions are never considered, so
-				// list order matters.
-				if (currentAction != null && action.breakability <= currentAction.breakability) return;
+				// Scanning stops at the first action that cannot break the current one; later
+				// actions are never considered, so list order matters.
+				if (currentAction != null && action.breakability <= currentAction.breakability) break;
 				var priority = Player.level.random.GetRandom(action.priority, action.priorityDispersion);
 				// Actions whose Check fails stay in the list with priority 0 and can still win
 				// when nothing else scores higher.

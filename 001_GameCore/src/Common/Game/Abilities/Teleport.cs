@@ -17,8 +17,8 @@ namespace GameCore.Common.Game.Abilities
     public class Teleport : BaseHit
     {
         /// <summary>
-        /// Holds the running progress coroutine; cleared when the coroutine finishes and on
-        /// Dispose.
+        /// Holds the running progress coroutine; stopped on Cancel, cleared when the coroutine
+        /// finishes and on Dispose.
         /// </summary>
         Coro _progressCoro;
 
@@ -109,6 +109,18 @@ namespace GameCore.Common.Game.Abilities
             _canEnd = false;
             carrier.PlayerStats.AddStat(PlayerStat.ManiacCatch, 1);
             HitResult();
+        }
+
+        protected override void CancelInner()
+        {
+            base.CancelInner();
+
+            // The progress coroutine runs beside innerCoro, so it is stopped with it.
+            if (_progressCoro != null)
+            {
+                level.scheduler.StopCoroutine(_progressCoro);
+                _progressCoro = null;
+            }
         }
 
         IEnumerator TickLocalProgress(float duration)

@@ -1,24 +1,27 @@
+using System;
 using System.Collections.Generic;
 using GameCore.Data;
 
 namespace GameCore.Common.Game.Movement
 {
     /// <summary>
-    /// Returns a single-point path straight to the destination, and calls back synchronously.
+    /// Returns a single-point path straight to the destination, or for the escape kinds straight
+    /// away from it, kept on the level's map, and calls back synchronously.
     /// </summary>
     public class BasePathfinder : IPathfinder
     {
         /// <summary>
-        /// The path type is ignored.
+        /// An escape path leads to the mirror image of the danger through the start.
         /// </summary>
         public BasePath ConstructPath(Point from, Point to, PathType type)
         {
-            return new BasePath(from, to);
+            return new BasePath(from, type == PathType.Simple ? to : from + (from - to));
         }
 
         public void FindPath(PlayerObject player, BasePath path, System.Action<List<Point>> callback)
         {
-            callback(new List<Point>{path.To});
+            var map = player.level._mapSize;
+            callback(new List<Point>{new Point(Math.Min(Math.Max(path.To.x, map.left), map.right), Math.Min(Math.Max(path.To.y, -map.top), -map.bottom))});
         }
     }
 

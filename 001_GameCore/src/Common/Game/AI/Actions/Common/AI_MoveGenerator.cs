@@ -11,11 +11,12 @@ namespace GameCore.Common.Game.AI.Actions.Common
 		{
 			base.Init(player);
 
-			// Picks randomly among generators that are not yet repaired.
+			// Picks randomly among the generators CheckTarget accepts: not yet repaired and not
+			// already within reach.
 			_targetPicker = new AITargetPicker<Generator>(
 				controller.Player, 
 				()=>controller.Player.level.generators,
-				(Generator gen) => !gen.repaired.value,
+				(Generator gen) => CheckTarget(gen),
 				controller.Player.level.random.GetRandomFromRange
 			);
 		}

@@ -14,8 +14,8 @@ namespace GameCore.Common.Game.AI.Actions.Survivor
 		{
 			get
 			{
-				// Captures the first available status and keeps it, so a later change of target
-				// does not switch generators.
+				// Captures the first available status and keeps it until Clear, so a later change
+				// of target does not switch generators.
 				if(_targetStatus == null)
 				{
 					_targetStatus = _availableTargetStatus.value;
@@ -37,6 +37,14 @@ namespace GameCore.Common.Game.AI.Actions.Survivor
 
 				return false;
 			}
+		}
+
+		protected override void Clear()
+		{
+			base.Clear();
+
+			_targetGenerator = null;
+			_targetStatus = null;
 		}
 
 		public override void Dispose()
