@@ -92,11 +92,12 @@ namespace Game.Tests
             return client;
         }
 
-        /// <summary>Lets server time pass in steps, handing each client what was sent to it.</summary>
+        /// <summary>Lets server time (the game's clock too) pass in steps, handing each client what was sent to it.</summary>
         public void Run(float seconds, IEnumerable<Client> clients)
         {
             for (var t = 0f; t < seconds; t += 0.05f)
             {
+                Game.Now += 0.05;
                 Server.Advance(0.05f);
                 foreach (var client in clients) client.Peer.Service();
             }

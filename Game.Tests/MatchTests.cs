@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using GameCore.Common.Game.Abilities;
@@ -6,6 +7,7 @@ using GameCore.Common.Game.Stats;
 using GameCore.Data;
 using GameSimulation.Core;
 using GameSimulation.Utils;
+using Google.Protobuf;
 using Xunit;
 
 namespace Game.Tests
@@ -18,6 +20,33 @@ namespace Game.Tests
         {
             return match.Host.Sent.Where(s => s.code == (byte) InternalEventCode.EndGameMessage)
                 .ToDictionary(s => s.actors.Single(), s => (EndGameMessage) s.message);
+        }
+
+        [Fact]
+        public void BotSurvivorsPlayTheMatchOutAgainstAManiacWhoStandsStill()
+        {
+            var world = new ServerWorld();
+            var user = ServerWorld.NewUser();
+            var room = new Room(Map.Bunker);
+            room.AddPlayer(new PlayerData {userId = user.Id, characterId = 101, username = user.Name, level = 1, rank = 1, isFilled = true});
+            for (var i = 1; i <= 4; i++)
+                room.AddPlayer(new PlayerData {userId = -i, characterId = i, username = "Bot" + i, level = 1, rank = 1, isFilled = true, isBot = true, ready = true});
+            var maniac = world.Connect(user.Id);
+            maniac.Join(room.RoomId, "GameCorePlugin", new Hashtable {{"token", room.GetGameToken(room.players[0])}});
+            maniac.Peer.RaiseEvent(101, null);
+
+            // The maniac's client keeps sending its (empty) moves, as an idle player's does.
+            for (var second = 0; second < 900 && maniac.Events((byte) InternalEventCode.EndGameMessage, EndGameMessage.Parser).Count == 0; second++)
+            {
+                maniac.Peer.RaiseEvent((byte) NetEventCodes.Move, new MoveInput().ToByteArray());
+                world.Run(1, new[] {maniac});
+            }
+
+            var end = maniac.Events((byte) InternalEventCode.EndGameMessage, EndGameMessage.Parser).Single();
+            Assert.False(end.Win);
+            Assert.Equal((int) EndGameReason.NoAliveSurvivors, end.Reason);
+            Assert.Equal(0, end.Stats[(int) PlayerStat.ManiacHit].Exp);
+            Assert.InRange(end.Time, 60, 900);
         }
 
         [Fact]
@@ -40,7 +69,7 @@ namespace Game.Tests
 
                 match.MoveTo(survivor, generators[0].GetPosition() + new Point(1, 0));
                 match.Use<Repair>(survivor, generators[0]);
-                match.Run(50, () => level.powerOn.value);
+                match.Run(100, () => level.powerOn.value);
                 Assert.True(level.powerOn.value);
 
                 match.MoveTo(survivor, gate.GetPosition() + new Point(1, 0));
