@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Reflection;
 using GameCore.Net.Rest;
 using GameCore.Common.Game.Abilities;
+using GameCore.Common.Game.Movement;
 using GameCore.Data;
 using GameCore.Data.MapObjects;
 using GameCore.Tools;
@@ -36,6 +37,16 @@ namespace Game.Tests
                 Config.Inst.OnSync(JsonParser.Default.Parse<GameCore.Net.Rest.GameConfig>(Resource("config/game.json")));
         }
 
+        /// <summary>
+        /// The movement of a server process: a client run earlier in the same test process leaves
+        /// its own pathfinder and movement validator in PlayerMovement's statics.
+        /// </summary>
+        public static void AsServer()
+        {
+            PlayerMovement.pathfinder = new BasePathfinder();
+            PlayerMovement.movementValidator = new BaseMovementValidator();
+        }
+
         public static string Resource(string path)
         {
             return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", path));
@@ -55,10 +66,12 @@ namespace Game.Tests
     /// <summary>
     /// The match server as the program runs it: the Backend stand-in on 127.0.0.1 (started once per
     /// process; the plugins find it through GAME_API_URL) and a Photon server stand-in that loads
-    /// the game's plugins. Clients are ServerPeers whose messages land in their inboxes.
+    /// the game's plugins. Clients are ServerPeers whose messages land in their inboxes. Disposing
+    /// it lets its clients go and its rooms close, as the server does with rooms left empty.
     /// </summary>
-    public class ServerWorld
+    public class ServerWorld : IDisposable
     {
+        private readonly List<Client> _clients = new List<Client>();
         private static readonly string Api = StartBackend();
         private static readonly HttpClient Http = new HttpClient();
         private static int _devices;
@@ -67,7 +80,7 @@ namespace Game.Tests
 
         public ServerWorld()
         {
-            _ = Game.Now;
+            Game.AsServer();
         }
 
         private static string StartBackend()
@@ -89,6 +102,7 @@ namespace Game.Tests
         {
             var client = new Client {UserId = userId};
             client.Peer = Server.Connect(message => client.Inbox.Add(message));
+            _clients.Add(client);
             return client;
         }
 
@@ -101,6 +115,12 @@ namespace Game.Tests
                 Server.Advance(0.05f);
                 foreach (var client in clients) client.Peer.Service();
             }
+        }
+
+        public void Dispose()
+        {
+            _clients.ForEach(client => client.Peer.LeaveRoom(false));
+            Run(61, _clients);
         }
 
         public class Client
@@ -158,7 +178,7 @@ namespace Game.Tests
         public Match(Map map = Map.Bunker, bool bots = false, int level = 1, Action<PlayerData> setup = null,
             Random dice = null, LevelData levelData = null)
         {
-            _ = Game.Now;
+            Game.AsServer();
             var room = new Room(map);
             var characters = new[] {1, 2, 3, 4, 101};
             Players = characters.Select((id, i) => new PlayerData

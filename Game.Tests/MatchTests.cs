@@ -25,7 +25,7 @@ namespace Game.Tests
         [Fact]
         public void BotSurvivorsPlayTheMatchOutAgainstAManiacWhoStandsStill()
         {
-            var world = new ServerWorld();
+            using var world = new ServerWorld();
             var user = ServerWorld.NewUser();
             var room = new Room(Map.Bunker);
             room.AddPlayer(new PlayerData {userId = user.Id, characterId = 101, username = user.Name, level = 1, rank = 1, isFilled = true});

@@ -17,7 +17,7 @@ namespace Game.Tests
         [Fact]
         public void FivePlayersOfCloseRankAreMatchedAndTheirMatchStarts()
         {
-            var world = new ServerWorld();
+            using var world = new ServerWorld();
             var characters = new[] {1, 2, 3, 4, 101};
             var clients = characters.Select(character =>
             {
@@ -91,7 +91,7 @@ namespace Game.Tests
         [Fact]
         public void TheGameRoomRefusesABadTokenAndAnUnknownRoom()
         {
-            var world = new ServerWorld();
+            using var world = new ServerWorld();
             var user = ServerWorld.NewUser();
             var room = new GameSimulation.Core.Room(Map.Bunker);
             room.AddPlayer(Player(user.Id, 1, 1));

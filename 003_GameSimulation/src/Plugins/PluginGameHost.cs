@@ -48,25 +48,41 @@ namespace GameSimulation.Plugins
 
         public void SendAddItem(AddItem data)
         {
-            GameServer.Call<StateUser>("addItem", data, null);
+            Report("addItem", data);
         }
 
         public void SendUseItem(UseItem data)
         {
-            GameServer.Call<StateUser>("useItem", data, null);
+            Report("useItem", data);
         }
 
         public void SendOpenChest(OpenChest data)
         {
-            GameServer.Call<StateUser>("openChest", data, null);
+            Report("openChest", data);
         }
 
         public void SendMatchResults(List<Result.Types.MatchResult> results, Action callback)
         {
             var request = new Result {MatchId = _matchId};
             request.Results.Add(results);
-            GameServer.Call<StateUser>("result", request, null);
+            Report("result", request);
             callback();
+        }
+
+        /// <summary>
+        /// A report the match doesn't wait for: a refusal (e.g. for a bot, whom the backend doesn't
+        /// know) is logged and the match goes on.
+        /// </summary>
+        private void Report(string call, IMessage request)
+        {
+            try
+            {
+                GameServer.Call<StateUser>(call, request, null);
+            }
+            catch (InvalidOperationException e)
+            {
+                Log(e.Message);
+            }
         }
     }
 }
