@@ -224,18 +224,24 @@ namespace Game.Tests
     /// <summary>
     /// The client as the start program runs it: the Backend stand-in (the one ServerWorld uses), a new device
     /// with its own PlayerPrefs, the start program's boot scene, and the engine stepped by hand in frames of
-    /// 0.05 s. Each instance is a new play session; Dispose ends it.
+    /// 0.05 s, with the game's clock on the engine's time (so stepping quickly runs a match quickly). Each
+    /// instance is a new play session; Dispose ends it and gives back the clock and the offline flag that
+    /// the server-side tests share.
     /// </summary>
     public sealed class ClientWorld : IDisposable
     {
         private static readonly string Data = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Environment.ProcessId);
         private static int _devices;
+        private readonly Func<double> _clock = GameTimer.clock;
 
         public ClientWorld()
         {
+            GameTimer.clock = () => UnityEngine.Time.time;
             System.Environment.SetEnvironmentVariable("GAME_API_URL", Backend.BackendServer.Start());
             System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Data);
-            System.Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH", Path.Combine(Data, "PlayerPrefs" + ++_devices + ".json"));
+            var prefs = Path.Combine(Data, "PlayerPrefs" + ++_devices + ".json");
+            if (File.Exists(prefs)) File.Delete(prefs);
+            System.Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH", prefs);
             System.Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", "client" + _devices + "-" + System.Environment.ProcessId);
             Start();
         }
@@ -273,6 +279,8 @@ namespace Game.Tests
 
         private static void Close()
         {
+            // Quitting ends the match's connection too (offline, the match simulated inside the client).
+            GameCore.Multiplayer.MultiplayerCarrier.instance?.Disconnect();
             (Profile.Inst.value as Profile)?.Dispose();
         }
 
@@ -280,6 +288,8 @@ namespace Game.Tests
         {
             Close();
             UnityEngine.EngineLoop.Reset();
+            GameTimer.clock = _clock;
+            Config.IsOfflineSimulation = false;
         }
     }
 }

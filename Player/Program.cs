@@ -4,8 +4,15 @@
 // second. Typed commands stand in for the touch screen; they are read on a background thread and handled
 // between frames (their answers go to the console; the engine's log goes to Player.log in the persistent data
 // folder, its warnings and errors to the error stream):
-//   press <path>     touches the active object at the path as NGUI does: OnPress(true), OnClick, OnPress(false)
+//   press <path>     touches the active object at the path as NGUI does: OnPress(true), OnClick, OnPress(false);
+//                    among siblings of the same name, "name[k]" is the k-th (from 1), as screen shows them
+//   move <x> <y>     holds the on-screen stick pushed toward (x, y) (x right, y up; a fraction of its reach,
+//                    longer is cut to it) as a thumb dragging it would: OnPress(true), OnDrag; "move 0 0"
+//                    lets it go. (The stick steers by how far the thumb is dragged, which press cannot give.)
 //   screen           the texts on screen (labels, input fields) by top panel, and the objects that take a press
+//                    with the names of the pictures on them (e.g. an ability's icon) and, for a button that floats
+//                    over something in the match, where that is from your character: "at (x, y)" in metres,
+//                    x right, y up (what the eye reads off the screen: steer there with move x y)
 //   wait <seconds>   lets frames run before the next command
 //   quit             quits the application (as its quit button does); the end of the input quits too
 // Settings (environment variables): BACKEND_PORT (the Backend stand-in's port; default 8380, else a free
@@ -34,7 +41,7 @@ namespace Player
             _console = Console.Out;
             var log = Path.Combine(Application.persistentDataPath, "Player.log");
             Console.SetOut(new StreamWriter(log) { AutoFlush = true });
-            _console.WriteLine("log: " + log + "; commands: press <path>, screen, wait <seconds>, quit");
+            _console.WriteLine("log: " + log + "; commands: press <path>, move <x> <y>, screen, wait <seconds>, quit");
             System.Environment.SetEnvironmentVariable("GAME_API_URL", Backend.BackendServer.Start());
             var quit = false;
             Application.quitting += () => quit = true;
@@ -81,6 +88,15 @@ namespace Player
                     if (!Press(argument))
                         _console.WriteLine("no active object at " + argument);
                     break;
+                case "move":
+                    var xy = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    float x, y;
+                    if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                        || !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                        _console.WriteLine("move <x> <y>");
+                    else if (!Move(x, y))
+                        _console.WriteLine("no stick on screen");
+                    break;
                 case "screen":
                     _console.Write(Screen());
                     break;
@@ -93,7 +109,7 @@ namespace Player
                     Application.Quit();
                     break;
                 default:
-                    _console.WriteLine("commands: press <path>, screen, wait <seconds>, quit");
+                    _console.WriteLine("commands: press <path>, move <x> <y>, screen, wait <seconds>, quit");
                     break;
             }
             return 0;
@@ -102,13 +118,57 @@ namespace Player
         /// <summary>A touch on the object at the path, as NGUI sends it; false if no active object is there.</summary>
         public static bool Press(string path)
         {
-            var target = GameObject.Find(path);
+            var target = Find(path);
             if (target == null)
                 return false;
             target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
             target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
             target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
             return true;
+        }
+
+        /// <summary>
+        /// The thumb on the match's stick, held pushed toward (x, y) as a fraction of its reach, or let go
+        /// for (0, 0); false if no stick is on screen.
+        /// </summary>
+        public static bool Move(float x, float y)
+        {
+            var stick = UnityEngine.Object.FindObjectsOfType<GameCore.UI.Map.UIJoyStick>().FirstOrDefault(j => j.enabled);
+            if (stick == null)
+                return false;
+            var target = stick.gameObject;
+            target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+            if (x == 0f && y == 0f)
+                return true;
+            target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+            target.SendMessage("OnDrag", new Vector2(x, y) * stick.radius, SendMessageOptions.DontRequireReceiver);
+            return true;
+        }
+
+        /// <summary>The active object at the path (as GameObject.Find), where "name[k]" is the k-th active sibling of that name.</summary>
+        public static GameObject Find(string path)
+        {
+            if (!path.Contains('['))
+                return GameObject.Find(path);
+            Transform at = null;
+            foreach (var part in path.Trim('/').Split('/'))
+            {
+                var open = part.LastIndexOf('[');
+                int k;
+                if (open <= 0 || !part.EndsWith("]") || !int.TryParse(part.Substring(open + 1, part.Length - open - 2), out k))
+                {
+                    open = part.Length;
+                    k = 1;
+                }
+                var named = part.Substring(0, open);
+                var candidates = at == null
+                    ? UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+                    : at.Cast<Transform>();
+                at = candidates.Where(t => t.name == named && t.gameObject.activeInHierarchy).Skip(k - 1).FirstOrDefault();
+                if (at == null)
+                    return null;
+            }
+            return at.gameObject;
         }
 
         /// <summary>
@@ -121,17 +181,43 @@ namespace Player
             var labels = UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.enabled).Select(l => (at: l.transform, text: l.text))
                 .Concat(UnityEngine.Object.FindObjectsOfType<UIInput>().Where(i => i.enabled).Select(i => (at: i.transform, text: i.value)))
                 .Where(l => !string.IsNullOrWhiteSpace(l.text)).ToList();
+            // A touch lands on a collider: an object with a collider below it sends its clicks there.
             var buttons = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled && TakesClick(b.GetType()))
-                .Select(b => b.transform).Distinct().ToList();
+                .Select(b => b.transform).Distinct()
+                .Where(b => b.GetComponentsInChildren<Collider>(true).All(c => c.transform == b)).ToList();
             foreach (var panel in labels.Select(l => l.at).Concat(buttons).Select(TopPanel).Distinct())
             {
                 text.AppendLine(panel.name);
                 foreach (var label in labels.Where(l => TopPanel(l.at) == panel))
                     text.AppendLine("  " + PathOf(label.at, panel) + ": " + label.text.Replace("\n", "\n    "));
                 foreach (var button in buttons.Where(b => TopPanel(b) == panel))
-                    text.AppendLine("  [press " + PathOf(button, null) + "]");
+                    text.AppendLine("  [press " + PathOf(button, null) + "]" + Pictures(button) + Place(button));
             }
             return text.ToString();
+        }
+
+        /// <summary>The names of the pictures shown on the object (its sprites and those below it), after a space.</summary>
+        private static string Pictures(Transform t)
+        {
+            var names = t.GetComponentsInChildren<UI2DSprite>().Where(s => s.enabled && s.sprite2D != null).Select(s => s.sprite2D.name).Distinct();
+            return string.Concat(names.Select(n => " " + n));
+        }
+
+        /// <summary>
+        /// For an object that floats over something in the match (an ability's button over its target),
+        /// where that is on screen from the character the camera shows, in metres, x right and y up (as
+        /// move takes them); empty otherwise.
+        /// </summary>
+        private static string Place(Transform t)
+        {
+            var follow = t.GetComponentInParent<GameCore.UI.Common.Gizmos.UIFollowTarget>();
+            if (follow == null || follow.target == null)
+                return "";
+            var shown = LevelController.instance.cameraController.currentPlayer;
+            if (shown == null)
+                return "";
+            var offset = follow.target.position - shown.transform.position;
+            return string.Format(CultureInfo.InvariantCulture, " at ({0:0.0}, {1:0.0})", offset.x, offset.z);
         }
 
         private static bool TakesClick(Type type)
@@ -149,13 +235,24 @@ namespace Player
             return t.parent != null && t.parent.name == "UI Root" ? t : t.root;
         }
 
-        /// <summary>The object's path below the panel, or from the root ("/A/B") when the panel is null.</summary>
+        /// <summary>
+        /// The object's path below the panel, or from the root ("/A/B") when the panel is null; an object
+        /// that has active siblings of the same name is "name[k]", the k-th of them.
+        /// </summary>
         private static string PathOf(Transform t, Transform panel)
         {
-            var path = t.name;
+            var path = NameOf(t);
             for (var p = t.parent; p != null && p != panel; p = p.parent)
-                path = p.name + "/" + path;
+                path = NameOf(p) + "/" + path;
             return panel == null ? "/" + path : path;
+        }
+
+        private static string NameOf(Transform t)
+        {
+            if (t.parent == null)
+                return t.name;
+            var same = t.parent.Cast<Transform>().Where(s => s.name == t.name && s.gameObject.activeInHierarchy).ToList();
+            return same.Count > 1 ? t.name + "[" + (same.IndexOf(t) + 1) + "]" : t.name;
         }
     }
 }

@@ -316,6 +316,7 @@ public class LevelController : MonoBehaviour
 
         UIMap.inst.Set(me.playerData.role);
         PlayerStatusbarManager.inst.InitPlayer(me);
+        UIMinimap.instance.Init(me);
 
         // Runs after the players are set up so that drops already carried by someone are skipped.
         InitDrops(level.drops);
@@ -373,6 +374,7 @@ public class LevelController : MonoBehaviour
         inited = false;
         cameraController.Reset();
         UIMinimap.ClearNotifications();
+        UIMinimap.instance.Reset();
         listOfChars.Clear();
         // RemoveCharacter removes the key, so the loop ends. The cast assumes every key is a
         // PlayerObject; any other key would throw.

@@ -379,9 +379,6 @@ namespace GameSimulation.Core
 			if (scheduler != null)
 				scheduler.Update();
 
-			if (Config.IsOfflineSimulation)
-				return;
-
 			// Start timers only count down while positive, and survivor/maniac players follow them
 			// through the bindings set in InitSurvivor and InitManiac.
 			if (timer != null && SurvivorStartTimer != null && ManiacStartTimer != null)
@@ -391,6 +388,9 @@ namespace GameSimulation.Core
 				if (ManiacStartTimer.value > 0)
 					ManiacStartTimer.value -= delta;
 			}
+
+			if (Config.IsOfflineSimulation)
+				return;
 
 			for (var i = 0; i < players.Count; i++)
 			{

@@ -187,7 +187,7 @@ namespace UnityEngine
             {
                 if (!t.gameObject.activeInHierarchy && !isAsset)
                     continue;
-                var component = t.gameObject.GetComponent<T>();
+                var component = t.gameObject.GetComponents<T>().FirstOrDefault();
                 if (component != null)
                     return component;
             }

@@ -7,7 +7,8 @@
 //     down to MaxDepth levels of placeholders, so that references that point to each other end;
 //   - what the serializer never leaves null: a string is "", a List<T> or T[] is empty, a field of a
 //     [Serializable] class of the game gets a new instance (whose fields are filled in turn).
-// Arrays and lists are not given placeholder elements.
+// Arrays and lists are not given placeholder elements, except that the null elements of an array that
+// the code sized (e.g. new T[4]) of a GameObject or Component type get blank children named field0, field1...
 //
 // One rule for what the code looks up in such objects: a blank scene stand-in (an object made here for a
 // null reference, or one that the host built in place of a scene file's object with EngineLoop.SceneObject)
@@ -16,8 +17,9 @@
 //     and Transform.GetChild(i) past its last child makes blank stand-in children "Child<n>" up to i;
 //   - GetComponent of a behaviour type it lacks (a concrete MonoBehaviour that is not the engine's own)
 //     adds one, filled as above.
-// GameObject.Find, GetComponents and GetComponent(s)InChildren only find what is there; objects that the
-// code makes with new GameObject or Instantiate (of a prefab that is not a stand-in) are not stand-ins.
+// GameObject.Find, GetComponents, GetComponent(s)InChildren and GetComponentInParent only find what is there;
+// objects that the code makes with new GameObject or Instantiate (of a prefab that is not a stand-in) are not
+// stand-ins.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -42,12 +44,26 @@ namespace UnityEngine
         {
             foreach (var field in SerializedFields(target.GetType()))
             {
+                var array = field.GetValue(target) as Array;
+                if (array != null && array.Rank == 1)
+                    FillElements(array, field.Name, owner, nesting);
                 if (field.FieldType.IsValueType || field.GetValue(target) != null)
                     continue;
                 var value = MakeValue(field.FieldType, field.Name, owner, nesting);
                 if (value != null)
                     field.SetValue(target, value);
             }
+        }
+
+        /// <summary>The null elements of an array that the code sized (the scene would have set each), as fields are filled.</summary>
+        private static void FillElements(Array array, string fieldName, GameObject owner, int nesting)
+        {
+            var type = array.GetType().GetElementType();
+            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+                return;
+            for (var i = 0; i < array.Length; i++)
+                if (array.GetValue(i) == null)
+                    array.SetValue(MakeValue(type, fieldName + i, owner, nesting), i);
         }
 
         private static object MakeValue(Type type, string fieldName, GameObject owner, int nesting)

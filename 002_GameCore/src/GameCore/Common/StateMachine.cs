@@ -92,7 +92,7 @@ namespace GameCore.Common
         {
             var map = (Map) currentMap;
             SceneManager.LoadScene(map.ToString());
-            _gameScene = new GameObject(map.ToString());
+            _gameScene = LevelScene.Load(map);
             _gameScene.AddComponent<GameSceneInitializator>();
             UILoadingScreen.instance.Prepare(Config.Inst.Maps[currentMap]);
             UILoadingScreen.instance.Show();

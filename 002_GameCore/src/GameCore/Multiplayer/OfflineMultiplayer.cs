@@ -56,6 +56,7 @@ namespace GameCore.Multiplayer {
 
 			var map = EnumUtil.GetValues<Map>().Random();
 			var room = new Room(map);
+			GameCore.Common.StateMachine.currentMap = (int) map;
 			_simulation.RestoreRoom(room.RoomId);
 			_simulation.JoinRoom(_currentPlayer);
 
@@ -84,6 +85,7 @@ namespace GameCore.Multiplayer {
 		}
 
 		public void Disconnect() {
+			LevelController.instance.Reset();
 		}
 
 		public void LeaveLobby() {
@@ -110,6 +112,7 @@ namespace GameCore.Multiplayer {
 		}
 
 		public void EndGame() {
+			_simulation.PlayerEndGame(_currentPlayer.actorNr);
 		}
 
 		private void OnEventCall(byte eventCode, object content) {
@@ -172,6 +175,7 @@ namespace GameCore.Multiplayer {
 		}
 
 		private IEnumerator JoinCoro() {
+			yield return null;
 			while (_joinCoro != null) {
 				StartGame();
 				yield return new WaitForSecondsRealtime(2f);

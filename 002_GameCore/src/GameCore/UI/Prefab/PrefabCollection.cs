@@ -4,6 +4,7 @@ using GameCore.Common.Game;
 using GameCore.Data;
 using GameCore.UI.Common.Gizmos;
 using GameCore.UI.Map;
+using GameCore.UI.Map.Abilities;
 using UnityEngine;
 
 namespace GameCore.UI.Prefab
@@ -29,7 +30,25 @@ namespace GameCore.UI.Prefab
             // GoToButton.Init and PlayerStatusbarManager: the marker follows its target.
             { "ObjectMoveToButton", go => { Need<GoToButton>(go); Need<UIFollowTarget>(go); } },
             { "ObjectStatusbarPlayer", go => { Need<UIStatusBarPlayer>(go); Need<UIFollowTarget>(go); } },
-            { "UIAbilityButton", go => Need<UIFollowTarget>(go) },
+            // UIAbilityButton: the button, its border and its text show in the container that
+            // the target's status shows and hides; the button's collider is the tap area it sizes.
+            { "UIAbilityButton", go =>
+            {
+                Need<UIFollowTarget>(go);
+                var ability = go.GetComponent<UIAbilityButton>();
+                foreach (Component part in new Component[] {ability.button, ability.border, ability.text})
+                    part.transform.SetParent(ability.container.transform, false);
+                Need<BoxCollider>(ability.button.gameObject);
+            } },
+            // UIItemButton: the item's icon shows on the button, which a tap lands on; the whole
+            // pops (TweenScale) when the item's cooldown is over.
+            { "UIItemButton", go =>
+            {
+                Need<TweenScale>(go);
+                var item = go.GetComponent<UIItemButton>();
+                item.icon.transform.SetParent(item.button.transform, false);
+                Need<BoxCollider>(item.button.gameObject);
+            } },
             // GeneratorController: the not-working effect is played and stopped.
             { "effect_GeneratorNotWorking", go => Need<Particles.GeneratorEffectsController>(go) },
             // MoveController, through ParticleEffect.SetEffectState.
@@ -41,9 +60,9 @@ namespace GameCore.UI.Prefab
         static PrefabCollection()
         {
             // ViewsController: each character view moves with a CharacterController and is
-            // animated by an AnimationController.
+            // animated by an AnimationController, which drives the model's Animator.
             foreach (CharacterViewTypes viewType in Enum.GetValues(typeof(CharacterViewTypes)))
-                expectedContent[viewType.ToPrefabTag()] = go => { Need<CharacterController>(go); Need<AnimationController>(go); };
+                expectedContent[viewType.ToPrefabTag()] = go => { Need<CharacterController>(go); Need<AnimationController>(go); Need<Animator>(go); };
         }
 
         public static GameObject GetPrefab(string name)
