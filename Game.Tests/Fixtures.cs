@@ -261,7 +261,9 @@ namespace Game.Tests
             GameTimer.clock = () => UnityEngine.Time.time;
             System.Environment.SetEnvironmentVariable("GAME_API_URL", Backend.BackendServer.Start());
             System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Data);
-            System.Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH", Path.Combine(Data, "PlayerPrefs" + ++_devices + ".json"));
+            var prefs = Path.Combine(Data, "PlayerPrefs" + ++_devices + ".json");
+            if (File.Exists(prefs)) File.Delete(prefs);
+            System.Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH", prefs);
             System.Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", "client" + _devices + "-" + System.Environment.ProcessId);
             Start();
         }
@@ -327,6 +329,8 @@ namespace Game.Tests
 
         private static void Close()
         {
+            // Quitting ends the match's connection too (offline, the match simulated inside the client).
+            GameCore.Multiplayer.MultiplayerCarrier.instance?.Disconnect();
             (Profile.Inst.value as Profile)?.Dispose();
         }
 

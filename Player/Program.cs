@@ -14,6 +14,9 @@
 //                    takes the focus away (see TypeText)
 //   slide <path> <0..1>
 //                    a touch on the slider (or bar) at the path, at that fraction of its length (see Slide)
+//   move <x> <y>     holds the on-screen stick pushed toward (x, y) (x right, y up; a fraction of its reach,
+//                    longer is cut to it) as a thumb dragging it would: OnPress(true), OnDrag; "move 0 0"
+//                    lets it go. (The stick steers by how far the thumb is dragged, which press cannot give.)
 //   screen           the texts on screen (labels, input fields, slider values) by top panel, and the objects that
 //                    take a press
 //   wait <seconds>   lets frames run before the next command
@@ -49,7 +52,7 @@ namespace Player
             _console = Console.Out;
             var log = Path.Combine(Application.persistentDataPath, "Player.log");
             Console.SetOut(new StreamWriter(log) { AutoFlush = true });
-            _console.WriteLine("log: " + log + "; commands: press <path>, drag <from path> <to path>, type <path> <text>, slide <path> <0..1>, screen, wait <seconds>, quit");
+            _console.WriteLine("log: " + log + "; commands: press <path>, drag <from path> <to path>, type <path> <text>, slide <path> <0..1>, move <x> <y>, screen, wait <seconds>, quit");
             System.Environment.SetEnvironmentVariable("GAME_API_URL", Backend.BackendServer.Start());
             var quit = false;
             Application.quitting += () => quit = true;
@@ -128,6 +131,15 @@ namespace Player
                         || !Slide(argument.Substring(0, cut), fraction))
                         _console.WriteLine("slide <path> <0..1>: no slider at the path");
                     break;
+                case "move":
+                    var xy = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    float x, y;
+                    if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                        || !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                        _console.WriteLine("move <x> <y>");
+                    else if (!Move(x, y))
+                        _console.WriteLine("no stick on screen");
+                    break;
                 case "screen":
                     _console.Write(Screen());
                     break;
@@ -140,7 +152,7 @@ namespace Player
                     Application.Quit();
                     break;
                 default:
-                    _console.WriteLine("commands: press <path>, drag <from path> <to path>, type <path> <text>, slide <path> <0..1>, screen, wait <seconds>, quit");
+                    _console.WriteLine("commands: press <path>, drag <from path> <to path>, type <path> <text>, slide <path> <0..1>, move <x> <y>, screen, wait <seconds>, quit");
                     break;
             }
             return 0;
@@ -155,6 +167,24 @@ namespace Player
             target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
             target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
             target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+            return true;
+        }
+
+        /// <summary>
+        /// The thumb on the match's stick, held pushed toward (x, y) as a fraction of its reach, or let go
+        /// for (0, 0); false if no stick is on screen.
+        /// </summary>
+        public static bool Move(float x, float y)
+        {
+            var stick = UnityEngine.Object.FindObjectsOfType<GameCore.UI.Map.UIJoyStick>().FirstOrDefault(j => j.enabled);
+            if (stick == null)
+                return false;
+            var target = stick.gameObject;
+            target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+            if (x == 0f && y == 0f)
+                return true;
+            target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+            target.SendMessage("OnDrag", new Vector2(x, y) * stick.radius, SendMessageOptions.DontRequireReceiver);
             return true;
         }
 
@@ -260,17 +290,43 @@ namespace Player
                 .Concat(UnityEngine.Object.FindObjectsOfType<UISlider>().Where(b => b.enabled)
                     .Select(b => (at: b.transform, text: b.value.ToString("0.##", CultureInfo.InvariantCulture))))
                 .Where(l => !string.IsNullOrWhiteSpace(l.text)).ToList();
+            // A touch lands on a collider: an object with a collider below it sends its clicks there.
             var buttons = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled && TakesClick(b.GetType()))
-                .Select(b => b.transform).Distinct().ToList();
+                .Select(b => b.transform).Distinct()
+                .Where(b => b.GetComponentsInChildren<Collider>(true).All(c => c.transform == b)).ToList();
             foreach (var panel in labels.Select(l => l.at).Concat(buttons).Select(TopPanel).Distinct())
             {
                 text.AppendLine(panel.name);
                 foreach (var label in labels.Where(l => TopPanel(l.at) == panel))
                     text.AppendLine("  " + PathOf(label.at, panel) + ": " + label.text.Replace("\n", "\n    "));
                 foreach (var button in buttons.Where(b => TopPanel(b) == panel))
-                    text.AppendLine("  [press " + PathOf(button, null) + "]");
+                    text.AppendLine("  [press " + PathOf(button, null) + "]" + Pictures(button) + Place(button));
             }
             return text.ToString();
+        }
+
+        /// <summary>The names of the pictures shown on the object (its sprites and those below it), after a space.</summary>
+        private static string Pictures(Transform t)
+        {
+            var names = t.GetComponentsInChildren<UI2DSprite>().Where(s => s.enabled && s.sprite2D != null).Select(s => s.sprite2D.name).Distinct();
+            return string.Concat(names.Select(n => " " + n));
+        }
+
+        /// <summary>
+        /// For an object that floats over something in the match (an ability's button over its target),
+        /// where that is on screen from the character the camera shows, in metres, x right and y up (as
+        /// move takes them); empty otherwise.
+        /// </summary>
+        private static string Place(Transform t)
+        {
+            var follow = t.GetComponentInParent<GameCore.UI.Common.Gizmos.UIFollowTarget>();
+            if (follow == null || follow.target == null)
+                return "";
+            var shown = LevelController.instance.cameraController.currentPlayer;
+            if (shown == null)
+                return "";
+            var offset = follow.target.position - shown.transform.position;
+            return string.Format(CultureInfo.InvariantCulture, " at ({0:0.0}, {1:0.0})", offset.x, offset.z);
         }
 
         private static bool TakesClick(Type type)
@@ -288,7 +344,10 @@ namespace Player
             return t.parent != null && t.parent.name == "UI Root" ? t : t.root;
         }
 
-        /// <summary>The object's path below the panel, or from the root ("/A/B") when the panel is null.</summary>
+        /// <summary>
+        /// The object's path below the panel, or from the root ("/A/B") when the panel is null; an object
+        /// that has active siblings of the same name is "name[k]", the k-th of them.
+        /// </summary>
         private static string PathOf(Transform t, Transform panel)
         {
             var path = Part(t);

@@ -17,8 +17,9 @@
 //     and Transform.GetChild(i) past its last child makes blank stand-in children "Child<n>" up to i;
 //   - GetComponent of a behaviour type it lacks (a concrete MonoBehaviour that is not the engine's own)
 //     adds one, filled as above.
-// GameObject.Find, GetComponents and GetComponent(s)InChildren only find what is there; objects that the
-// code makes with new GameObject or Instantiate (of a prefab that is not a stand-in) are not stand-ins.
+// GameObject.Find, GetComponents, GetComponent(s)InChildren and GetComponentInParent only find what is there;
+// objects that the code makes with new GameObject or Instantiate (of a prefab that is not a stand-in) are not
+// stand-ins.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

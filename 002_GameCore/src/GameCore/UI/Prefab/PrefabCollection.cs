@@ -40,9 +40,11 @@ namespace GameCore.UI.Prefab
                     part.transform.SetParent(ability.container.transform, false);
                 Need<BoxCollider>(ability.button.gameObject);
             } },
-            // UIItemButton: the item's icon shows on the button, which a tap lands on.
+            // UIItemButton: the item's icon shows on the button, which a tap lands on; the whole
+            // pops (TweenScale) when the item's cooldown is over.
             { "UIItemButton", go =>
             {
+                Need<TweenScale>(go);
                 var item = go.GetComponent<UIItemButton>();
                 item.icon.transform.SetParent(item.button.transform, false);
                 Need<BoxCollider>(item.button.gameObject);
