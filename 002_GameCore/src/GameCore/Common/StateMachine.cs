@@ -47,7 +47,7 @@ namespace GameCore.Common
             {GameState.Lobby, typeof(UILobby)},
             {GameState.Connecting, typeof(UIConnectionMessage)},
             {GameState.Game, typeof(UIMap)},
-            {GameState.Reward, typeof(UIMap)}
+            {GameState.Reward, typeof(UICharacterSelection)}
         };
 
         private static GameState _state;
