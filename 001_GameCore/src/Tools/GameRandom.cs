@@ -3,7 +3,7 @@ using System;
 namespace GameCore.Tools
 {
     /// <summary>
-    /// The level's source of randomness. Every roll of the match rules goes through it.
+    /// The level's source of randomness: the rolls of the match rules that go through level.random.
     /// </summary>
     public class GameRandom : IDisposable
     {
