@@ -3,7 +3,7 @@ using GameCore.Common;
 using GameCore.Data;
 using GameCore.Multiplayer;
 using GameCore.UI.Common;
-using Galvaro.Tools.Extensions;
+using GameCore.Tools;
 using UnityEngine;
 
 namespace GameCore.UI.Lobby
