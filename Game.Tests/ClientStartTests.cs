@@ -1,9 +1,6 @@
 using System;
-using System.Net.Http;
 using GameCore.Data;
-using GameCore.Net.Rest;
 using GameCore.UI;
-using Google.Protobuf;
 using Xunit;
 
 namespace Game.Tests
@@ -11,17 +8,13 @@ namespace Game.Tests
     /// <summary>The client's start against the Backend stand-in, on the start program's boot scene.</summary>
     public class ClientStartTests
     {
-        private static readonly HttpClient Http = new HttpClient();
-
         [Fact]
         public void TheClientSignsInAndShowsTheMainMenuWithTheUsersGold()
         {
             using (var client = new ClientWorld())
             {
                 Assert.True(client.Run(ClientWorld.MainMenuShown));
-                var body = new RequestContainer {Token = RestClient.Inst.token}.ToByteArray();
-                var answer = Http.PostAsync(RestClient.Inst.apiUrl + "/user/info", new ByteArrayContent(body)).Result;
-                var user = StateMain.Parser.ParseFrom(answer.Content.ReadAsByteArrayAsync().Result).User;
+                var user = ClientWorld.BackendUser();
                 Assert.Contains("UIMainMenu\n  labelMoney: " + user.Gold + "\n", Player.Program.Screen().Replace("\r", ""));
                 Assert.Equal(user.Name, Profile.Inst.value.UserName.value);
             }

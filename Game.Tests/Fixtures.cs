@@ -252,9 +252,18 @@ namespace Game.Tests
     /// </summary>
     public sealed class ClientWorld : IDisposable
     {
+        private static readonly HttpClient Http = new HttpClient();
         private static readonly string Data = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Environment.ProcessId);
         private static int _devices;
         private readonly Func<double> _clock = GameTimer.clock;
+
+        /// <summary>The signed-in user's state as the backend keeps it.</summary>
+        public static StateUser BackendUser()
+        {
+            var body = new RequestContainer {Token = RestClient.Inst.token}.ToByteArray();
+            var answer = Http.PostAsync(RestClient.Inst.apiUrl + "/user/info", new ByteArrayContent(body)).Result;
+            return StateMain.Parser.ParseFrom(answer.Content.ReadAsByteArrayAsync().Result).User;
+        }
 
         public ClientWorld()
         {

@@ -91,14 +91,6 @@ namespace Game.Tests
             return _client.Run(() => Screen().Contains(text), 5f);
         }
 
-        /// <summary>The user's state as the backend keeps it.</summary>
-        protected static StateUser BackendUser()
-        {
-            var body = new RequestContainer {Token = RestClient.Inst.token}.ToByteArray();
-            var answer = Http.PostAsync(RestClient.Inst.apiUrl + "/user/info", new ByteArrayContent(body)).Result;
-            return StateMain.Parser.ParseFrom(answer.Content.ReadAsByteArrayAsync().Result).User;
-        }
-
         /// <summary>
         /// A match's result as the match server reports it: the character earned the exp; then the client
         /// asks for the user's state, as it does after a match.
@@ -195,10 +187,10 @@ namespace Game.Tests
             EarnExp(1, 120);
             Press(Selection + "btnParametersFolder/btnParameters");
             Press(Selection + "Parameters/levelUpBtn");
-            var runner = BackendUser().Characters[1];
+            var runner = ClientWorld.BackendUser().Characters[1];
             Assert.Equal(2, runner.Level);
             Assert.Equal(20, runner.Exp);
-            Assert.Equal(450, BackendUser().Gold);
+            Assert.Equal(450, ClientWorld.BackendUser().Gold);
             Assert.Contains("ratingSurvivor/level: 2\n", Screen());
             Assert.True(Shows("goldValue: 450\n"));
         }
@@ -214,8 +206,8 @@ namespace Game.Tests
             Press(Selection + "btnSkillsFolder/btnSkills");
             Press(Selection + "Skills/Skill1");
             Press(Selection + "Skills/popup/skillUpBtn");
-            Assert.Equal(1, BackendUser().Characters[1].SkillLevel);
-            Assert.Equal(500 - 50 - 100 - 100, BackendUser().Gold);
+            Assert.Equal(1, ClientWorld.BackendUser().Characters[1].SkillLevel);
+            Assert.Equal(500 - 50 - 100 - 100, ClientWorld.BackendUser().Gold);
             Press(Selection + "Skills/Skill1");
             Assert.DoesNotContain("popup/skillUpBtn]", Screen());
         }
@@ -226,7 +218,7 @@ namespace Game.Tests
             BuyBandages();
             Press(Menu + "playSurvivorButton");
             Drag(Selection + "Inventory/InventoryElement_0/objPrefabItemElement(Clone)/Ico", Selection + "ItemAnchors/ItemAnchor_1");
-            var user = BackendUser();
+            var user = ClientWorld.BackendUser();
             Assert.Empty(user.ItemsSurvivor);
             Assert.Equal(3, user.Characters[1].Items[2].Count);
             Assert.Contains("ItemAnchors/ItemAnchor_1/objPrefabItemElement(Clone)/CounterLabel: 3\n", Screen());
@@ -239,7 +231,7 @@ namespace Game.Tests
             Press(Menu + "playSurvivorButton");
             // The Runner has three slots: the fourth anchor's slot is not his.
             Drag(Selection + "Inventory/InventoryElement_0/objPrefabItemElement(Clone)/Ico", Selection + "ItemAnchors/ItemAnchor_3");
-            Assert.Equal(3, BackendUser().ItemsSurvivor[1].Count);
+            Assert.Equal(3, ClientWorld.BackendUser().ItemsSurvivor[1].Count);
             Assert.Contains("Inventory/InventoryElement_0/objPrefabItemElement(Clone)/CounterLabel: 3\n", Screen());
             Assert.DoesNotContain("ItemAnchor_3/objPrefabItemElement(Clone)/CounterLabel", Screen());
         }
@@ -257,7 +249,7 @@ namespace Game.Tests
             Press(SurvivorItem + "[2]");
             Assert.Contains("objFrameItemsPopup/labelTitle: First aid kit\n", Screen());
             Press(Shop + "objFrameItemsPopup/buyBnt");
-            var user = BackendUser();
+            var user = ClientWorld.BackendUser();
             Assert.Equal(380, user.Gold);
             Assert.Equal(2, user.ItemsSurvivor[1].Count);
             Assert.True(Shows("labelGold: 380\n"));
@@ -269,8 +261,8 @@ namespace Game.Tests
             Press(Menu + "btnGoToShop");
             Assert.Contains("objSkillPrefab(Clone)[2]/labelName: Medic\n", Screen());
             Press(Shop + "objFrameSkills/scrollAnchor/objSkillPrefab(Clone)[2]/btnBuy");
-            Assert.Equal(1, BackendUser().Characters[2].SkillLevel);
-            Assert.Equal(200, BackendUser().Gold);
+            Assert.Equal(1, ClientWorld.BackendUser().Characters[2].SkillLevel);
+            Assert.Equal(200, ClientWorld.BackendUser().Gold);
             Assert.Equal(1, Profile.Inst.value.Characters.Get(2).SkillLevel.value);
         }
 
@@ -282,11 +274,11 @@ namespace Game.Tests
             Press(Shop + "folderSurvivorItems");
             Press(SurvivorItem + "[2]/btnBuy");
             Press(SurvivorItem + "[1]/btnBuy");
-            Assert.Equal(80, BackendUser().Gold);
+            Assert.Equal(80, ClientWorld.BackendUser().Gold);
             Assert.Contains("popupWindow/title: Недостаточно золота\n", Screen());
             Press(Dialog + "btnMain");
             Assert.Contains("labelFolderName: Золото\n", Screen());
-            Assert.Single(BackendUser().ItemsSurvivor);
+            Assert.Single(ClientWorld.BackendUser().ItemsSurvivor);
         }
 
         [Fact]
@@ -307,7 +299,7 @@ namespace Game.Tests
             Press(Shop + "objFrameGold/GoldParent/GoldElevemntPrefab(Clone)[2]/btnBuy");
             Settle();
             Assert.Contains("popupWindow/title: Покупка не совершена\n", Screen());
-            Assert.Equal(500, BackendUser().Gold);
+            Assert.Equal(500, ClientWorld.BackendUser().Gold);
             Assert.True(Shows("labelGold: 500\n"));
             Assert.DoesNotContain("panelItunesBlock", Screen());
         }
@@ -338,7 +330,7 @@ namespace Game.Tests
         {
             Press(Menu + "settingsButton");
             Type(Settings + "inputNickName", "Night Owl");
-            Assert.Equal("Night Owl", BackendUser().Name);
+            Assert.Equal("Night Owl", ClientWorld.BackendUser().Name);
             Assert.Contains("labelSpeach: Имя сохранено\n", Screen());
         }
 
@@ -347,9 +339,9 @@ namespace Game.Tests
         {
             var other = ServerWorld.NewUser().Name;
             Press(Menu + "settingsButton");
-            var mine = BackendUser().Name;
+            var mine = ClientWorld.BackendUser().Name;
             Type(Settings + "inputNickName", other);
-            Assert.Equal(mine, BackendUser().Name);
+            Assert.Equal(mine, ClientWorld.BackendUser().Name);
             Assert.Contains("labelSpeach: Имя занято\n", Screen());
         }
 
