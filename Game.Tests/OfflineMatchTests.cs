@@ -93,8 +93,9 @@ namespace Game.Tests
                 Assert.Equal(stats, rewards.rewardTV.to);
                 Assert.Equal(result.Stats.Sum(s => s.Value.Gold), rewards.rewardGoldTV.to);
 
-                // The match is gone and the next press goes back to the character selection.
+                // The match and its screen are gone and the next press goes back to the character selection.
                 Assert.True(client.Run(() => !LevelController.instance.inited));
+                Assert.False(UIMap.inst.gameObject.activeInHierarchy);
                 Press("/UI Root/UIRewards/btnClose");
                 Assert.True(GameCore.UI.CharacterSelection.UICharacterSelection.instance.gameObject.activeInHierarchy);
             }

@@ -86,6 +86,7 @@ namespace GameCore.Multiplayer {
 
 		public void Disconnect() {
 			LevelController.instance.Reset();
+			GameCore.Common.StateMachine.State = GameCore.Common.StateMachine.GameState.Reward;
 		}
 
 		public void LeaveLobby() {
