@@ -48,10 +48,15 @@ namespace Game.Tests
             {
                 Game.Run(6);
                 var survivor = match.Survivor(0);
+                var caught = survivor.position.value;
                 // Stunned as a hit on a wounded survivor leaves him, which puts him in a cage.
                 survivor.PlayerEffects.StartEffect<WoundedEffect>(0f);
                 survivor.PlayerEffects.StartEffect<StunnedEffect>(0f);
                 var cage = match.Level.cages.Single(c => c.locked.value);
+                // His client, not yet told, still sends the place where he was caught.
+                var stale = new MoveInput.Types.MoveDelta {Id = 1};
+                caught.Serialize(stale);
+                match.Simulation.GameMoveInput(survivor.playerData.actorNr, new MoveInput {Buffer = {stale}});
 
                 match.MoveTo(match.Maniac, survivor.position.value + new Point(1, 0));
                 match.Use<Teleport>(match.Maniac, survivor);
@@ -64,6 +69,9 @@ namespace Game.Tests
                 Game.Run(30, () => survivor.state.value != PlayerState.Locked);
                 Assert.Equal(PlayerState.Wounded, survivor.state.value);
                 Assert.False(cage.locked.value);
+                // Freed, he stays where the cage was until his client moves him.
+                Game.Run(3);
+                Assert.Equal(cage.GetPosition(), survivor.position.value);
             }
         }
 

@@ -35,7 +35,10 @@ namespace GameCore.Data.MapObjects
             _prisonerState = player.state.Bind(state =>
             {
                 locked.value = state == PlayerState.Stunned || state == PlayerState.Locked;
-                if (!locked.value) Release();
+                if (locked.value) return;
+                // The points his client sent while he was held lead back to where he was caught.
+                player.PlayerRelay.PositionBuffer.Clear();
+                Release();
             });
             if (!locked.value) Release();
         }
