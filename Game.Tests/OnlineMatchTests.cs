@@ -129,10 +129,19 @@ namespace Game.Tests
         public void TheManiacWhoGivesUpIsShownTheRewardsOnceTheUserInfoIsIn()
         {
             PlayOnlineAsManiac();
+            var ended = false;
+            var afterEnd = new List<byte>();
+            var receive = PhotonNetwork.OnEventCall;
+            PhotonNetwork.OnEventCall = (code, content, sender) =>
+            {
+                if (ended) afterEnd.Add(code);
+                ended |= code == (byte) InternalEventCode.EndGameMessage;
+                receive(code, content, sender);
+            };
 
             // The map's exit and the dialog's "yes": the server ends the match for the player (105), reports the
-            // result to the backend and then sends the end (3); the client fetches /user/info, and then shows the
-            // rewards and leaves.
+            // result to the backend and then sends the end (3), the last that its game room sends him; the client
+            // fetches /user/info, and then shows the rewards and leaves.
             Assert.True(Player.Program.Press("/UI Root/UIMap/btnExit"));
             Assert.True(Player.Program.Press("/UI Root/Dialogs/popupWindow/btnSecond"));
             Assert.True(_client.Run(() => UIRewards.instance.gameObject.activeInHierarchy, 5));
@@ -142,6 +151,7 @@ namespace Game.Tests
             Assert.Equal(string.Empty, PhotonMultiplayer.roomId);
             Assert.True(_client.Run(() => !PhotonNetwork.connected, 1));
             Assert.Equal(StateMachine.GameState.Reward, StateMachine.State);
+            Assert.Empty(afterEnd);
         }
 
         [Fact]

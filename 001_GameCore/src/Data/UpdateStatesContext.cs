@@ -66,9 +66,10 @@ namespace GameCore.Data
             {
                 PlayerObject playerObject = _players[p];
 
-                // Bots are skipped, and their queued events are never cleared here, so their lists
-                // keep growing.
-                if (playerObject.playerData.isBot)
+                // Bots, and players whose match has ended (their client has its end message and
+                // leaves), are skipped, and their queued events are never cleared here, so their
+                // lists keep growing.
+                if (playerObject.playerData.isBot || playerObject.IsEnded)
                     continue;
 
                 for (int i = 0, iCount = _instances.Count; i < iCount; i++)
