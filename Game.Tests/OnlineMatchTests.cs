@@ -9,6 +9,7 @@ using GameCore.UI.Lobby;
 using GameCore.UI.Map;
 using GameCore.UI.Rewards;
 using GameSimulation.Utils;
+using Google.Protobuf;
 using Xunit;
 
 namespace Game.Tests
@@ -27,6 +28,7 @@ namespace Game.Tests
 
         public OnlineMatchTests()
         {
+            _ = Game.Now;
             System.Environment.SetEnvironmentVariable("RELEASE_VERSION", "0");
             _client = new ClientWorld();
             Assert.True(_client.Run(ClientWorld.MainMenuShown));
@@ -152,6 +154,57 @@ namespace Game.Tests
             Assert.True(_client.Run(() => !PhotonNetwork.connected, 1));
             Assert.Equal(StateMachine.GameState.Reward, StateMachine.State);
             Assert.Empty(afterEnd);
+        }
+
+        [Fact]
+        public void ASurvivorWhoStandsStillIsCaughtByTheBotManiac()
+        {
+            // The game room's plugin on the server alone, on the tests' game clock: four survivors and a bot maniac.
+            using var world = new ServerWorld();
+            GameCore.Tools.GameTimer.clock = () => Game.Now;
+            var room = new GameSimulation.Core.Room(Map.Village);
+            var users = Enumerable.Range(1, 4).Select(character =>
+            {
+                var user = ServerWorld.NewUser();
+                room.AddPlayer(new PlayerData {userId = user.Id, characterId = character, username = user.Name, level = 1, rank = 1, isFilled = true});
+                return user;
+            }).ToList();
+            room.AddPlayer(new PlayerData {userId = -1, characterId = 101, username = "Bot", level = 1, rank = 1, isFilled = true, isBot = true, ready = true});
+            var survivors = users.Select((user, i) =>
+            {
+                var client = world.Connect(user.Id);
+                client.Join(room.RoomId, "GameCorePlugin", new System.Collections.Hashtable {{"token", room.GetGameToken(room.players[i])}});
+                client.Peer.RaiseEvent(101, null);
+                return client;
+            }).ToList();
+            world.Run(4, survivors);
+            // Which of the match's objects the first survivor is, as his client's level knows it from the start.
+            var level = new GameCore.Common.Game.Level();
+            level.Deserialize(survivors[0].Events((byte) InternalEventCode.Init, StartGameMessage.Parser).Single());
+            var me = level.players.Single(player => player.playerData.userId == users[0].Id).instanceId;
+
+            // He walks to the map's west edge, beside a generator, where the maniac comes at him from the middle and
+            // may walk onto the very spot where he stands; the others walk to the east edge.
+            for (var i = 0; i < survivors.Count; i++)
+            {
+                var move = new MoveInput.Types.MoveDelta {Id = 1};
+                new Point(i == 0 ? -44 : 44, i == 0 ? -16 : 12 + i * 2).Serialize(move);
+                survivors[i].Peer.RaiseEvent((byte) NetEventCodes.Move, new MoveInput {Buffer = {move}}.ToByteArray());
+            }
+
+            // Then their clients keep sending empty moves, as idle players' do. Caught: stunned, and so put in a
+            // cage (the Teleport event).
+            var caught = false;
+            for (var second = 0; second < 600 && !caught; second++)
+            {
+                survivors.ForEach(client => client.Peer.RaiseEvent((byte) NetEventCodes.Move, new MoveInput().ToByteArray()));
+                world.Run(1, survivors);
+                caught = survivors.SelectMany(client => client.Events((byte) InternalEventCode.Update, UpdateStateMessage.Parser))
+                    .SelectMany(update => update.Events).Any(e => e.EventType == GameEventType.Teleport && e.InstanceId == me);
+                survivors.ForEach(client => client.Inbox.Clear());
+            }
+
+            Assert.True(caught);
         }
 
         [Fact]

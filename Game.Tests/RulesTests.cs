@@ -33,6 +33,8 @@ namespace Game.Tests
                 Game.Run(3);
                 Assert.Equal(PlayerState.Wounded, survivor.state.value);
 
+                // On the very spot where the survivor stands, he lies the way the maniac faces.
+                match.MoveTo(maniac, survivor.position.value);
                 match.Use<Hit>(maniac, survivor);
                 Game.Run(3);
                 Assert.Equal(PlayerState.Stunned, survivor.state.value);

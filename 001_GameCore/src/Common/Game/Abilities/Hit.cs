@@ -184,8 +184,10 @@ namespace GameCore.Common.Game.Abilities
             {
                 get
                 {
-                    return _direction ?? (_direction =
-                        Target.Position.Merge(Ability.carrier.Position, (target, carrier) => carrier.Direction(target)));
+                    // A target on the carrier's own spot has no direction of its own: it lies the way the
+                    // carrier faces.
+                    return _direction ?? (_direction = Target.Position.Merge(Ability.carrier.Position, Ability.carrier.rotation,
+                        (target, carrier, rotation) => target == carrier ? rotation : carrier.Direction(target)));
                 }
             }
 
