@@ -1,9 +1,7 @@
 // Stand-in for Prime31's Google Play billing plugin (GoogleIAB, GoogleIABManager and its events,
 // GooglePurchase). Billing is not rebuilt: this store answers unpaid. A purchase is cancelled, nothing
-// is ever bought, so nothing can be consumed, and the store knows no product data. Only a test may set
-// GoogleIAB.testPurchasePaid, which makes purchases succeed (with an unsigned receipt, which a server
-// that checks receipts refuses). As with the real plugin, results arrive later (the next frame) through
-// GoogleIABManager's events.
+// is ever bought, so nothing can be consumed, and the store knows no product data. As with the real
+// plugin, results arrive later (the next frame) through GoogleIABManager's events.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,11 +10,6 @@ namespace Prime31
 {
     public static class GoogleIAB
     {
-        /// <summary>For tests only: when true a purchase succeeds. Default false: every purchase is cancelled.</summary>
-        public static bool testPurchasePaid;
-
-        static readonly Dictionary<string, GooglePurchase> _owned = new Dictionary<string, GooglePurchase>();
-
         /// <summary>Asks the store for product data: the stand-in store has none.</summary>
         public static void queryInventory(string[] skus)
         {
@@ -25,30 +18,13 @@ namespace Prime31
 
         public static void purchaseProduct(string sku)
         {
-            if (!testPurchasePaid || _owned.ContainsKey(sku))
-            {
-                GoogleIABManager.Post(() => GoogleIABManager.PurchaseFailed("User canceled", 1));
-                return;
-            }
-            var purchase = new GooglePurchase { productId = sku, orderId = "TEST." + Guid.NewGuid().ToString("N"), signature = string.Empty };
-            purchase.originalJson = "{\"orderId\":\"" + purchase.orderId + "\",\"productId\":\"" + sku + "\",\"purchaseState\":0}";
-            _owned[sku] = purchase;
-            GoogleIABManager.Post(() => GoogleIABManager.PurchaseSucceeded(purchase));
+            GoogleIABManager.Post(() => GoogleIABManager.PurchaseFailed("User canceled", 1));
         }
 
         /// <summary>Uses up a bought product so that it can be bought again; one never bought fails.</summary>
         public static void consumeProduct(string sku)
         {
-            GooglePurchase purchase;
-            if (_owned.TryGetValue(sku, out purchase))
-            {
-                _owned.Remove(sku);
-                GoogleIABManager.Post(() => GoogleIABManager.ConsumeSucceeded(purchase));
-            }
-            else
-            {
-                GoogleIABManager.Post(() => GoogleIABManager.ConsumeFailed("Item not owned: " + sku));
-            }
+            GoogleIABManager.Post(() => GoogleIABManager.ConsumeFailed("Item not owned: " + sku));
         }
     }
 
