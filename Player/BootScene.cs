@@ -69,10 +69,12 @@ namespace Player
             var maniacRating = typeof(UIRewards).GetField("maniakRang", serialized).GetValue(uiRoot.Find("UIRewards").GetComponent<UIRewards>());
             typeof(UIRewardsRangElement).GetField("isManiak", serialized).SetValue(maniacRating, true);
 
-            // The player's and the maniac's move controllers are made with the match's level, not held by the scene.
+            // The player's and the maniac's move controllers are made with the match's level, not held by the scene;
+            // nor is the one that the camera shows, which the match sets (CameraController.ShowPlayer).
             var level = EngineLoop.SceneObject("Map").AddComponent<LevelController>();
             Object.DestroyImmediate(level.characterController.gameObject);
             Object.DestroyImmediate(level.ManiacMoveController.gameObject);
+            Object.DestroyImmediate(level.cameraController.currentPlayer.gameObject);
             // The view copied for each drop on the ground (held by the level's behaviour, out of sight).
             Object.DestroyImmediate(level.levelData.drop.gameObject);
             var drop = EngineLoop.SceneObject("drop", level.levelData.transform);
