@@ -63,6 +63,7 @@ namespace Game.Tests
             lobby.AddPlayer(Player(2, 101, 12));
 
             lobby.CheckRooms();
+            Assert.NotEmpty(host.Messages<UpdateRoom>((byte) Event.EventUpdateRoom));
             Assert.All(host.Messages<UpdateRoom>((byte) Event.EventUpdateRoom), roster => Assert.Single(roster.Players));
 
             for (var tick = 0; tick < 5; tick++) lobby.CheckRooms();
