@@ -71,19 +71,9 @@ namespace Prime31
             if (queryInventoryFailedEvent != null) queryInventoryFailedEvent(error);
         }
 
-        internal static void PurchaseSucceeded(GooglePurchase purchase)
-        {
-            if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase);
-        }
-
         internal static void PurchaseFailed(string error, int response)
         {
             if (purchaseFailedEvent != null) purchaseFailedEvent(error, response);
-        }
-
-        internal static void ConsumeSucceeded(GooglePurchase purchase)
-        {
-            if (consumePurchaseSucceededEvent != null) consumePurchaseSucceededEvent(purchase);
         }
 
         internal static void ConsumeFailed(string error)
