@@ -27,9 +27,9 @@ namespace GameCore.Common.Game.AI.Actions.Common
 
 		public override bool finished
 		{
-			// Ends when the ability offers no target, or the target is out of sight or has
-			// changed.
-			get { return _availableTargetStatus.value == null || !CheckTarget(currentTarget); }
+			// Ends when the base check ends the action, the ability offers no target, or the
+			// target is out of sight or has changed.
+			get { return base.finished || _availableTargetStatus.value == null || !CheckTarget(currentTarget); }
 		}
 
 		public override bool Check()
