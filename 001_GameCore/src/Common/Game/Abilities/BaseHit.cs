@@ -170,13 +170,13 @@ namespace GameCore.Common.Game.Abilities
                 {
                     cooldownTime.value = prepare + cooldown;
                     innerCoro = level.scheduler.StartCoroutine(ProcessInner());
+                    everStarted = true;
                     yield return innerCoro;
                 }
                 else
                 {
                     yield return WaitForNextUpdateCoro.Wait();
                 }
-                everStarted = true;
             }
 
             if (_done)
@@ -223,6 +223,8 @@ namespace GameCore.Common.Game.Abilities
         {
             if (Disposed) return;
             _hit.DisposeSafe(ref _hit);
+            if (_cdCoro != null)
+                carrier.level.scheduler.StopCoroutine(_cdCoro);
             _cdCoro = null;
             base.Dispose();
         }
