@@ -180,6 +180,7 @@ namespace GameCore.Common.Game.Abilities
         public override  void      Dispose()
         {
             if (Disposed) return;
+            itemDisp.DisposeSafe(ref itemDisp);
             ItemSource.DisposeSafe(ref ItemSource);
 
             base.Dispose();
