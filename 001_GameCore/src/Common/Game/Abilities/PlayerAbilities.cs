@@ -283,7 +283,7 @@ namespace GameCore.Common.Game.Abilities
 			{
 				var typedAbility = ability as TAbility;
 				// With active set, only an ability that currently has a target status is returned.
-				if (typedAbility != null && (!active || typedAbility.CurrentTargetStatus != null))
+				if (typedAbility != null && (!active || typedAbility.CurrentTargetStatus.value != null))
 					return typedAbility;
 			}
 			return default(TAbility);
@@ -579,6 +579,8 @@ namespace GameCore.Common.Game.Abilities
 			if (valid)
 			{
 				_resendsOnFailedValidation = 0;
+				if (_currentAbility.value == null)
+					return;
 				_currentAbility.value.CurrentSource = _currentAbilitySource.value;
 				_currentAbility.value.Trigger(_currentAbilityTarget.value);
 			}
@@ -664,6 +666,12 @@ namespace GameCore.Common.Game.Abilities
 			// If the target can already be triggered, arrival is handled at once with no observer.
 			// Otherwise a CanTrigger listener waits for arrival. Any earlier listener is disposed
 			// first so only one stays live.
+			if (_playerArrivedAtUseAbilityPointObserver != null)
+			{
+				_playerArrivedAtUseAbilityPointObserver.Dispose();
+				_playerArrivedAtUseAbilityPointObserver = null;
+			}
+
 			if (_currentAbilityTargetStatus.value.CanTrigger.value)
 			{
 				onArrive?.Invoke();
@@ -676,12 +684,6 @@ namespace GameCore.Common.Game.Abilities
 			}
 			else
 			{
-				if (_playerArrivedAtUseAbilityPointObserver != null)
-				{
-					_playerArrivedAtUseAbilityPointObserver.Dispose();
-					_playerArrivedAtUseAbilityPointObserver = null;
-				}
-				
 				_onArrivedToUseAbilityPoint = onArrive;
 				_playerArrivedAtUseAbilityPointObserver = _currentAbilityTargetStatus.value.CanTrigger.ListenUpdates(OnCanTriggerWhileMovingToUsePoint);
 				StartMovingToUseAbilityPoint.Send(ability, target);
