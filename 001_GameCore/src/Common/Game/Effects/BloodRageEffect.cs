@@ -53,6 +53,7 @@ namespace GameCore.Common.Game.Effects
         protected override void OnServerStart()
         {
             _connections.Dispose();
+            _coro = carrier.level.scheduler.StartCoroutine(ChangeSpeed(CHECK_PERIOD));
         }
     
         private Coro _coro;
