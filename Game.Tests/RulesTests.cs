@@ -152,7 +152,9 @@ namespace Game.Tests
                 Game.Run(0.5f);
 
                 Assert.True(survivor.PlayerEffects.HealItemEffect.active.value);
-                Assert.Equal(heal + ((HealItem) item).healBonus, survivor.GetProperty(CharacterPropertyEnum.Survivor_heal).value);
+                // The bonus is slowed by fear as the rest of his healing is.
+                var fear = survivor.PlayerEffects.FearEffect.GetPropertyModifier(CharacterPropertyEnum.Survivor_heal).value;
+                Assert.Equal(heal + ((HealItem) item).healBonus * (1 + fear), survivor.GetProperty(CharacterPropertyEnum.Survivor_heal).value, 4);
                 Assert.Equal(0, item.count.value);
                 Assert.Null(survivor.PlayerItems.slots[0].value);
                 Assert.True(survivor.PlayerItems.GroupCooldowns.GetGroupCooldownCell(ItemGroupTypes.Survivor_HealItem).value > 0);

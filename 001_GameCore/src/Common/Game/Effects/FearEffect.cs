@@ -53,7 +53,7 @@ namespace GameCore.Common.Game.Effects
                 case CharacterPropertyEnum.Survivor_repair:
                 case CharacterPropertyEnum.Survivor_heal:
                 case CharacterPropertyEnum.Survivor_heal_self:
-                    return _actionSlowFinalFunc;
+                    return _actionSlowResult;
             }
             return null;
         }
