@@ -34,7 +34,7 @@ namespace GameCore.Common.Game.Effects
         {
             base.OnServerCancel();
             var maniacObj = carrier.level.maniacs[0];
-            maniacObj.position.IgnoreRange = true;
+            maniacObj.position.IgnoreRange = false;
         }
 
         /// <summary>
