@@ -539,6 +539,8 @@ namespace GameCore.Common.Game.Items
 		{
 			while (true)
 			{
+				if (Disposed)
+					yield break;
 				if (Player.level.Disposing) yield break;
 				UpdateGraph.Update();
 				// The graph updates every GraphUpdatePeriod (0.3 s) rather than every frame, until
