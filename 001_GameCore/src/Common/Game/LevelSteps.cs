@@ -25,11 +25,7 @@ namespace GameCore.Common.Game
             _connections.Dispose();
             _connections = null;
 
-            if (_maniacPosition != null)
-            {
-                _maniacPosition.Dispose();
-                _maniacPosition = null;
-            }
+            _maniacPosition = null;
 
             while (_inactiveSteps.Count > 0)
             {
