@@ -68,6 +68,7 @@ namespace GameCore.Common.Game
                 for (var i = 0; i < typeInterfaces.Length; i++)
                 {
                     var thisTypeInterface = typeInterfaces[i];
+                    if (Array.Exists(typeInterfaces, t => t != thisTypeInterface && thisTypeInterface.IsAssignableFrom(t))) continue;
                     // Recursion covers inherited interfaces. A base interface reached by two paths
                     // adds its getters twice.
                     FillInterfaceCellPropertiesGetters(thisTypeInterface, getters, level);
