@@ -43,6 +43,7 @@ namespace GameCore.Common.Game.Skills
 		public override void Dispose()
 		{
 			if (Disposed) return;
+			Disposed = true;
 			skill = null;
 			connections.Dispose();
 			connections = null;
