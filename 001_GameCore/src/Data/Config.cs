@@ -360,9 +360,9 @@ namespace GameCore.Data
 
         private void PrepareAfterLoading<TItem>(List<TItem> s_list, Dictionary<int, TItem> dic, Func<TItem, int> idGetter)
         {
-            // The guard tests the saved level list, not s_list, so every table below is rebuilt or
-            // left alone together, depending only on whether saved level data exists.
-            if (s_levelExperience == null || s_levelExperience.Count == 0)
+            // The guard tests this table's own saved list, so each table is rebuilt or left alone
+            // on its own, depending only on whether its saved list exists.
+            if (s_list == null)
                 return;
 
             // Clearing first makes reloading repeatable; without it a second pass would throw on
