@@ -71,7 +71,7 @@ namespace GameCore.Data
 
             public void DontNeedForPlayer(int actorNr)
             {
-                NeedForPlayersMask &= 1 << (1 - actorNr);
+                NeedForPlayersMask &= ~(1 << (actorNr - 1));
             }
 
             /// <summary>
@@ -174,6 +174,7 @@ namespace GameCore.Data
             // Starts at -1 so the first CollectUpdate with update index 0 or higher handles
             // history.
             _historyHandledAtUpdateId = -1;
+            _serializedForUpdateIndex = -1;
             _forceUpdate = new EmptyStream();
             Serializer = ByteSerializer.GetSerializer<T>();
             Deserializer = ByteSerializer.GetDeserializer<T>();
