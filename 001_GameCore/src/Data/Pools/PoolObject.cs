@@ -9,8 +9,8 @@ namespace GameCore.Data.Pools
         static List<T> pool = new List<T>();
 
         /// <summary>
-        /// Returns the first free instance without marking it in use; callers must call Lock or the
-        /// same instance is handed out again.
+        /// Returns the first free instance and marks it in use; calling Lock afterwards is harmless,
+        /// and Unlock returns the instance to the pool.
         /// </summary>
         public static T FromPool()
         {
@@ -21,12 +21,16 @@ namespace GameCore.Data.Pools
                 {
                     T res = pool[i];
                     if (!res.inUse)
+                    {
+                        res.inUse = true;
                         return res;
+                    }
                 }
                 // Instances are never removed, so the pool grows to the highest number in use at
                 // once.
                 var ins = new T();
                 ins.Init();
+                ins.inUse = true;
                 pool.Add(ins);
                 return ins;
             }
