@@ -64,7 +64,7 @@ namespace GameCore.Tools
                     }
                     else
                     {
-                        coroutines.Remove(coro);
+                        if (coroutines.Remove(coro)) i--;
                         coro.isFinished = true;
                     }
 
