@@ -157,7 +157,7 @@ namespace GameCore.Common.Game.Controller
             }).AddTo(tails);
         }
        
-       private void OnDestroy() {
+       protected virtual void OnDestroy() {
             if (tails != null) {
                 tails.Dispose();
                 tails = null;

@@ -93,11 +93,12 @@ namespace GameCore.Common.Game.Controller.Player
             base.Update();
         }
 
-        void OnDestroy()
+        protected override void OnDestroy()
         {
             // Hides the joystick again when this controller goes away.
             joystick.SetActiveSafe(false);
             joystick = null;
+            base.OnDestroy();
         }
     }
 
