@@ -114,7 +114,7 @@ namespace GameCore.Common {
 		public void Activate(params System.Type[] panels)
 		{
 			// Turns on the listed panels and turns off every other pooled panel, except the
-			// level-up and rewards windows and panels marked DoNotDeactivate.
+			// level-up and rewards windows, not_deactivate types and panels marked DoNotDeactivate.
 			var panelNames = new List<string>();
 			foreach( System.Type t in panels)
 			{
@@ -132,7 +132,7 @@ namespace GameCore.Common {
 					continue; //Окно левелапа
 				// A DoNotDeactivate panel is skipped only when it is not in the list; a listed one
 				// is still turned on.
-				if(!panelNames.Contains(s) && donotdeactivate.Contains(s))
+				if(!panelNames.Contains(s) && (donotdeactivate.Contains(s) || IsNotDeactivated(panel_pool[s].GetType())))
 					continue;
 				// A panel also registered as a pop-up, and not marked DoNotAnimate, is neither
 				// shown nor hidden here. openLayout and openToLayout are only recorded and are not
