@@ -188,7 +188,7 @@ namespace GameCore.Multiplayer
             // Inside the lobby the server is asked to release the player with event 1; anywhere
             // else the whole session is torn down.
             if (PhotonNetwork.room != null && PhotonNetwork.room.Name == "Lobby")
-                RaiseEvent(1);
+                RaiseEvent(1, reliable: true);
             else
                 MultiplayerCarrier.instance.Disconnect();
         }
@@ -200,7 +200,7 @@ namespace GameCore.Multiplayer
 
         public void PlayerReady()
         {
-            RaiseEvent(101);
+            RaiseEvent(101, reliable: true);
             // Resumes incoming messages that OnJoinedRoom paused while the scene loaded.
             PhotonNetwork.isMessageQueueRunning = true;
         }
@@ -212,14 +212,14 @@ namespace GameCore.Multiplayer
 
         public void StartGame()
         {
-            RaiseEvent(2);
+            RaiseEvent(2, reliable: true);
         }
 
         public void EndGame()
         {
             // End-of-game is raised once per session; Disconnect resets the flag.
             if (_endGameSent) return;
-            RaiseEvent(105);
+            RaiseEvent(105, reliable: true);
             _endGameSent = true;
         }
 
@@ -351,6 +351,8 @@ namespace GameCore.Multiplayer
                 // time counts loop passes, about one second each, not real elapsed time.
                 time++;
             }
+            if (msgShown && !quit && !_gameNotConnected.value)
+                UIBlocker.Inst.gameObject.SetActive(false);
             if (!quit && time >= 30f)
                 ShowMessage("ОШИБКА", "Соединение с сервером разорвано", "Закрыть", true);
         }
