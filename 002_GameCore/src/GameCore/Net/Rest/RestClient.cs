@@ -264,7 +264,7 @@ namespace GameCore.Net.Rest
 
 			// With a stored token the device skips auth/start and goes straight to main. Without
 			// one, the flag is reset so the next Start reads false and sends Start_ = true.
-			if (_token != null) return CallMain(null);
+			if (_token != null) return CallMain(onAuthStart);
 			__firstStart = false;
 			return _authStart.Send(
 				this.MakeContainer(new Auth.Types.Start
