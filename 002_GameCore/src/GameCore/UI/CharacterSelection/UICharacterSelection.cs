@@ -178,6 +178,9 @@ namespace GameCore.UI.CharacterSelection
 		void OnDestroy()
 		{
 			_connections.Dispose();
+			_concreteRoleConnections.Dispose();
+			_selectedCharacterFrameConnections.Dispose();
+			_characterConnections.Dispose();
 		}
 
 		public void InitScreen()
@@ -259,6 +262,7 @@ namespace GameCore.UI.CharacterSelection
 		/// </summary>
 		void InitFramesElements()
 		{
+			listOfCharFrames.Clear();
 			for (int i = 0; i < framesCharacterCount; i++)
 			{
 				UIWidget wgtInstance = wgtFrameSelection;
@@ -271,8 +275,8 @@ namespace GameCore.UI.CharacterSelection
 				// Awake is called directly because NGUI may not have activated the new child yet,
 				// and Init is called on it straight after.
 				comp.Awake();
-				// The list is static while the frames belong to this instance, so running this on
-				// a second instance would append to the stale entries.
+				// The list is static while the frames belong to this instance, so it is cleared
+				// above before this instance adds its own frames.
 				listOfCharFrames.Add(comp);
 			}
 		}
