@@ -137,7 +137,8 @@ namespace GameCore.UI.CharacterSelection
 
         private void OnDestroy()
         {
-            // _concreteCharConnecitons is not disposed here.
+            // Both the frame and the per-character bindings are released here.
+            _concreteCharConnecitons.Dispose();
             _connections.Dispose();
         }
     }
