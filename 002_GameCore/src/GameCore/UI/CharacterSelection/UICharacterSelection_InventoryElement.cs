@@ -89,7 +89,7 @@ namespace GameCore.UI.CharacterSelection
         }
 
         /// <summary>
-        /// Static and only ever added to, so destroyed elements stay in the list.
+        /// Static; elements are added on init and removed when destroyed.
         /// </summary>
         private static List<UICharacterSelection_InventoryElement> listOfElements =
             new List<UICharacterSelection_InventoryElement>();
@@ -233,8 +233,8 @@ namespace GameCore.UI.CharacterSelection
                     this.Invoke("OpenItemDescription", 0.2f);
                 });
 
-                // This binding is never disposed, so it outlives the element.
-                UICharacterSelection.CurrentRole.Bind(OnRoleChanged);
+                // This binding is disposed when the element is destroyed.
+                UICharacterSelection.CurrentRole.Bind(OnRoleChanged).AddTo(_roleConnection);
             }
         }
 
@@ -256,6 +256,8 @@ namespace GameCore.UI.CharacterSelection
         }
 
         private ConnectionCollector _connections = new ConnectionCollector();
+
+        private ConnectionCollector _roleConnection = new ConnectionCollector();
 
         private void OnRoleChanged(Role role)
         {
@@ -307,6 +309,8 @@ namespace GameCore.UI.CharacterSelection
 
         private void OnDestroy()
         {
+            listOfElements.Remove(this);
+            _roleConnection.Dispose();
             _connections.Dispose();
             _itemConnections.Dispose();
         }
