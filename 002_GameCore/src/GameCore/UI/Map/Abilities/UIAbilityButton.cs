@@ -151,7 +151,7 @@ namespace GameCore.UI.Map.Abilities
 						DoneAction();
 					}
 				}, Priority.Normal
-			);
+			).AddTo(tails);
 
 			//positioning check different UIs
 			follow.offsetPosition = Vector3.zero;
@@ -288,6 +288,7 @@ namespace GameCore.UI.Map.Abilities
 		void OnDestroy()
 		{
 			button.onClick.Remove(new EventDelegate(OnClick));
+			tails.Dispose();
 		}
 
 		void OnClick()
