@@ -50,13 +50,13 @@ namespace GameCore.UI.Map
 
         private void Update()
         {
-            // The timer only counts down while open, but the check below still runs when closed.
+            // The timer only counts down while open, and the check below only runs while open.
             if (isOpen)
                 timer -= Time.deltaTime;
 
             // OpenEmotion toggles, so when the timer expires while open this closes the panel and
             // resets the timer to timeToClouse, which then stays frozen until the next open.
-            if (timer <= 0)
+            if (isOpen && timer <= 0)
             {
                 OpenEmotion();
             }
