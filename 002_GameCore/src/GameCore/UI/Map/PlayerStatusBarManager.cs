@@ -65,9 +65,9 @@ namespace GameCore.UI.Map
         private UIAbilityButton GetAbility(GameInstance target, BaseAbility ability)
         {
             var id = target.instanceId;
-            // The key concatenates the ability id and instance id without a separator, so ids 1
-            // and 23 give the same key as ids 12 and 3.
-            var str = ability.ability.id.ToString() + id;
+            // The key joins the ability id and instance id with a separator, so each pair gets its
+            // own key.
+            var str = ability.ability.id.ToString() + ":" + id;
             if (dictOfAbilities.ContainsKey(str))
                 return dictOfAbilities[str];
 
