@@ -144,6 +144,7 @@ namespace GameSimulation.Core
                                 ForceQuit = true
                             });
                             _players.Remove(p);
+                            p.Leave();
                             i--;
                         }
                     }
