@@ -138,6 +138,44 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FearOfTheNearManiacSlowsASurvivorsActions()
+        {
+            using (var match = new Match())
+            {
+                Game.Run(6);
+                var survivor = match.Survivor(0);
+                var repair = survivor.GetProperty(CharacterPropertyEnum.Survivor_repair);
+                var afraid = repair.value;
+
+                var far = match.Level.generators.OrderByDescending(g => g.GetPosition().Distance(match.Maniac.position.value)).First();
+                match.MoveTo(survivor, far.GetPosition() + new Point(1, 0));
+
+                Assert.True(afraid < repair.value);
+            }
+        }
+
+        [Fact]
+        public void TheManiacOnASurvivorsFreshFootprintsSpeedsUp()
+        {
+            using (var match = new Match())
+            {
+                Game.Run(6);
+                var survivor = match.Survivor(0);
+                var maniac = match.Maniac;
+                var speed = maniac.speed.value;
+                var steps = new System.Collections.Generic.List<Point>();
+                survivor.SpawnStepStream.Listen((point, time) => steps.Add(point));
+
+                match.MoveTo(maniac, survivor.position.value + new Point(1, 0));
+                match.MoveTo(survivor, survivor.position.value + new Point(0, 4));
+                match.MoveTo(maniac, steps.Last());
+                Game.Run(0.5f);
+
+                Assert.True(maniac.speed.value > speed);
+            }
+        }
+
+        [Fact]
         public void AHealItemUsedFromItsSlotRaisesHealingAndIsUsedUpAndCoolsDown()
         {
             const int firstAid = 2;
