@@ -36,6 +36,6 @@ public class ArrowAngleDistancer : MonoBehaviour
     float AngleToRad(float angle)
     {
         // Degrees to radians: 90 gives pi/2.
-        return (angle / (float)180) * (float)Math.PI;
+        return (angle / 180) * (float)Math.PI;
     }
 }

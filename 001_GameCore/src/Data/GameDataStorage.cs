@@ -161,7 +161,7 @@ public class GameDataStorage
 
         public void AddRole(string role, JSONNode node)
         {
-            roles.Add(role, (int)node[role].AsInt);
+            roles.Add(role, node[role].AsInt);
         }
 
         private bool _disposed;

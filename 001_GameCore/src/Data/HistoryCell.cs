@@ -44,9 +44,9 @@ namespace GameCore.Data
             // Reads history at now minus a past offset; for example at 10000 ms with an offset of
             // 150 the value at 9850 ms is used.
             if (server)
-                _current = () => (T)state.GetServerHistoryValue((uint)timer.timeInMiliseconds - pastFunction(averageRTTCell.value, sendRateCell.value));
+                _current = () => (T)state.GetServerHistoryValue(timer.timeInMiliseconds - pastFunction(averageRTTCell.value, sendRateCell.value));
             else
-                _current = () => (T)state.GetClientHistoryValue((uint)timer.timeInMiliseconds - pastFunction(averageRTTCell.value, sendRateCell.value));
+                _current = () => (T)state.GetClientHistoryValue(timer.timeInMiliseconds - pastFunction(averageRTTCell.value, sendRateCell.value));
 
             // Any change to RTT, send rate or the matching history recomputes the value at max
             // priority so it is fresh before other listeners.

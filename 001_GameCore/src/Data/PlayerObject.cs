@@ -527,7 +527,7 @@ namespace GameCore.Data
             // effects say.
             state.SetInputCell(PlayerEffects.GetPropertyCarriers<IStateProperty>()
                 .MergeMaxNullable(p => (int) p.State.value)
-                .Map(val => (PlayerState) (int) val)
+                .Map(val => (PlayerState)val)
                 .Merge(connected, (st, con) => con ? st : PlayerState.Disconnected));
             // Derived from state, so stunned can only be changed by changing the state effects,
             // never by writing the cell directly.

@@ -34,7 +34,7 @@ namespace GameCore.Tools
         {
             lock (sync)
             {
-                _tickConnection = tickStream.Listen(Tick, Priority.ASAP) as IDisposable;
+                _tickConnection = tickStream.Listen(Tick, Priority.ASAP);
             }
         }
 

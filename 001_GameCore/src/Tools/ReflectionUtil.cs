@@ -65,10 +65,10 @@ namespace GameCore.Tools
         }
         public static T Instantiate<T>(Dictionary<byte, object> data)
         {
-            var type = Type.GetType((string)data[(byte)0]);
+            var type = Type.GetType((string)data[0]);
             if (type == null) return default(T);
 
-            data.Remove((byte)0);
+            data.Remove(0);
             return (T)Activator.CreateInstance(type, data.Values.ToArray());
         }
         public static List<TObjectField> GatherStateFieldsSortedByPhaseAndName<TObjectField>(object source)

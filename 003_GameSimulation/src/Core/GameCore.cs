@@ -93,7 +93,7 @@ namespace GameSimulation.Core
 				Logger = null;
 			}
 
-			var stopwatchLogStream = new ConsoleLoggerStream((IConsole) GameHost, 0f);
+			var stopwatchLogStream = new ConsoleLoggerStream(GameHost, 0f);
 			stopwatchLogStream.Scheduler = scheduler;
 			stopwatchLogStream.Settings = LogSettings.Name | LogSettings.Text | LogSettings.FrameProcessingError |
 				LogSettings.FrameProcessingTime | LogSettings.FrameStartedProcessing | LogSettings.EasyText |
@@ -565,7 +565,7 @@ namespace GameSimulation.Core
 				if (item != null)
 				{
 					itemAbility.ItemSource.value = item;
-					var abilityTargetStatus = ((BaseAbility) itemAbility).GetAbilityTargetStatus(target);
+					var abilityTargetStatus = itemAbility.GetAbilityTargetStatus(target);
 					if (abilityTargetStatus == null)
 						return;
 

@@ -33,12 +33,12 @@ namespace GameCore.Common.Game
     /// Built from players, so it sees the same snapshot as the players list. Players with any role
     /// other than Survivor or Maniac fall into neither this list nor maniacs.
     /// </summary>
-    public ReadOnlyCollection<PlayerObject> survivors => this._survivors ?? (this._survivors = this.players.Where((Func<PlayerObject, bool>) (pl => pl.playerData.role == Role.Survivor))
+    public ReadOnlyCollection<PlayerObject> survivors => this._survivors ?? (this._survivors = this.players.Where(pl => pl.playerData.role == Role.Survivor)
                                                            .ToList()
                                                            .AsReadOnly());
 
     private ReadOnlyCollection<PlayerObject> _maniacs;
-    public ReadOnlyCollection<PlayerObject> maniacs => this._maniacs ?? (this._maniacs = this.players.Where((Func<PlayerObject, bool>) (pl => pl.playerData.role == Role.Maniac))
+    public ReadOnlyCollection<PlayerObject> maniacs => this._maniacs ?? (this._maniacs = this.players.Where(pl => pl.playerData.role == Role.Maniac)
                                                          .ToList()
                                                          .AsReadOnly());
 
@@ -47,7 +47,7 @@ namespace GameCore.Common.Game
     /// Selects by the virtual IsMapObject flag rather than by type. A subclass shows up here only
     /// if it overrides that flag to true.
     /// </summary>
-    public ReadOnlyCollection<GameInstance> mapObjects => this._mapObject ?? (this._mapObject = this.instances.Where((Func<GameInstance, bool>) (obj => obj.IsMapObject))
+    public ReadOnlyCollection<GameInstance> mapObjects => this._mapObject ?? (this._mapObject = this.instances.Where(obj => obj.IsMapObject)
                                                             .ToList()
                                                             .AsReadOnly());
 
@@ -62,12 +62,12 @@ namespace GameCore.Common.Game
     /// Only chests whose role is Survivor. Chests with another role stay in chests but appear in
     /// neither survivorChests nor maniacChests.
     /// </summary>
-    public ReadOnlyCollection<Chest> survivorChests => this._survivorChests ?? (this._survivorChests = this.chests.Where((Func<Chest, bool>) (chest => chest.role == Role.Survivor))
+    public ReadOnlyCollection<Chest> survivorChests => this._survivorChests ?? (this._survivorChests = this.chests.Where(chest => chest.role == Role.Survivor)
                                                          .ToList()
                                                          .AsReadOnly());
 
     private ReadOnlyCollection<Chest> _maniacChests;
-    public ReadOnlyCollection<Chest> maniacChests => this._maniacChests ?? (this._maniacChests = this.chests.Where((Func<Chest, bool>) (chest => chest.role == Role.Maniac))
+    public ReadOnlyCollection<Chest> maniacChests => this._maniacChests ?? (this._maniacChests = this.chests.Where(chest => chest.role == Role.Maniac)
                                                        .ToList()
                                                        .AsReadOnly());
 
@@ -115,20 +115,20 @@ namespace GameCore.Common.Game
     public virtual void ClearLevel()
     {
       this.instances.Clear();
-      this._players = (ReadOnlyCollection<PlayerObject>) null;
-      this._survivors = (ReadOnlyCollection<PlayerObject>) null;
-      this._maniacs = (ReadOnlyCollection<PlayerObject>) null;
-      this._mapObject = (ReadOnlyCollection<GameInstance>) null;
-      this._generators = (ReadOnlyCollection<Generator>) null;
-      this._chests = (ReadOnlyCollection<Chest>) null;
-      this._survivorChests = (ReadOnlyCollection<Chest>) null;
-      this._maniacChests = (ReadOnlyCollection<Chest>) null;
-      this._doors = (ReadOnlyCollection<Door>) null;
-      this._cages = (ReadOnlyCollection<Cage>) null;
-      this._gates = (ReadOnlyCollection<Gate>) null;
-      this._exits = (ReadOnlyCollection<Exit>) null;
-      this._drops = (ReadOnlyCollection<DropObject>) null;
-      this._items = (ReadOnlyCollection<BaseItem>) null;
+      this._players = null;
+      this._survivors = null;
+      this._maniacs = null;
+      this._mapObject = null;
+      this._generators = null;
+      this._chests = null;
+      this._survivorChests = null;
+      this._maniacChests = null;
+      this._doors = null;
+      this._cages = null;
+      this._gates = null;
+      this._exits = null;
+      this._drops = null;
+      this._items = null;
     }
 
     /// <summary>
@@ -143,27 +143,27 @@ namespace GameCore.Common.Game
       {
         // The level may appear in its own instances list. Skipping it avoids running base.Dispose
         // on it mid-loop before the caches are cleared.
-        if ((Object) instance == (Object) this)
+        if (instance == this)
         {
         }
         else
           instance.Dispose();
       }
       this.instances.Clear();
-      this._players = (ReadOnlyCollection<PlayerObject>) null;
-      this._survivors = (ReadOnlyCollection<PlayerObject>) null;
-      this._maniacs = (ReadOnlyCollection<PlayerObject>) null;
-      this._mapObject = (ReadOnlyCollection<GameInstance>) null;
-      this._generators = (ReadOnlyCollection<Generator>) null;
-      this._chests = (ReadOnlyCollection<Chest>) null;
-      this._survivorChests = (ReadOnlyCollection<Chest>) null;
-      this._maniacChests = (ReadOnlyCollection<Chest>) null;
-      this._doors = (ReadOnlyCollection<Door>) null;
-      this._cages = (ReadOnlyCollection<Cage>) null;
-      this._gates = (ReadOnlyCollection<Gate>) null;
-      this._exits = (ReadOnlyCollection<Exit>) null;
-      this._drops = (ReadOnlyCollection<DropObject>) null;
-      this._items = (ReadOnlyCollection<BaseItem>) null;
+      this._players = null;
+      this._survivors = null;
+      this._maniacs = null;
+      this._mapObject = null;
+      this._generators = null;
+      this._chests = null;
+      this._survivorChests = null;
+      this._maniacChests = null;
+      this._doors = null;
+      this._cages = null;
+      this._gates = null;
+      this._exits = null;
+      this._drops = null;
+      this._items = null;
       base.Dispose();
     }
   }

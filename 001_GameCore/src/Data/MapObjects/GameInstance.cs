@@ -39,7 +39,7 @@ namespace GameCore.Data.MapObjects
       // every per-state loop below, so sender and receiver walk the states in the same sequence.
       this._states =
         ReflectionUtil
-          .GatherStateFieldsSortedByPhaseAndName((object) this);
+          .GatherStateFieldsSortedByPhaseAndName(this);
     }
 
     /// <summary>
@@ -50,8 +50,8 @@ namespace GameCore.Data.MapObjects
     {
       lock (GameTimer.sync)
       {
-        (GameTimer.tickStream.Listen(new Action<float>(this.Update), Priority
-                                       .Lowest) as IDisposable).AddTo<IDisposable>((IConnectionCollector)this.tails);
+        GameTimer.tickStream.Listen(new Action<float>(this.Update), Priority
+                                       .Lowest).AddTo<IDisposable>(tails);
       }
     }
 
@@ -121,7 +121,7 @@ namespace GameCore.Data.MapObjects
       bool force,
       long updateIndex)
     {
-      GameInstanceUpdateInfo forMessage = (GameInstanceUpdateInfo) null;
+      GameInstanceUpdateInfo forMessage = null;
       int actorNr = target.playerData.actorNr;
       for (int index = 0, length = this._states.Count; index < length; ++index)
       {
@@ -130,7 +130,7 @@ namespace GameCore.Data.MapObjects
       }
       if (forMessage == null)
         return;
-      forMessage.InstanceId = (int) this.instanceId;
+      forMessage.InstanceId = instanceId;
       if (msg == null)
         msg = new UpdateStateMessage();
       msg.UpdatedObjects.Add(forMessage);
@@ -161,7 +161,7 @@ namespace GameCore.Data.MapObjects
     {
       // Returns the anchor nearest to the player's position, or Point.Empty when there are no
       // anchors.
-      return this.anchors.Count <= 0 ? Point.Empty : this.anchors.OrderBy<Point, float>((Func<Point, float>) (val => val.Distance(player.GetPosition()))).FirstOrDefault<Point>();
+      return this.anchors.Count <= 0 ? Point.Empty : this.anchors.OrderBy<Point, float>(val => val.Distance(player.GetPosition())).FirstOrDefault<Point>();
     }
 
     public virtual float GetState() => 0.0f;
@@ -179,7 +179,7 @@ namespace GameCore.Data.MapObjects
     public GameInstanceCreateInfo Create()
     {
       GameInstanceCreateInfo forMessage = new GameInstanceCreateInfo();
-      forMessage.InstanceId = (int) this.instanceId;
+      forMessage.InstanceId = instanceId;
       
       // Null uniqueId is sent as an empty string, because protobuf3 string fields do not accept
       // null.
@@ -207,7 +207,7 @@ namespace GameCore.Data.MapObjects
       this.BeforeSerialize();
       
       GameInstanceUpdateInfo forMessage = new GameInstanceUpdateInfo();
-      forMessage.InstanceId = (int) this.instanceId;
+      forMessage.InstanceId = instanceId;
       
       for (int index = 0, count = this._states.Count; index < count; ++index)
       {
@@ -245,7 +245,7 @@ namespace GameCore.Data.MapObjects
       if (this.tails == null)
         return;
       this.tails.Dispose();
-      this.tails = (ConnectionCollector) null;
+      this.tails = null;
     }
 
     public void ForceUpdateCurrentState()
@@ -318,7 +318,7 @@ namespace GameCore.Data.MapObjects
       if (this.tails != null)
       {
         this.tails.Dispose();
-        this.tails = (ConnectionCollector) null;
+        this.tails = null;
       }
 
       this._actorsCollection.DisposeSafe(ref this._actorsCollection);
@@ -329,9 +329,9 @@ namespace GameCore.Data.MapObjects
       this._states.Clear();
       this._states = null;
 
-      this.level = (Level) null;
-      this.spawnPoint = (SpawnData) null;
-      this.uniqueId = (string) null;
+      this.level = null;
+      this.spawnPoint = null;
+      this.uniqueId = null;
       StaticCell<GameInstance>.Remove(this);
     }
 

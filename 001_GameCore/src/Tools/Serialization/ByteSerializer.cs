@@ -241,8 +241,8 @@ namespace GameCore.Tools.Serialization
             var pos = offset;
             var point = new Point
             {
-                x = (float)Point.DeserializeFloat(data, out pos, pos),
-                y = (float)Point.DeserializeFloat(data, out pos, pos)
+                x = Point.DeserializeFloat(data, out pos, pos),
+                y = Point.DeserializeFloat(data, out pos, pos)
             };
             newOffset = pos;
             return point;

@@ -185,7 +185,7 @@ namespace GameCore.Common.Game.Abilities
             // Property power divided by its configured total; zero when the cost is zero or the
             // property is missing from config, which avoids division by zero. Example: power 6,
             // total 3 gives a duration of 2.
-            get { return PropertyCost > 0 ? PropertyPower / (float) PropertyCost : 0; }
+            get { return PropertyCost > 0 ? PropertyPower / PropertyCost : 0; }
         }
 
         public virtual float range

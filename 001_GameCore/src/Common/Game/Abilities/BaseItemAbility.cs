@@ -67,7 +67,7 @@ namespace GameCore.Common.Game.Abilities
             if (_lastSource == null && CurrentSource != null)
             {
                 DropObject drop = CurrentSource as DropObject;
-                _lastSource = drop.entity.value as BaseItem;
+                _lastSource = drop.entity.value;
             }
         }
 

@@ -236,7 +236,7 @@ namespace GameCore.Common.Game.Effects {
     public TEffect GetEffect<TEffect>() where TEffect : BaseEffect {
       Type t = typeof(TEffect);
       for (int i = 0, n = _effects.Count; i < n; i++) {
-        var a = _effects[i].value.GetType() != t ? null : (TEffect)(BaseEffect)_effects[i].value;
+        var a = _effects[i].value.GetType() != t ? null : (TEffect)_effects[i].value;
         if (a != null)
           return a;
       }

@@ -205,7 +205,7 @@ namespace GameCore.Data.ProfileModel
                 {
                     // Finds the owning character by reference, searching every character's
                     // inventory for this exact slot object.
-                    _character = Profile.Inst.value.Characters.GetFirstMatch((ICharacter c) => c.Inventory.GetFirstMatch((IItemSlot s) => s == (IItemSlot)this) != null) as Character;
+                    _character = Profile.Inst.value.Characters.GetFirstMatch((ICharacter c) => c.Inventory.GetFirstMatch((IItemSlot s) => s == this) != null) as Character;
                     if (_character == null)
                         _inventory = true;
                 }

@@ -133,7 +133,7 @@ public abstract partial class RestBase
 			where TMessage : IMessage
 		{
 			_innerSuccessCode = successCode;
-			_innerCodeGetter = parsed => parsed is TMessage ? codeGetter((TMessage)parsed) : (int?)null;
+			_innerCodeGetter = parsed => parsed is TMessage ? codeGetter((TMessage)parsed) : null;
 			_innerMessageGetter = parsed => msgGetter((TMessage)parsed);
 			return this;
 		}

@@ -117,7 +117,7 @@ namespace GameCore.Net.Rest
 				   .OnGenericResponse(code => OnCommonResponseCode(type, code))
 				   .OnError(msg => Debug.LogError(type + " error: " + msg))
 				   .SetTimeout(_timeout)
-				   .SetInnerErrorGetter<StateMain>(0, msg => (int)msg.Error, msg => msg.Descript)
+				   .SetInnerErrorGetter<StateMain>(0, msg => msg.Error, msg => msg.Descript)
 				   .OnGenericInnerError(OnInnerError ?? ((code, msg) => Debug.Log(type + " innerErrror: " + code + ", " + msg))) as IApiCallWithProto;
 		}
 
@@ -130,7 +130,7 @@ namespace GameCore.Net.Rest
 				   .OnGenericResponse(code => OnCommonResponseCode(type, code))
 				   .OnError(msg => Debug.LogError(type + " error: " + msg))
 				   .SetTimeout(_timeout)
-				   .SetInnerErrorGetter<StateMain>(0, msg => (int)msg.Error, msg => msg.Descript)
+				   .SetInnerErrorGetter<StateMain>(0, msg => msg.Error, msg => msg.Descript)
 				   .OnGenericInnerError((code, msg) => Debug.Log(type + " innerErrror: " + code + ", " + msg)) as IApiCallWithProto;			
 		}
 

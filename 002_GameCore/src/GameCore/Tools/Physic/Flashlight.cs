@@ -21,7 +21,7 @@ namespace GameCore.Tools.Physic {
             var newObject = PrefabObject.InstantiatePrefab("Flashbang");
             var animateController = newObject.AddComponent<Flashlight>();
             // Full power at the local player, falling off linearly to 0 at a distance of 15 units.
-            animateController.power = Mathf.Clamp((1f - ((Data.MapObjects.GameInstance)LevelController.me).Distance(at) / 15f), 0, 1);
+            animateController.power = Mathf.Clamp((1f - LevelController.me.Distance(at) / 15f), 0, 1);
             animateController.isStunned = LevelController.me.stunned.value;
 
             newObject.transform.localScale = Vector3.one * 0.3f;

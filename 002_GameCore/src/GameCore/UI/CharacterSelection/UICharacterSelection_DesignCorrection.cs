@@ -18,7 +18,7 @@ namespace GameCore.UI.CharacterSelection
 		/// </summary>
 		private void Update()
 		{
-			float screenProportion = ((float)Screen.width) / ((float)Screen.height);
+			float screenProportion = Screen.width / ((float)Screen.height);
 			if (screenProportion >= minProportion)
 			{
 				wgtStart.transform.localScale = wgtBottomLine.transform.localScale = Vector3.one;

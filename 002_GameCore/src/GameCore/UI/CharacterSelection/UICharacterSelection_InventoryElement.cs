@@ -295,7 +295,7 @@ namespace GameCore.UI.CharacterSelection
 
             BG.GetComponent<UI2DSprite>().sprite2D =
                 ResourceCollection.MainResourcesCollection.GetItem_BackGround(item.Config.level,
-                    (Role)item.Config.role);
+                    item.Config.role);
 
             item.Count.Bind(val => { CounterLabel.GetComponent<UILabel>().text = val.ToString(); }).AddTo(_itemConnections);
             

@@ -299,14 +299,14 @@ namespace GameCore.UI.CharacterSelection
             EventDelegate.Add(sprIco.GetComponent<GalvaroSimpleButton>().onPress, new EventDelegate.Callback(OnPressItem));
             EventDelegate.Add(sprIco.GetComponent<GalvaroSimpleButton>().onClick, new EventDelegate.Callback(OnClickItem));
             base.gameObject.name = "ItemAnchor_" + itemPos;
-            UICharacterSelection.characterSelected.Bind(OnSelectedCharFrameChanged).AddTo((IConnectionCollector)_connections);
-            selectedElement.Bind(OnSelectedSlotChanged).AddTo((IConnectionCollector)_connections);
+            UICharacterSelection.characterSelected.Bind(OnSelectedCharFrameChanged).AddTo(_connections);
+            selectedElement.Bind(OnSelectedSlotChanged).AddTo(_connections);
         }
 
         private void OnSelectedCharFrameChanged(UICharacterSelection_CharacterFrame frame)
         {
             _frameCharacterConnections.Dispose();
-            frame.Character.Bind(OnCharacterChanged).AddTo((IConnectionCollector)_frameCharacterConnections);
+            frame.Character.Bind(OnCharacterChanged).AddTo(_frameCharacterConnections);
         }
 
         /// <summary>
@@ -323,7 +323,7 @@ namespace GameCore.UI.CharacterSelection
                 if (characterSkillData.type == SkillType.Item)
                 {
                     skillItem = Config.Inst.GetItemByName(characterSkillData.subType);
-                    count = (float)characterSkillData.value;
+                    count = characterSkillData.value;
                 }
             }
 
@@ -343,10 +343,10 @@ namespace GameCore.UI.CharacterSelection
                 sprIco.sprite2D = ResourceCollection.MainResourcesCollection.GetItem_Icon(skillItem);
                 sprIco.alpha = 0.4f;
                 BG.SetActiveSafe(true);
-                ((Component)BG).GetComponent<UI2DSprite>().sprite2D = null;
-                ((Component)sprProgress).gameObject.SetActive(false);
+                BG.GetComponent<UI2DSprite>().sprite2D = null;
+                sprProgress.gameObject.SetActive(false);
                 CounterLabel.SetActiveSafe(true);
-                UILabel component = ((Component)CounterLabel).GetComponent<UILabel>();
+                UILabel component = CounterLabel.GetComponent<UILabel>();
                 component.text = count.ToString();
                 component.alpha = 0.35f;
                 component.color = UICharacterSelection.instance.SkillItemCounterColor;
@@ -361,7 +361,7 @@ namespace GameCore.UI.CharacterSelection
             {
                 sprIco.sprite2D = null;
                 BG.SetActiveSafe(false);
-                ((Component)sprProgress).gameObject.SetActive(false);
+                sprProgress.gameObject.SetActive(false);
                 sprIco.alpha = 1f;
                 PlusIcon.SetActiveSafe(true);
                 CounterLabel.SetActiveSafe(false);
@@ -373,26 +373,26 @@ namespace GameCore.UI.CharacterSelection
                 PlusIcon.SetActiveSafe(false);
                 _sprFrame.SetActiveSafe(false);
                 sprIco.sprite2D = ResourceCollection.MainResourcesCollection.GetItem_Icon(item.Config);
-                ((Behaviour)((Component)sprIco).GetComponent<Galvaro_SimpleDragObject>()).enabled = true;
-                ((Behaviour)((Component)sprIco).GetComponent<UIDragObject>()).enabled = true;
+                sprIco.GetComponent<Galvaro_SimpleDragObject>().enabled = true;
+                sprIco.GetComponent<UIDragObject>().enabled = true;
                 sprIco.alpha = 1f;
-                UILabel component = ((Component)CounterLabel).GetComponent<UILabel>();
+                UILabel component = CounterLabel.GetComponent<UILabel>();
                 component.alpha = 1f;
-                ((Behaviour)((Component)BG).GetComponent<Galvaro_SimpleDragObject>()).enabled = true;
-                ((Behaviour)((Component)BG).GetComponent<UIDragObject>()).enabled = true;
+                BG.GetComponent<Galvaro_SimpleDragObject>().enabled = true;
+                BG.GetComponent<UIDragObject>().enabled = true;
                 BG.SetActiveSafe(true);
-                ((Component)BG).GetComponent<UI2DSprite>().sprite2D = ResourceCollection.MainResourcesCollection.GetItem_BackGround(item.Config.level, item.Config.role);
-                ((Component)sprProgress).gameObject.SetActive(false);
+                BG.GetComponent<UI2DSprite>().sprite2D = ResourceCollection.MainResourcesCollection.GetItem_BackGround(item.Config.level, item.Config.role);
+                sprProgress.gameObject.SetActive(false);
                 CounterLabel.SetActiveSafe(true);
                 component.color = UICharacterSelection.instance.ItemCounterColor;
                 // The label follows the item's count live until the item changes.
                 item.Count.Bind(delegate (int count)
                 {
-                    ((Component)CounterLabel).GetComponent<UILabel>().text = count.ToString();
-                }).AddTo((IConnectionCollector)_itemConnections);
+                    CounterLabel.GetComponent<UILabel>().text = count.ToString();
+                }).AddTo(_itemConnections);
             }
 
-            ((Component)sprIco).GetComponent<GalvaroLongPress>().itemId = itemId;
+            sprIco.GetComponent<GalvaroLongPress>().itemId = itemId;
         }
 
         private void OnSelectedSlotChanged(UICharacterSelection_ItemAnchor slot)
@@ -420,7 +420,7 @@ namespace GameCore.UI.CharacterSelection
         /// </summary>
         private void AddElement(int count)
         {
-            UICharacterSelection_ItemAnchor component = ((Component)base.gameObject.transform.parent.GetChild(count)).GetComponent<UICharacterSelection_ItemAnchor>();
+            UICharacterSelection_ItemAnchor component = base.gameObject.transform.parent.GetChild(count).GetComponent<UICharacterSelection_ItemAnchor>();
             component.itemPos = count;
             component.Init();
             anchorList.Add(component);
@@ -502,7 +502,7 @@ namespace GameCore.UI.CharacterSelection
             if (UICharacterSelection_InventoryElement.draggingElement != null)
             {
                 // Distance is measured from the first child of the inventory element.
-                isItemDragNear = IsNear(((Component)UICharacterSelection_InventoryElement.draggingElement).transform.GetChild(0));
+                isItemDragNear = IsNear(UICharacterSelection_InventoryElement.draggingElement.transform.GetChild(0));
             }
             else if (draggedAnchor != null)
             {

@@ -22,8 +22,8 @@ namespace GameCore.UI.CharacterSelection
 
         public void Awake()
         {
-            curAlpha = ((Component)labelCurrentValue).GetComponent<TweenAlpha>();
-            nextAlpha = ((Component)labelNextValue).GetComponent<TweenAlpha>();
+            curAlpha = labelCurrentValue.GetComponent<TweenAlpha>();
+            nextAlpha = labelNextValue.GetComponent<TweenAlpha>();
         }
 
         /// <summary>
@@ -53,8 +53,8 @@ namespace GameCore.UI.CharacterSelection
             // the next value at 0.7 + 0.35·2 = 1.4 s.
             curAlpha.delay = 0.7f + (delay - 0.1f) * _delay;
             nextAlpha.delay = 0.7f + delay * _delay;
-            ((Behaviour)nextAlpha).enabled = true;
-            ((Behaviour)curAlpha).enabled = true;
+            nextAlpha.enabled = true;
+            curAlpha.enabled = true;
         }
 
         /// <summary>
@@ -64,8 +64,8 @@ namespace GameCore.UI.CharacterSelection
         {
             labelNextValue.alpha = 0f;
             labelCurrentValue.alpha = 0f;
-            ((Component)nextAlpha).GetComponent<TweenAlpha>().SetNull();
-            ((Component)curAlpha).GetComponent<TweenAlpha>().SetNull();
+            nextAlpha.GetComponent<TweenAlpha>().SetNull();
+            curAlpha.GetComponent<TweenAlpha>().SetNull();
         }
     }
 }

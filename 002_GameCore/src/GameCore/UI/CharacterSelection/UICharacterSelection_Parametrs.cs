@@ -104,13 +104,13 @@ namespace GameCore.UI.CharacterSelection
                     TooltipManager.instance.SetSpeachText(levelUpBtn.gameObject, "Недостаточно опыта", 2f, TooltipManager.BubbleDir.Up_HorizontalAuto, Vector3.up * 45f);
                 }
             });
-            UICharacterSelection.characterSelected.Bind(OnCharacterFrameChanged).AddTo((IConnectionCollector)_connections);
+            UICharacterSelection.characterSelected.Bind(OnCharacterFrameChanged).AddTo(_connections);
         }
 
         private void OnCharacterFrameChanged(UICharacterSelection_CharacterFrame frame)
         {
             _charFrameConnections.Dispose();
-            frame.Character.Bind(OnCharacterChanged).AddTo((IConnectionCollector)_charFrameConnections);
+            frame.Character.Bind(OnCharacterChanged).AddTo(_charFrameConnections);
         }
 
         private void OnCharacterChanged(ICharacter character)
@@ -131,10 +131,10 @@ namespace GameCore.UI.CharacterSelection
                 isMaxLevel = !Profile.Inst.value.Config.LevelExperience.ContainsKey(level);
                 nextLevelExp = (isMaxLevel ? int.MaxValue : Profile.Inst.value.Config.LevelExperience[level].experience);
                 UpdateParams();
-            }).AddTo((IConnectionCollector)_characterConnections);
+            }).AddTo(_characterConnections);
             // The Merge fires on both exp and level changes. nextLevelExp is captured, and the
             // Level binding above has already set it before the merge first evaluates.
-            CellReactiveApi.Merge(_character.Exp, _character.Level, (int exp, int level) => exp >= nextLevelExp).Bind(UpdateLevelUp).AddTo((IConnectionCollector)_characterConnections);
+            CellReactiveApi.Merge(_character.Exp, _character.Level, (int exp, int level) => exp >= nextLevelExp).Bind(UpdateLevelUp).AddTo(_characterConnections);
         }
 
         /// <summary>
@@ -173,11 +173,11 @@ namespace GameCore.UI.CharacterSelection
         {
             foreach (UICharacterSelection_Parametr_InvetarCell listLabelItem in listLabelItems)
             {
-                ((Behaviour)((Component)((Component)listLabelItem).transform.GetChild(2)).GetComponent<UILabel>()).enabled = enoughExp;
+                listLabelItem.transform.GetChild(2).GetComponent<UILabel>().enabled = enoughExp;
             }
 
             isActiveButton = enoughExp;
-            ((Component)levelUpBtn).GetComponent<UI2DSprite>().sprite2D = ((!enoughExp) ? offBtn : onBtn);
+            levelUpBtn.GetComponent<UI2DSprite>().sprite2D = ((!enoughExp) ? offBtn : onBtn);
         }
 
         private void OnDestroy()
