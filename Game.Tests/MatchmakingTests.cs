@@ -28,8 +28,8 @@ namespace Game.Tests
 
             world.Run(8, clients);
 
-            Assert.All(clients, client => Assert.Equal(5, client.Events((byte) Event.EventUpdateRoom, UpdateRoom.Parser).Last().Players.Count));
-            var tickets = clients.Select(client => client.Events((byte) Event.EventJoinRoom, JoinRoom.Parser).Single()).ToList();
+            Assert.All(clients, client => Assert.Equal(5, client.Events(Event.EventUpdateRoom, UpdateRoom.Parser).Last().Players.Count));
+            var tickets = clients.Select(client => client.Events(Event.EventJoinRoom, JoinRoom.Parser).Single()).ToList();
             Assert.Single(tickets.Select(ticket => ticket.RoomId).Distinct());
 
             for (var i = 0; i < clients.Count; i++)
@@ -63,11 +63,11 @@ namespace Game.Tests
             lobby.AddPlayer(Player(2, 101, 12));
 
             lobby.CheckRooms();
-            Assert.NotEmpty(host.Messages<UpdateRoom>((byte) Event.EventUpdateRoom));
-            Assert.All(host.Messages<UpdateRoom>((byte) Event.EventUpdateRoom), roster => Assert.Single(roster.Players));
+            Assert.NotEmpty(host.Messages<UpdateRoom>(Event.EventUpdateRoom));
+            Assert.All(host.Messages<UpdateRoom>(Event.EventUpdateRoom), roster => Assert.Single(roster.Players));
 
             for (var tick = 0; tick < 5; tick++) lobby.CheckRooms();
-            Assert.Equal(2, host.Messages<UpdateRoom>((byte) Event.EventUpdateRoom).Last().Players.Count);
+            Assert.Equal(2, host.Messages<UpdateRoom>(Event.EventUpdateRoom).Last().Players.Count);
         }
 
         [Fact]
@@ -79,14 +79,14 @@ namespace Game.Tests
             lobby.AddPlayer(Player(7, 1, 1));
 
             lobby.CheckLimits();
-            var quit = host.Sent.Single(s => s.code == (byte) Event.EventCustomMessage);
+            var quit = host.Sent.Single(s => s.code == Event.EventCustomMessage);
             Assert.Equal(new[] {6}, quit.actors);
             Assert.True(((ServerCustomMessage) quit.message).ForceQuit);
 
             lobby.TryLeave(7);
-            Assert.Equal(new[] {7}, host.Sent.Single(s => s.code == (byte) Event.EventLobbyLeave).actors);
+            Assert.Equal(new[] {7}, host.Sent.Single(s => s.code == Event.EventLobbyLeave).actors);
             for (var tick = 0; tick < 10; tick++) lobby.CheckRooms();
-            Assert.DoesNotContain(host.Sent, s => s.code == (byte) Event.EventJoinRoom);
+            Assert.DoesNotContain(host.Sent, s => s.code == Event.EventJoinRoom);
         }
 
         [Fact]

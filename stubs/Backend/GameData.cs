@@ -55,7 +55,7 @@ namespace Backend
         public GameConfig.Types.CharacterRole? ItemRole(int itemId)
         {
             GameConfig.Types.Item item;
-            return ClientConfig.Items.TryGetValue(itemId, out item) ? item.Role : (GameConfig.Types.CharacterRole?)null;
+            return ClientConfig.Items.TryGetValue(itemId, out item) ? item.Role : null;
         }
     }
 }
