@@ -442,7 +442,7 @@ public class LevelController : MonoBehaviour
             // never shown. The maniac sees every player's steps, normal or wounded, for as long as
             // their steps property lasts.
             steps.Listen(step => {
-                    if (step.position.Distance(level.maniacSpawn.position) < 7.5f) return;
+                    if (step.position.Distance(level.maniacSpawn.position) < Level.noStepsDistance) return;
                     if (step.player.state.value != PlayerState.Normal &&
                         step.player.state.value != PlayerState.Wounded) return;
                     if (step.player.PlayerEffects.GetEffect<AdrenalineEffect>().active.value) return;
@@ -474,7 +474,7 @@ public class LevelController : MonoBehaviour
             steps.Listen(step => {
                     // A survivor sees only its own walking steps, and their duration is capped at
                     // 2.5 seconds.
-                    if (step.position.Distance(level.maniacSpawn.position) < 7.5f) return;
+                    if (step.position.Distance(level.maniacSpawn.position) < Level.noStepsDistance) return;
                     if (step.state != PlayerState.Normal && step.state != PlayerState.Wounded) return;
                     if (step.player.PlayerEffects.GetEffect<AdrenalineEffect>().active.value) return;
                     if (playerObject != step.player) return;

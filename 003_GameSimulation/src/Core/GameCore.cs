@@ -116,12 +116,12 @@ namespace GameSimulation.Core
 
 			players.ForEach(player => player.SendRate.value = SendRate);
 
-			InitObjects(level.generators, 7, true);
+			InitObjects(level.generators, generatorsTotal, true);
 
 			var survivorChests = level.chests.Where(val => val.role == Role.Survivor).ToList();
-			InitObjects(survivorChests, 6, true);
+			InitObjects(survivorChests, chestsSurvivorTotal, true);
 			var maniacChests = level.chests.Where(val => val.role == Role.Maniac).ToList();
-			InitObjects(maniacChests, 1, true);
+			InitObjects(maniacChests, chestsManiacTotal, true);
 			InitObjects(level.doors);
 			InitObjects(level.cages);
 			InitObjects(level.gates);

@@ -71,7 +71,7 @@ namespace GameCore.Common.Game
         {
             // Marks closer than 7.5 units to the hunter's spawn point are ignored, and so are
             // marks with a non-positive life.
-            if (position.Distance(level.maniacSpawn.position) < 7.5f) return;
+            if (position.Distance(level.maniacSpawn.position) < Level.noStepsDistance) return;
 
             if (liveTime <= 0) return;
 

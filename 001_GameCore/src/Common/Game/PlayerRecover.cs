@@ -71,9 +71,8 @@ namespace GameCore.Common.Game
             if (Disposed) return;
             if (Recovering.value == false) return;
             if (Player == null || Player.position == null || _maniac == null) return;
-            // The literal 5 here matches DistanceToManiacToRecover, so keep the two in step.
-            // Progress freezes while closer than that, without resetting.
-            if (Player.position.value.Distance(_maniac.position.value) < 5) return;
+            // Progress freezes, without resetting, while the maniac is this close.
+            if (Player.position.value.Distance(_maniac.position.value) < DistanceToManiacToRecover) return;
             // For example, speed 2, cost 10 and delta 0.5 add 0.1 per tick, so recovery takes
             // about 5 seconds away from the hunter.
             var val = RecoverProgress.value + delta * _recoverSpeed.value / _recoverCost;
