@@ -93,12 +93,11 @@ namespace GameSimulation.Core
 				Logger = null;
 			}
 
-			var stopwatchLogStream = new ConsoleLoggerStream(GameHost, 0f);
-			stopwatchLogStream.Scheduler = scheduler;
-			stopwatchLogStream.Settings = LogSettings.Name | LogSettings.Text | LogSettings.FrameProcessingError |
+			var consoleLogStream = new ConsoleLoggerStream(GameHost, 0f);
+			consoleLogStream.Scheduler = scheduler;
+			consoleLogStream.Settings = LogSettings.Name | LogSettings.Text | LogSettings.FrameProcessingError |
 				LogSettings.FrameProcessingTime | LogSettings.FrameStartedProcessing | LogSettings.EasyText |
 				LogSettings.HardText;
-			var consoleLogStream = stopwatchLogStream;
 
 			Logger = new Logger(consoleLogStream);
 			Logger.Disabled = true;
@@ -228,7 +227,7 @@ namespace GameSimulation.Core
 
 			// LevelSteps
 			var maniacPlayerObject = maniacs.FirstMatch();
-			LevelSteps = new LevelSteps(maniacPlayerObject, MediumFrequencySteps) {level = this};
+			LevelSteps = new LevelSteps(maniacPlayerObject, StepTriggerDistance) {level = this};
 			maniacPlayerObject.PlayerEffects.GetEffect<BloodRageEffect>().ManiacOnAnyStep.SetInputCell(LevelSteps
 				.ManiacOnAnyStep);
 			maniacPlayerObject.PlayerEffects.StartEffect<BloodRageEffect>(0.0f);
@@ -466,10 +465,10 @@ namespace GameSimulation.Core
 
 			var flags = StateUpdateFrequency.HighFrequency;
 
-			if (_frameIndex % 2 == 0)
+			if (_frameIndex % MediumFrequencySteps == 0)
 				flags |= StateUpdateFrequency.MediumFrequency;
 
-			if (_frameIndex % 4 == 0)
+			if (_frameIndex % MinFrequencySteps == 0)
 				flags |= StateUpdateFrequency.MinFrequency;
 
 			_updateContext.SendUpdates(flags);
@@ -942,7 +941,7 @@ namespace GameSimulation.Core
 
 		private void InitPlayerSkillsAndItems(PlayerObject player)
 		{
-			var wildMoneyItem = new ItemSlot();
+			var bonusItem = new ItemSlot();
 
 			// Skill levels are read from index 1 up to skillLevel inclusive; a later BonusItem
 			// skill overrides an earlier one.
@@ -955,8 +954,8 @@ namespace GameSimulation.Core
 					var itemData = Config.Inst.GetItemByName(skillData.subType);
 					if (itemData != null)
 					{
-						wildMoneyItem.item = itemData.id;
-						wildMoneyItem.count = wildMoneyItem.free = (int) skillData.value;
+						bonusItem.item = itemData.id;
+						bonusItem.count = bonusItem.free = (int) skillData.value;
 					}
 				}
 			}
@@ -968,8 +967,8 @@ namespace GameSimulation.Core
 				// if there is one.
 				if (slot.item == 0 || slot.count == 0)
 				{
-					if (i > 0 || wildMoneyItem.item == 0) continue;
-					slot = wildMoneyItem;
+					if (i > 0 || bonusItem.item == 0) continue;
+					slot = bonusItem;
 				}
 
 				var itemProperties = Config.Inst.Items[slot.item];

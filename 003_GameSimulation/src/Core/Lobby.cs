@@ -193,15 +193,15 @@ namespace GameSimulation.Core
                 }
                 // Several players share one group, so this list makes sure each group is notified
                 // and counted down only once per tick.
-                var absorbed = new List<LobbyGroup>();
+                var notifiedGroups = new List<LobbyGroup>();
                 for (var i = 0; i < _players.Count; i++)
                 {
                     var group = _players[i].Group;
-                    if (absorbed.Contains(group))
+                    if (notifiedGroups.Contains(group))
                     {
                         continue;
                     }
-                    absorbed.Add(group);
+                    notifiedGroups.Add(group);
                     AcknowledgePlayers(group);
                     if (group.IsFilled)
                     {
