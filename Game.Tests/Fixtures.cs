@@ -188,7 +188,7 @@ namespace Game.Tests
             }).ToList();
             if (setup != null) Players.ForEach(setup);
             Players.ForEach(p => room.AddPlayer(p));
-            Simulation = new Simulation(Host, 50);
+            Simulation = new Simulation(Host, GameSimulation.Plugins.TickDriver.PeriodMs);
             Simulation.Init(Game.Resource("config/ai.json"));
             Simulation.RestoreRoom(room.RoomId);
             Simulation.StartGame(levelData ?? UnityEngine.JsonUtility.FromJson<LevelData>(Game.Resource("levels/" + map + ".json")));

@@ -65,7 +65,7 @@ namespace Backend
                 }
                 var character = CharacterOf(user, add.CharId);
                 if (!Users.AddItem(character.Items, character.Slots, add.ItemId, add.Count) && !_users.AddToInventory(user, add.ItemId, add.Count))
-                    throw new Refused(403, "no room for the item");
+                    throw new Refused(NotAllowed, "no room for the item");
                 return null;
             });
             ServerCall("/server/useItem", data =>
@@ -74,7 +74,7 @@ namespace Backend
                 var items = CharacterOf(UserOf(use.UserId), use.CharId).Items;
                 var slot = items.FirstOrDefault(s => s.Value.Id == use.ItemId);
                 if (slot.Value == null)
-                    throw new Refused(404, "the character has no item " + use.ItemId);
+                    throw new Refused(NotFound, "the character has no item " + use.ItemId);
                 if (--slot.Value.Count <= 0)
                     items.Remove(slot.Key);
                 return null;
@@ -117,7 +117,7 @@ namespace Backend
                 }
                 catch (InvalidProtocolBufferException e)
                 {
-                    response.ErrorCode = 400;
+                    response.ErrorCode = BadRequest;
                     response.ErrorData = e.Message;
                 }
                 catch (Refused e)
@@ -133,7 +133,7 @@ namespace Backend
         {
             var user = _users.ById(userId);
             if (user == null)
-                throw new Refused(404, "no user " + userId);
+                throw new Refused(NotFound, "no user " + userId);
             return user;
         }
 
@@ -141,7 +141,7 @@ namespace Backend
         {
             Client.StateCharacter character;
             if (!user.State.Characters.TryGetValue(characterId, out character))
-                throw new Refused(404, "user " + user.State.Id + " has no character " + characterId);
+                throw new Refused(NotFound, "user " + user.State.Id + " has no character " + characterId);
             return character;
         }
 

@@ -23,9 +23,9 @@ namespace GameSimulation.Plugins
         {
             get
             {
-                var url = System.Environment.GetEnvironmentVariable("GAME_API_URL");
+                var url = System.Environment.GetEnvironmentVariable(RestBase.ApiUrlSetting);
                 if (!string.IsNullOrEmpty(url)) return url.TrimEnd('/') + "/";
-                return "http://127.0.0.1:" + (System.Environment.GetEnvironmentVariable("BACKEND_PORT") ?? "8380") + "/";
+                return "http://127.0.0.1:" + (System.Environment.GetEnvironmentVariable(RestBase.BackendPortSetting) ?? RestBase.DefaultBackendPort.ToString()) + "/";
             }
         }
 
