@@ -175,7 +175,7 @@ namespace GameCore.Data
                 {
                     if (healCostGot) return _healCost;
                     healCostGot = true;
-                    return _healCost = Config.Inst.CharacterProperties[7].total;
+                    return _healCost = Config.Inst.CharacterProperties[(int) CharacterPropertyEnum.Survivor_heal].total;
                 }
             }
         }
@@ -191,7 +191,7 @@ namespace GameCore.Data
                 {
                     if (healSelfCostGot) return _healSelfCost;
                     healSelfCostGot = true;
-                    return _healSelfCost = Config.Inst.CharacterProperties[9].total;
+                    return _healSelfCost = Config.Inst.CharacterProperties[(int) CharacterPropertyEnum.Survivor_heal_self].total;
                 }
             }
         }
@@ -207,7 +207,7 @@ namespace GameCore.Data
                 {
                     if (freeCostGot) return _freeCost;
                     freeCostGot = true;
-                    return _freeCost = Config.Inst.CharacterProperties[3].total;
+                    return _freeCost = Config.Inst.CharacterProperties[(int) CharacterPropertyEnum.Survivor_free].total;
                 }
             }
         }

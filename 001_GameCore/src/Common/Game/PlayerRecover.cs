@@ -35,9 +35,9 @@ namespace GameCore.Common.Game
             // that list.
             _maniac = Player.level.maniacs[0];
             _recoverSpeed = Player.PlayerProperties.GetProperty(CharacterPropertyEnum.Survivor_recover);
-            // If config entry 13 is missing the cost is 0, and the progress step below divides by
-            // zero.
-            _recoverCost = Config.Inst.CharacterProperties.ContainsKey(13) ? Config.Inst.CharacterProperties[13].total : 0f;
+            // If the config has no entry for it the cost is 0, and the progress step below divides
+            // by zero.
+            _recoverCost = Config.Inst.CharacterProperties.ContainsKey((int) CharacterPropertyEnum.Survivor_recover) ? Config.Inst.CharacterProperties[(int) CharacterPropertyEnum.Survivor_recover].total : 0f;
             Player.state.BindHistoric(OnStateChanged).AddTo(Player.tails);
             // Only the server advances progress, and clients see it through the synced
             // RecoverProgress.
