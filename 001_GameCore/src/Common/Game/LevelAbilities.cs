@@ -101,21 +101,20 @@ namespace GameCore.Common.Game
 			}
 			if (!_ofWhichAbilityTarget[instance].ContainsKey(abilityType))
 			{
-				var abilityTypes = new List<ICell<BaseAbility>>();
+				var currentAbilityCells = new List<ICell<BaseAbility>>();
 				foreach (var caster in _abilities.Keys)
 				{
 					if (_abilities[caster].ContainsKey(instance))
 					{
-						abilityTypes.Add(_abilities[caster][instance]);
+						currentAbilityCells.Add(_abilities[caster][instance]);
 					}
 				}
-				var abilType = abilityType;
-				_ofWhichAbilityTarget[instance].Add(abilType, abilityTypes.Merge(cls =>
+				_ofWhichAbilityTarget[instance].Add(abilityType, currentAbilityCells.Merge(cells =>
 				{
-					foreach (var cType in cls)
+					foreach (var abilityCell in cells)
 					{
 						// Exact type match only; a subclass of abilityType does not count.
-						if (cType.value != null && cType.value.GetType() == abilType) return true;
+						if (abilityCell.value != null && abilityCell.value.GetType() == abilityType) return true;
 					}
 					return false;
 				}));

@@ -181,11 +181,11 @@ namespace GameCore.Common.Game
                 UpdateGraph = null;
             }
 
-            foreach (var distance1 in _visibility.Values)
+            foreach (var targetCells in _visibility.Values)
             {
-                foreach (var cell in distance1.Values)
+                foreach (var cell in targetCells.Values)
                     cell.Dispose();
-                distance1.Clear();
+                targetCells.Clear();
             }
 
             _visibility.Clear();

@@ -71,7 +71,7 @@ namespace GameCore.Common.Game.AI
 				})); }
 		}
 
-		public bool Stacked
+		public bool Stuck
 		{
 			get
 			{

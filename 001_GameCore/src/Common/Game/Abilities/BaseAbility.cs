@@ -302,10 +302,10 @@ namespace GameCore.Common.Game.Abilities
                 // stays 0, so the ability never counts as in cooldown.
                 return _cooldown ?? (_cooldown = cooldownTime.MapInGraph(UpdateGraph, val =>
                            {
-                               float target = prepare + cooldown;
+                               float total = prepare + cooldown;
                                // cooldownTime keeps decreasing below zero in Tick, so the fraction
                                // can go negative; IsInCooldown only tests for a value above 0.
-                               return target > 0 ? val / target : 0f;
+                               return total > 0 ? val / total : 0f;
                            }));
             }
         }

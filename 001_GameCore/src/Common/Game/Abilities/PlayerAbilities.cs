@@ -603,8 +603,7 @@ namespace GameCore.Common.Game.Abilities
 				ability.CurrentSource = source;
 				ability.Trigger(target);
 
-				var ds = source as DropObject;
-				var item = ds?.Item;
+				var item = (source as DropObject)?.Item;
 				if (item != null)
 				{
 					item.Trigger();

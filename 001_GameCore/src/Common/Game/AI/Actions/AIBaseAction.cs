@@ -35,7 +35,7 @@ namespace GameCore.Common.Game.AI.Actions
 		/// <summary>
 		/// Mirrors the controller's stuck flag, so any action ends as soon as movement gets stuck.
 		/// </summary>
-		private bool _stucked { get { return controller.Stacked; } }
+		private bool _stucked { get { return controller.Stuck; } }
 
 		public virtual bool finished
 		{
