@@ -36,19 +36,19 @@ namespace GameCore.Common.Game.Effects
         }
 
         /// <summary>
-        /// Each step subtracts timer / period; for period 4 that is 0.05 over 20 steps, 1 to 0.
+        /// Each step subtracts step / period; for period 4 that is 0.05 over 20 steps, 1 to 0.
         /// </summary>
         private IEnumerator SlowDampFear(float period)
         {
-            float time1 = period;
-            const float timer = .2f;
-            float dampValue = timer / period;
-            // time1 counts steps of 0.2, one per update, not real elapsed seconds.
-            while (time1 > 0)
+            float remaining = period;
+            const float step = .2f;
+            float dampValue = step / period;
+            // remaining counts steps of 0.2, one per update, not real elapsed seconds.
+            while (remaining > 0)
             {
                 _fearMultiplier.value -= dampValue;
                 yield return WaitForNextUpdateCoro.Wait();
-                time1 -= timer;
+                remaining -= step;
             }
             // Forced to exactly 0 to absorb float rounding left by the repeated subtraction.
             _fearMultiplier.value = 0;

@@ -236,9 +236,9 @@ namespace GameCore.Common.Game.Effects {
     public TEffect GetEffect<TEffect>() where TEffect : BaseEffect {
       Type t = typeof(TEffect);
       for (int i = 0, n = _effects.Count; i < n; i++) {
-        var a = _effects[i].value.GetType() != t ? null : (TEffect)_effects[i].value;
-        if (a != null)
-          return a;
+        var effect = _effects[i].value.GetType() != t ? null : (TEffect)_effects[i].value;
+        if (effect != null)
+          return effect;
       }
       return null;
     }
@@ -249,14 +249,14 @@ namespace GameCore.Common.Game.Effects {
     /// </summary>
     public IEnumerable<ICell<TPropertyInterface>> GetPropertyCarriers<TPropertyInterface>() where TPropertyInterface : class, IPropertyCarrier {
       if (!_propertyCarriers.ContainsKey(typeof(TPropertyInterface))) {
-        var ext = new List<ICell<TPropertyInterface>>();
+        var carriers = new List<ICell<TPropertyInterface>>();
         foreach (var effect in _effects) {
           if (effect.value is TPropertyInterface) {
-            ext.Add( effect.Merge( effect.value.active, ( ef, active ) => active ? ef : null )
+            carriers.Add( effect.Merge( effect.value.active, ( ef, active ) => active ? ef : null )
               .MapWithDeepCells( ef => ef != null ? ef as TPropertyInterface : null, PropertyUtils.GetInterfacesCellProperties<TPropertyInterface>( Player.level ) ) );
           }
         }
-        _propertyCarriers.Add( typeof( TPropertyInterface ), ext );
+        _propertyCarriers.Add( typeof( TPropertyInterface ), carriers );
       }
       return _propertyCarriers[typeof(TPropertyInterface)] as IEnumerable<ICell<TPropertyInterface>>;
     }
@@ -381,8 +381,7 @@ namespace GameCore.Common.Game.Effects {
 
     public IEnumerator<BaseEffect> GetEnumerator() {
       for (int i = 0, n = _effects.Count; i < n; i++) {
-        var a = _effects [i].value;
-        yield return a;
+        yield return _effects [i].value;
       }
     }
 

@@ -36,7 +36,7 @@ namespace GameCore.Common.Game.Items
             return player.PlayerEffects.GetEffect<InvisibilityEffect>().active
                 .Merge(
                     player.PlayerEffects.GetEffect<DrakulaCloakEffect>().active,
-                    (inv1, inv2) => !inv1 && !inv2);
+                    (invisible, cloaked) => !invisible && !cloaked);
         }
     }
     /// <summary>

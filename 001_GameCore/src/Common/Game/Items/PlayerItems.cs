@@ -265,8 +265,7 @@ namespace GameCore.Common.Game.Items
 			Player = player;
 			foreach (var slot in this.slots)
 			{
-				var slotForLocalVariables = slot;
-				slotForLocalVariables.BindHistoric((lastItem, newItem) =>
+				slot.BindHistoric((lastItem, newItem) =>
 				{
 					// Only the local player's instance assigns the carrier here; the server sets
 					// it in AddItem and clients resolve it in ConvertInstaceIdToItemRef.
@@ -316,11 +315,11 @@ namespace GameCore.Common.Game.Items
 			if (!_propertyCarriers.ContainsKey(typeof (TPropertyInterface)))
 			{
 				var carriers = new List<ICell<TPropertyInterface>>();
-				foreach (var _ref in _iSlots)
+				foreach (var slot in _iSlots)
 				{
 					// Results are cached per interface type, so the carrier cells are built once
 					// and shared by later callers.
-					carriers.Add(_ref.MapWithDeepCells(item => item as TPropertyInterface, PropertyUtils.GetInterfacesCellProperties<TPropertyInterface>(Player.level)));
+					carriers.Add(slot.MapWithDeepCells(item => item as TPropertyInterface, PropertyUtils.GetInterfacesCellProperties<TPropertyInterface>(Player.level)));
 				}
 				_propertyCarriers.Add(typeof (TPropertyInterface), carriers);
 			}
@@ -459,11 +458,10 @@ namespace GameCore.Common.Game.Items
 			}
 			else
 			{
-				var func = _availableDropFunc;
 				// Each new drop is merged behind the earlier ones: the first pickable drop in
 				// spawn order wins, and a later drop is offered only when all earlier ones are not
 				// pickable.
-				var res = func
+				_availableDropFunc = _availableDropFunc
 					.Merge(status.CanBePicked,
 					       (prev, newCan) =>
 					       {
@@ -471,7 +469,6 @@ namespace GameCore.Common.Game.Items
 						       if (!newCan) return null;
 						       return status;
 					       });
-				_availableDropFunc = res;
 			}
 			availableDropResult.SetInputCell(_availableDropFunc);
 		}

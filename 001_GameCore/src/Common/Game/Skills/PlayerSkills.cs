@@ -42,24 +42,24 @@ namespace GameCore.Common.Game.Skills
 			// Skill levels run from 1 up to skillLevel, so the skills config must hold an entry
 			// for each of those keys.
 			var skillConfig = Config.Inst.Characters[Player.playerData.characterId].skills;
-			var profSkills = new Dictionary<int, CharacterSkillData>();
+			var skillsByGroup = new Dictionary<int, CharacterSkillData>();
 
 			for (var i = 1; i <= Player.playerData.skillLevel; i++)
 			{
 				var skillData = skillConfig[i];
-				if (profSkills.ContainsKey(skillData.group))
+				if (skillsByGroup.ContainsKey(skillData.group))
 				{
 					// A later level in the same group replaces the earlier one, so only the
 					// highest step per group stays active.
-					profSkills[skillData.group] = skillData;	// need to swap one skill step data with another
+					skillsByGroup[skillData.group] = skillData;	// need to swap one skill step data with another
 				}
 				else
 				{
-					profSkills.Add(skillData.group, skillData);	// add next skill step to list of skills
+					skillsByGroup.Add(skillData.group, skillData);	// add next skill step to list of skills
 				}
 			}
 			
-			foreach (var skillData in profSkills)
+			foreach (var skillData in skillsByGroup)
 			{
 				var newSkill = SkillFactory.CreateSkill(skillData.Value);
 				// Skill types the factory does not know produce null and are skipped.
@@ -205,8 +205,7 @@ namespace GameCore.Common.Game.Skills
 				_canSeeEventPropertyCache.Add(eventType, cells.MergeAnyTrue(val => val));
 			}
 			
-			var result = _canSeeEventPropertyCache[eventType];
-			return result;
+			return _canSeeEventPropertyCache[eventType];
 		}
 
 		public override void Dispose()

@@ -53,9 +53,9 @@ namespace GameCore.Common.Game.Stats
 
         public void Init()
         {
-            foreach (var supply in Config.Inst.StatsExp)
+            foreach (var statExp in Config.Inst.StatsExp)
             {
-                CreateStat((PlayerStat)supply.Value.id);
+                CreateStat((PlayerStat)statExp.Value.id);
             }
 
             if (IsLocal)
@@ -92,14 +92,13 @@ namespace GameCore.Common.Game.Stats
             var value = count * exp * customMult;
             // The cap is limit × exp × mult. With limit 3, exp 10 and mult 1 the cap is 30, so
             // after 25 recorded, only 5 more are allowed. A cap of 0 or below means no cap.
-            var v = Config.Inst.StatsExp[(int)stat].limit * exp * customMult;
+            var cap = Config.Inst.StatsExp[(int)stat].limit * exp * customMult;
 
-            if (v > 0)
-                value = Mathf.Clamp(value, 0f, v - _stats[stat].exp);
+            if (cap > 0)
+                value = Mathf.Clamp(value, 0f, cap - _stats[stat].exp);
             
             _stats[stat].exp += value;
-            var s = SilentStats.Contains(stat);
-            if (s) return;
+            if (SilentStats.Contains(stat)) return;
             this.exp += value;
         }
 
