@@ -26,9 +26,7 @@ public class GameDataStorage
         // The flag is set before parsing, so if parsing throws, a retry will not parse again.
         isInited = true;
 
-        JSONNode AIConfigNode = JSON.Parse(aiConfigJson);
-
-        ParseAIConfig(AIConfigNode);
+        ParseAIConfig(JSON.Parse(aiConfigJson));
 
     }
 

@@ -728,14 +728,14 @@ namespace GameCore.Data
         {
             if (!UseHistory) return;
 
-            var value = ValuePerUpdate.Get();
+            var entry = ValuePerUpdate.Get();
 
-            value.NeedForInput = UsedByInput;
-            value.NeedForPlayersMask = 0x1f;
-            value.UpdateId = updateId;
-            value.Value = this.value;
+            entry.NeedForInput = UsedByInput;
+            entry.NeedForPlayersMask = 0x1f;
+            entry.UpdateId = updateId;
+            entry.Value = value;
 
-            _valuesPerUpdate.Add(value);
+            _valuesPerUpdate.Add(entry);
         }
 
         private ValuePerUpdate GetValuePerUpdate(uint updateId)

@@ -133,13 +133,13 @@ namespace GameCore.Data
 
         private void CollectUpdateForPlayer(ref UpdateStateMessage msg,PlayerObject player, GameInstance instance, StateUpdateFrequency frequencyMask, long updateIndex,bool force = false)
         {
-            PlayerObject inspector = player.inspectingPlayer.value;
+            PlayerObject inspectedPlayer = player.inspectingPlayer.value;
             float distance;
             // While inspecting another player, distances are measured from the inspected player so
             // the view matches theirs.
-            if (inspector != null && inspector != player)
+            if (inspectedPlayer != null && inspectedPlayer != player)
             {
-                distance = inspector.Position.value.Distance(instance.Position.value);
+                distance = inspectedPlayer.Position.value.Distance(instance.Position.value);
             }
             else
             {

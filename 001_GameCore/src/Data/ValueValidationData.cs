@@ -67,45 +67,45 @@ namespace GameCore.Data
 				return;
 			}
 			Tuple<uint, T> tuple = this._data[0];
-			uint item = tuple.Item1;
-			T val = tuple.Item2;
+			uint earliestExpiry = tuple.Item1;
+			T max = tuple.Item2;
 			foreach (Tuple<uint, T> datum in this._data)
 			{
-				if (datum.Item1 < item)
+				if (datum.Item1 < earliestExpiry)
 				{
-					item = datum.Item1;
+					earliestExpiry = datum.Item1;
 				}
-				if (this._comparer(datum.Item2, val) > 0)
+				if (this._comparer(datum.Item2, max) > 0)
 				{
-					val = datum.Item2;
+					max = datum.Item2;
 				}
 			}
 			// The earliest expiry becomes the next clean time, for example stamps 500 and 300 give
 			// 300.
-			this._nextCleanTimeStamp = item;
-			this.Max = val;
+			this._nextCleanTimeStamp = earliestExpiry;
+			this.Max = max;
 		}
 
 		public void SetValue(T value, uint expireTimeStamp)
 		{
 			if (this._data.Count > 0)
 			{
-				int num = 0;
-				int num2 = -1;
+				int index = 0;
+				int matchIndex = -1;
 				foreach (Tuple<uint, T> datum in this._data)
 				{
 					// Equal values are kept once, so setting a value again replaces its expiry
 					// time, even with an earlier one.
 					if (datum.Item2.Equals(value))
 					{
-						num2 = num;
+						matchIndex = index;
 						break;
 					}
-					num++;
+					index++;
 				}
-				if (num2 >= 0)
+				if (matchIndex >= 0)
 				{
-					this._data.RemoveAt(num2);
+					this._data.RemoveAt(matchIndex);
 				}
 			}
 			this._data.Add(new Tuple<uint, T>(expireTimeStamp, value));

@@ -106,22 +106,22 @@ namespace GameCore.Common.Game.Multiplayer
 			for (int i = 0, ilen = curUpdate.Events.Count; i < ilen; ++i)
 			{
 				var serEvent = curUpdate.Events[i];
-				var neweve = GameEventFactory.Create(serEvent);
-				neweve.Deserialize(serEvent);
+				var gameEvent = GameEventFactory.Create(serEvent);
+				gameEvent.Deserialize(serEvent);
 
-				var @event = neweve as UseAbilityEvent;
-				if (@event != null)
+				var useAbilityEvent = gameEvent as UseAbilityEvent;
+				if (useAbilityEvent != null)
 				{
 					// This is a hard cast, so an id that resolves to a non-player object throws
 					// rather than returning null.
 					var player = (PlayerObject) Player.level.GetTarget(serEvent.InstanceId);
 					if(player != null){
-						player.PlayerAbilities.ApplyUseAbilityEvent(@event);
+						player.PlayerAbilities.ApplyUseAbilityEvent(useAbilityEvent);
 					}
 					continue;
 				}
 
-				var failedEvent = neweve as StartAbilityFailedEvent;
+				var failedEvent = gameEvent as StartAbilityFailedEvent;
 				if (failedEvent != null)
 				{
 					var player = (PlayerObject) Player.level.GetTarget(serEvent.InstanceId);
@@ -130,7 +130,7 @@ namespace GameCore.Common.Game.Multiplayer
 					continue;
 				}
 
-				var endAbilityEvent = neweve as EndAbilityEvent;
+				var endAbilityEvent = gameEvent as EndAbilityEvent;
 				if (endAbilityEvent != null)
 				{
 					var player = (PlayerObject) Player.level.GetTarget(serEvent.InstanceId);
@@ -139,7 +139,7 @@ namespace GameCore.Common.Game.Multiplayer
 					continue;
 				}
 
-				var hitResultEvent = neweve as HitResultEvent;
+				var hitResultEvent = gameEvent as HitResultEvent;
 				if (hitResultEvent != null)
 				{
 					var player = (PlayerObject) Player.level.GetTarget(serEvent.InstanceId);
@@ -148,22 +148,22 @@ namespace GameCore.Common.Game.Multiplayer
 					continue;
 				}
 				
-				var screamEventGo = neweve as ScreamEvent;
-				if (screamEventGo != null)
+				var screamEvent = gameEvent as ScreamEvent;
+				if (screamEvent != null)
 				{
 					var player = (PlayerObject) Player.level.GetTarget(serEvent.InstanceId);
 					if(player != null)
 					{
 						// Coordinates arrive in serialized form and are turned back into a Point
 						// before the scream is built.
-						var position = new Point(Point.Deserialize(screamEventGo.x.value), Point.Deserialize(screamEventGo.y.value));
-						var scream = Scream.Create(player, (ScreamType) screamEventGo.type.value, position);
+						var position = new Point(Point.Deserialize(screamEvent.x.value), Point.Deserialize(screamEvent.y.value));
+						var scream = Scream.Create(player, (ScreamType) screamEvent.type.value, position);
 						player.screamStream.Send(scream);
 					}
 					continue;
 				}
 				
-				var explodeEvent = neweve as ExplodeEvent;
+				var explodeEvent = gameEvent as ExplodeEvent;
 				if (explodeEvent != null)
 				{
 					var generator = (Generator) Player.level.GetTarget(serEvent.InstanceId);
@@ -174,7 +174,7 @@ namespace GameCore.Common.Game.Multiplayer
 					continue;
 				}
 				
-				var doorBroken = neweve as DoorBrokenEvent;
+				var doorBroken = gameEvent as DoorBrokenEvent;
 				if (doorBroken != null)
 				{
 					var door = (Door) Player.level.GetTarget(serEvent.InstanceId);
@@ -185,7 +185,7 @@ namespace GameCore.Common.Game.Multiplayer
 					continue;
 				}
 				
-				var teleportEvent = neweve as TeleportEvent;
+				var teleportEvent = gameEvent as TeleportEvent;
 				if (teleportEvent != null)
 				{
 					var player = (PlayerObject) Player.level.GetTarget(serEvent.InstanceId);
@@ -197,7 +197,7 @@ namespace GameCore.Common.Game.Multiplayer
 					continue;
 				}
 				
-				var emoEvent = neweve as EmotionEvent;
+				var emoEvent = gameEvent as EmotionEvent;
 				if (emoEvent != null)
 				{
 					var player = (PlayerObject) Player.level.GetTarget(serEvent.InstanceId);
