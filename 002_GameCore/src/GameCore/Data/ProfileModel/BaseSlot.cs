@@ -58,8 +58,8 @@ namespace GameCore.Data.ProfileModel
         public override void PrepareLinksAfterLoading(Profile profile)
         {
             base.PrepareLinksAfterLoading(profile);
-            OnPrepareBeforeSaving(profile);
+            OnPrepareLinksAfterLoading(profile);
         }
-        protected abstract void OnPrepareBeforeSaving(Profile profile);
+        protected abstract void OnPrepareLinksAfterLoading(Profile profile);
     }
 }

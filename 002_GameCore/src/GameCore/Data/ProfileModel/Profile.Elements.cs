@@ -195,26 +195,26 @@ namespace GameCore.Data.ProfileModel
         /// most once per slot. The first result is cached, so a slot moved to another owner later
         /// keeps its old answer.
         /// </summary>
-        private bool _inventory = false;
+        private bool _ownerLookupDone = false;
         private Character _character;
         public Character Character
         {
             get
             {
-                if (_character == null && !_inventory)
+                if (_character == null && !_ownerLookupDone)
                 {
                     // Finds the owning character by reference, searching every character's
                     // inventory for this exact slot object.
                     _character = Profile.Inst.value.Characters.GetFirstMatch((ICharacter c) => c.Inventory.GetFirstMatch((IItemSlot s) => s == this) != null) as Character;
                     if (_character == null)
-                        _inventory = true;
+                        _ownerLookupDone = true;
                 }
                 return _character;
             }
         }
         ICharacter IItemSlot.Character { get { return Character; } }
 
-        protected override void OnPrepareBeforeSaving(Profile profile)
+        protected override void OnPrepareLinksAfterLoading(Profile profile)
         {
             if (Object.value == null)
             {
