@@ -32,7 +32,7 @@ using Random = System.Random;
 /// </summary>
 public class LevelController : MonoBehaviour
 {
-    public const float lowFearLevel = 0.2f;
+    public const float consoleLogFlushPeriod = 0.2f;
     public static Level level;
     public static PlayerObject me;
     public MoveController ManiacMoveController;
@@ -105,7 +105,7 @@ public class LevelController : MonoBehaviour
     {
         level = new Level();
         level.GameHost = new GameHost();
-        var consoleLogger = new ConsoleLoggerStream(new ClientConsole(), lowFearLevel) {
+        var consoleLogger = new ConsoleLoggerStream(new ClientConsole(), consoleLogFlushPeriod) {
             Scheduler = level.scheduler
         };
         // The file logger writes log.txt under persistentDataPath, the only location guaranteed

@@ -108,7 +108,7 @@ namespace GameCore.Multiplayer {
 
 		public void StartGame() {
 			Config.OfflineUserId = Profile.Inst.value.UserId.value;
-			ActionManager.Instance.StartCoroutine(SendRequestCoro());
+			ActionManager.Instance.StartCoroutine(StartGameCoro());
 			GameCore.Common.StateMachine.Instance.InitGame();
 		}
 
@@ -118,30 +118,30 @@ namespace GameCore.Multiplayer {
 
 		private void OnEventCall(byte eventCode, object content) {
 			switch (eventCode) {
-				case 1:
+				case (byte) InternalEventCode.Init:
 					var msgStart = StartGameMessage.Parser.ParseFrom((byte[]) content);
 					LevelController.instance.Output(ActionManager.GameAction.Start, msgStart);
 					break;
-				case 2:
+				case (byte) InternalEventCode.Update:
 					var msgUpdate = UpdateStateMessage.Parser.ParseFrom((byte[]) content);
 					LevelController.me.PlayerRelay.ApplyUpdate(msgUpdate);
 					LevelController.instance.Output(ActionManager.GameAction.Update);
 					break;
-				case 3:
+				case (byte) InternalEventCode.EndGameMessage:
 					var msgEnd = EndGameMessage.Parser.ParseFrom((byte[]) content);
-					StartCoroutine(SendRequestCoro(msgEnd));
+					StartCoroutine(EndGameCoro(msgEnd));
 					break;
 			}
 		}
 
-		private IEnumerator SendRequestCoro(EndGameMessage endGameEvent) {
+		private IEnumerator EndGameCoro(EndGameMessage endGameEvent) {
 			UILevelUp.locked = true;
 			UIRewards.instance.Prepare(LevelController.me.playerData.characterId);
 			LevelController.instance.Output(ActionManager.GameAction.End, endGameEvent);
 			yield break;
 		}
 
-		private IEnumerator SendRequestCoro() {
+		private IEnumerator StartGameCoro() {
 			while (_simulation == null || !_simulation.CheckRoom())
 				yield return null;
 
@@ -150,7 +150,7 @@ namespace GameCore.Multiplayer {
 			_simulation.StartGame(levelData);
 
 			_simulation.LevelReady.Listen(() => { LevelController.instance.Init(_simulation.level); }).AddTo(MultiplayerCarrier.instance.tails);
-			_simulation.OfflineGameEnded.Listen(msg => StartCoroutine(SendRequestCoro(msg))).AddTo(MultiplayerCarrier.instance.tails);
+			_simulation.OfflineGameEnded.Listen(msg => StartCoroutine(EndGameCoro(msg))).AddTo(MultiplayerCarrier.instance.tails);
 			_joinCoro = null;
 			_simulation.StartCoroutine(RunCoro());
 			_simulation.StartGame();

@@ -373,12 +373,12 @@ namespace GameCore.Multiplayer
                     var serverApplicationUpdateRequiredEvent = ServerApplicationUpdateRequired.Parser.ParseFrom((byte[])content);
                     OnServerApplicationUpdateRequired();
                     break;
-                case 150:
+                case GameSimulation.Utils.Event.EventCustomMessage:
                     var serverCustomMessageEvent = ServerCustomMessage.Parser.ParseFrom((byte[])content);
                     OnServerCustomMessage(serverCustomMessageEvent.Title, serverCustomMessageEvent.Description,
                         serverCustomMessageEvent.ForceQuit);
                     break;
-                case 1:
+                case GameSimulation.Utils.Event.EventUpdateRoom:
                     var updateRoomEvent = UpdateRoom.Parser.ParseFrom((byte[])content);
 
                     var serverPlayers = new Dictionary<long, PlayerData>();
@@ -408,7 +408,7 @@ namespace GameCore.Multiplayer
                         _playersIds.Add(playerPair.Key);
                     }
                     break;
-                case 2:
+                case GameSimulation.Utils.Event.EventJoinRoom:
                     var joinRoomEvent = global::JoinRoom.Parser.ParseFrom((byte[])content);
                     roomId = joinRoomEvent.RoomId;
                     _token = joinRoomEvent.Token;
@@ -418,7 +418,7 @@ namespace GameCore.Multiplayer
                     _waitingForJoin = true;
                     LeaveRoom();
                     break;
-                case 3:
+                case GameSimulation.Utils.Event.EventLobbyLeave:
                     MultiplayerCarrier.instance.Disconnect();
                     break;
             }
@@ -435,7 +435,7 @@ namespace GameCore.Multiplayer
             PhotonNetwork.sendRateOnSerialize = PhotonNetwork.sendRate;
             switch (eventCode)
             {
-                case 1:
+                case (byte) GameSimulation.Utils.InternalEventCode.Init:
                     _started = true;
                     var startEvent = StartGameMessage.Parser.ParseFrom((byte[])content);
                     LevelController.instance.Output(ActionManager.GameAction.Start, startEvent);
@@ -447,7 +447,7 @@ namespace GameCore.Multiplayer
                         MultiplayerCarrier.instance.SendInput(RaiseEvent);
                     }).AddTo(MultiplayerCarrier.instance.tails);
                     break;
-                case 2:
+                case (byte) GameSimulation.Utils.InternalEventCode.Update:
                     if (LevelController.me == null)
                         return;
                     // The first update after a drop resets the relay's state, then removes the
@@ -462,13 +462,13 @@ namespace GameCore.Multiplayer
                     LevelController.me.PlayerRelay.ApplyUpdate(updateEvent);
                     LevelController.instance.Output(ActionManager.GameAction.Update);
                     break;
-                case 3:
+                case (byte) GameSimulation.Utils.InternalEventCode.EndGameMessage:
                     // The stored room is cleared at game end so a later connect does not rejoin a
                     // finished room.
                     roomId = string.Empty;
                     _token = string.Empty;
                     var endEvent = EndGameMessage.Parser.ParseFrom((byte[])content);
-                    StartCoroutine(SendRequestCoro(endEvent));
+                    StartCoroutine(EndGameCoro(endEvent));
                     break;
             }
         }
@@ -481,7 +481,7 @@ namespace GameCore.Multiplayer
             MultiplayerCarrier.instance.Disconnect();
         }
 
-        private IEnumerator SendRequestCoro()
+        private IEnumerator RefreshUserInfoCoro()
         {
             // Short delay before asking for fresh user info, then polls every 0.1 s until the call
             // is done.
@@ -491,14 +491,14 @@ namespace GameCore.Multiplayer
                 yield return new WaitForSeconds(0.1f);
         }
 
-        private IEnumerator SendRequestCoro(EndGameMessage endGameEvent)
+        private IEnumerator EndGameCoro(EndGameMessage endGameEvent)
         {
             // Level-up UI stays locked while rewards are prepared; the end action runs only after
             // user info has loaded.
             UILevelUp.locked = true;
 
             UIRewards.instance.Prepare(LevelController.me.playerData.characterId);
-            yield return SendRequestCoro();
+            yield return RefreshUserInfoCoro();
             LevelController.instance.Output(ActionManager.GameAction.End, endGameEvent);
         }
 
