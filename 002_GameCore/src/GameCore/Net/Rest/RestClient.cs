@@ -164,7 +164,7 @@ namespace GameCore.Net.Rest
 
 		IApiCallWithProto __saveName;
 		IApiCallWithProto _saveName { get { return __saveName ?? (__saveName = CreateGenericCall("/user/saveName", 
-			"SaveName", OnCommonResponse, OnpluginError)); } }
+			"SaveName", OnCommonResponse, OnSaveNameError)); } }
 
 		IApiCallWithProto __moveItem;
 		IApiCallWithProto _moveItem { get { return __moveItem ?? (__moveItem = CreateGenericCall("/user/moveItem", "MoveItem")); } }
@@ -245,11 +245,11 @@ namespace GameCore.Net.Rest
 		
 		/// <summary>
 		/// Reading this property returns the stored flag and then sets it to true. Only the first
-		/// read after a reset gives false. Every read of _firstStart changes state, so reading it
+		/// read after a reset gives false. Every read of _startSent changes state, so reading it
 		/// an extra time changes what later requests send.
 		/// </summary>
-		bool _firstStart { get { var result = __firstStart; __firstStart = true; return result; } }
-		bool __firstStart;
+		bool _startSent { get { var result = __startSent; __startSent = true; return result; } }
+		bool __startSent;
 
 		public void DebugProtobufResponse(IMessage msg)
 		{
@@ -265,13 +265,13 @@ namespace GameCore.Net.Rest
 			// With a stored token the device skips auth/start and goes straight to main. Without
 			// one, the flag is reset so the next Start reads false and sends Start_ = true.
 			if (_token != null) return CallMain(onAuthStart);
-			__firstStart = false;
+			__startSent = false;
 			return _authStart.Send(
 				this.MakeContainer(new Auth.Types.Start
 				{
 					DeviceId = SystemInfo.deviceUniqueIdentifier,
 					Language = "RU",
-					Start_ = !_firstStart
+					Start_ = !_startSent
 				})
 			);
 		}
@@ -281,7 +281,7 @@ namespace GameCore.Net.Rest
 			_onMain = onMain;
 			// Start is true only on the first request after a reset of the flag, so a main call
 			// that follows auth/start sends false.
-			return _main.Send(this.MakeContainer(new Main{ Start = !_firstStart }));
+			return _main.Send(this.MakeContainer(new Main{ Start = !_startSent }));
 		}
 
 		public IApiCallProcess CallUserInfo()
@@ -292,12 +292,12 @@ namespace GameCore.Net.Rest
 		public IApiCallProcess CallAuthLogin(Action<bool> onLogin)
 		{
 			_onLogin = onLogin;
-			__firstStart = false;
+			__startSent = false;
 			return _authLogin.Send(
 				this.MakeContainer(new Auth.Types.Login
 				{
 					DeviceId = SystemInfo.deviceUniqueIdentifier,
-					Start = !_firstStart,
+					Start = !_startSent,
 					GoogleId = googleId ?? string.Empty,
 					AppleId = appleId ?? string.Empty
 				})
@@ -408,7 +408,7 @@ namespace GameCore.Net.Rest
 
 		#region Callbacks
 
-		void OnpluginError(int code, string messega)
+		void OnSaveNameError(int code, string messega)
 		{
 			UISettings.instance.ErrorAnalysis(code, messega);
 		}
