@@ -241,11 +241,11 @@ namespace GameCore.UI.CharacterSelection
 		/// <summary>
 		/// Выбираем перса по id.
 		/// </summary>
-		public void SelectCharacter(int selectedTag)
+		public void SelectCharacter(int characterId)
 		{
 			for (var i = 0; i < listOfCharFrames.Count; i++)
 			{
-				if (listOfCharFrames[i].charId == selectedTag)
+				if (listOfCharFrames[i].charId == characterId)
 				{
 					characterSelected.value = listOfCharFrames[i];
 					return;

@@ -82,7 +82,7 @@ namespace GameCore.UI.CharacterSelection
         /// </summary>
         public static void OnCancelDragItem()
         {
-            bool onBackInventory = false;
+            bool droppedOnAnchor = false;
             // Inventory selection is cleared first. Each move callback then reselects the element
             // it moved from.
             UICharacterSelection_InventoryElement.SelectElement(null);
@@ -91,7 +91,7 @@ namespace GameCore.UI.CharacterSelection
                 if (anchor.isItemDragNear)
                 {
                     anchor._plusIcon.SetActiveSafe(false);
-                    onBackInventory = true;
+                    droppedOnAnchor = true;
                     AudioManager.Play("water-drop03");
                     IItemSlot slot = anchor.Slot;
                     // An inventory drag takes priority over an anchor drag when both are set.
@@ -105,13 +105,13 @@ namespace GameCore.UI.CharacterSelection
                     }
                     else
                     {
-                        UICharacterSelection_ItemAnchor fromElement2 = draggedAnchor;
+                        UICharacterSelection_ItemAnchor fromAnchor = draggedAnchor;
                         // Dropping an anchor's item back onto itself sends no move request.
-                        if (fromElement2 != anchor)
+                        if (fromAnchor != anchor)
                         {
-                            Profile.Inst.value.RequestMoveItem(UICharacterSelection.CurrentRole.value, fromElement2.Slot, slot, delegate
+                            Profile.Inst.value.RequestMoveItem(UICharacterSelection.CurrentRole.value, fromAnchor.Slot, slot, delegate
                             {
-                                SelectElement(fromElement2);
+                                SelectElement(fromAnchor);
                             });
                         }
                     }
@@ -122,7 +122,7 @@ namespace GameCore.UI.CharacterSelection
                 }
             }
 
-            if (!onBackInventory)
+            if (!droppedOnAnchor)
             {
                 AudioManager.Play("departure_notification");
                 if (draggedAnchor != null)
@@ -415,13 +415,13 @@ namespace GameCore.UI.CharacterSelection
         }
 
         /// <summary>
-        /// count is the sibling index under the shared parent, so the parent must hold the anchors
+        /// index is the sibling index under the shared parent, so the parent must hold the anchors
         /// as its first four children.
         /// </summary>
-        private void AddElement(int count)
+        private void AddElement(int index)
         {
-            UICharacterSelection_ItemAnchor component = base.gameObject.transform.parent.GetChild(count).GetComponent<UICharacterSelection_ItemAnchor>();
-            component.itemPos = count;
+            UICharacterSelection_ItemAnchor component = base.gameObject.transform.parent.GetChild(index).GetComponent<UICharacterSelection_ItemAnchor>();
+            component.itemPos = index;
             component.Init();
             anchorList.Add(component);
         }
@@ -520,7 +520,7 @@ namespace GameCore.UI.CharacterSelection
         {
             // A drop counts as near within 100 units, measured in coordinates relative to the
             // selection screen.
-            return Vector3.Distance(UICharacterSelection.GetRelativeLocalPosition(transform), UICharacterSelection.GetRelativeLocalPosition(item)) <= 100f;
+            return Vector3.Distance(UICharacterSelection.GetRelativeLocalPosition(transform), UICharacterSelection.GetRelativeLocalPosition(item)) <= UICharacterSelection.nearDistance;
         }
     }
 }

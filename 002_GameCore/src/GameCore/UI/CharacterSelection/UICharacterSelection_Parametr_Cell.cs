@@ -28,20 +28,20 @@ namespace GameCore.UI.CharacterSelection
 
         /// <summary>
         /// The labels show the value at the level before the current one, plus the gain to the
-        /// current level. For example, 10 at Level-1 and 13 at Level give "10" and "+3". _delay
+        /// current level. For example, 10 at Level-1 and 13 at Level give "10" and "+3". rowIndex
         /// staggers the fade-in of each row.
         /// </summary>
-        public void Init(CharacterAttribute attribute, ICharacter character, float _delay, bool isActiveGradient = false)
+        public void Init(CharacterAttribute attribute, ICharacter character, float rowIndex, bool isActiveGradient = false)
         {
             Reset();
-            int attribute2 = character.Config.GetAttribute(character.Level.value - 1, (CharacterAttributeEnum)attribute.id);
+            int previousValue = character.Config.GetAttribute(character.Level.value - 1, (CharacterAttributeEnum)attribute.id);
             labelParametrName.text = attribute.title;
-            labelCurrentValue.text = attribute2.ToString();
-            int attribute3 = character.Config.GetAttribute(character.Level.value, (CharacterAttributeEnum)attribute.id);
-            int num = attribute3 - attribute2;
-            if (num > 0)
+            labelCurrentValue.text = previousValue.ToString();
+            int currentValue = character.Config.GetAttribute(character.Level.value, (CharacterAttributeEnum)attribute.id);
+            int gain = currentValue - previousValue;
+            if (gain > 0)
             {
-                labelNextValue.text = ((num <= 0) ? string.Empty : ("+" + num));
+                labelNextValue.text = ((gain <= 0) ? string.Empty : ("+" + gain));
             }
             else
             {
@@ -49,10 +49,10 @@ namespace GameCore.UI.CharacterSelection
             }
 
             gradient.SetActiveSafe(isActiveGradient);
-            // With delay 0.35 and _delay 2: the current value starts at 0.7 + 0.25·2 = 1.2 s and
+            // With delay 0.35 and rowIndex 2: the current value starts at 0.7 + 0.25·2 = 1.2 s and
             // the next value at 0.7 + 0.35·2 = 1.4 s.
-            curAlpha.delay = 0.7f + (delay - 0.1f) * _delay;
-            nextAlpha.delay = 0.7f + delay * _delay;
+            curAlpha.delay = 0.7f + (delay - 0.1f) * rowIndex;
+            nextAlpha.delay = 0.7f + delay * rowIndex;
             nextAlpha.enabled = true;
             curAlpha.enabled = true;
         }

@@ -80,8 +80,8 @@ namespace GameCore.UI.CharacterSelection
                     // The price for the current level is read from the table entry keyed by the
                     // current level, the same entry that sets the experience goal.
                     int price = Profile.Inst.value.Config.LevelExperience[_character.Level.value].price;
-                    int value = Profile.Inst.value.Gold.value;
-                    if (value >= price)
+                    int gold = Profile.Inst.value.Gold.value;
+                    if (gold >= price)
                     {
                         AudioManager.Play("reward_click");
                         // Gold is checked only locally here. The level change comes back through
@@ -121,8 +121,8 @@ namespace GameCore.UI.CharacterSelection
             _character = character;
             currentRole = character.Role;
             ResourceCollection.MainResourcesCollection.GetCharacterPhotoCard(character.Id, photoCard);
-            ResourceCollection.CharcaterDescription.DescriptionChar charInfoToId = ResourceCollection.CharcaterDescription.Instance.GetCharInfoToId(character.Id);
-            labelDescription.text = ((charInfoToId == null) ? "????" : charInfoToId.description);
+            ResourceCollection.CharcaterDescription.DescriptionChar charInfo = ResourceCollection.CharcaterDescription.Instance.GetCharInfoToId(character.Id);
+            labelDescription.text = ((charInfo == null) ? "????" : charInfo.description);
             int nextLevelExp = 0;
             _character.Level.Bind(delegate (int level)
             {
@@ -143,21 +143,21 @@ namespace GameCore.UI.CharacterSelection
         /// </summary>
         private void UpdateParams()
         {
-            int num = 0;
+            int row = 0;
             foreach (KeyValuePair<int, CharacterAttribute> item in Config.Inst.CharacterAttributes)
             {
-                CharacterAttribute value = item.Value;
-                if (value.role == _character.Role)
+                CharacterAttribute attributeInfo = item.Value;
+                if (attributeInfo.role == _character.Role)
                 {
-                    int attribute = _character.Config.GetAttribute(_character.Level.value, (CharacterAttributeEnum)value.id);
-                    listLabelItems[num].labelParametrName.text = value.title;
-                    listLabelItems[num].labelCurrentValue.text = attribute.ToString();
-                    int attribute2 = _character.Config.GetAttribute(_character.Level.value + 1, (CharacterAttributeEnum)value.id);
-                    int num2 = attribute2 - attribute;
+                    int attribute = _character.Config.GetAttribute(_character.Level.value, (CharacterAttributeEnum)attributeInfo.id);
+                    listLabelItems[row].labelParametrName.text = attributeInfo.title;
+                    listLabelItems[row].labelCurrentValue.text = attribute.ToString();
+                    int nextValue = _character.Config.GetAttribute(_character.Level.value + 1, (CharacterAttributeEnum)attributeInfo.id);
+                    int gain = nextValue - attribute;
                     // Gains of zero or less show nothing. At the maximum level this compares
                     // against Level+1, which the config must still answer.
-                    listLabelItems[num].labelNextValue.text = ((num2 <= 0) ? string.Empty : ("+" + num2));
-                    num++;
+                    listLabelItems[row].labelNextValue.text = ((gain <= 0) ? string.Empty : ("+" + gain));
+                    row++;
                 }
             }
 
