@@ -13,8 +13,7 @@ namespace GameCore.Data.Shop {
 		}
 
 		public static List<ShopItem> GetShopItems() {
-			var shopItem = Profile.Inst.value.Config.ShopItems.Values.ToList();
-			return shopItem;
+			return Profile.Inst.value.Config.ShopItems.Values.ToList();
 		}
 
 		public static List<ShopItem> GetShopItems(RewardType type) {

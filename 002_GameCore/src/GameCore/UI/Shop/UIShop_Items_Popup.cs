@@ -55,7 +55,7 @@ namespace GameCore.UI.Shop
 			/// within it.
 			/// </summary>
 			public  List<int> listId;
-			private int currentIndex;
+			private int currentItemId;
 
 			public void Awake()
 			{
@@ -122,30 +122,30 @@ namespace GameCore.UI.Shop
 					}));
 					// This holds the item id, not a list position; GetNextItem looks it up in
 					// listId.
-					currentIndex = data.id;
+					currentItemId = data.id;
 			}
 
 			public void GetNextItem(Dir dir)
 			{
-					int nextItemIndex;
+					int nextItemId;
 					switch(dir)
 					{
 							case Dir.NextItem:
 							// Wrapping to the start is triggered when the id is greater than or
 							// equal to the last one, so listId is assumed to be in ascending id
 							// order.
-							nextItemIndex = listId[listId.Count - 1] <= currentIndex ? listId[0] : listId[listId.FindIndex(id => id == currentIndex) + 1];
+							nextItemId = listId[listId.Count - 1] <= currentItemId ? listId[0] : listId[listId.FindIndex(id => id == currentItemId) + 1];
 							break;
 							case Dir.PreviousItem:
-							nextItemIndex = listId[0] == currentIndex ? listId[listId.Count - 1] : listId[listId.FindIndex(id => id == currentIndex) - 1];
+							nextItemId = listId[0] == currentItemId ? listId[listId.Count - 1] : listId[listId.FindIndex(id => id == currentItemId) - 1];
 							break;
 							default :
-							nextItemIndex = currentIndex;
+							nextItemId = currentItemId;
 							break;
 					}
 					ShopItem newItem = UIShop.instance.lastStateShop == UIShop.instance.objFrameItemsManiac ?
-															UIShop_Items.inst.currentListManiac.Find (item => item.id == nextItemIndex) :
-															UIShop_Items.inst.currentListSurvivor.Find (item => item.id == nextItemIndex);
+															UIShop_Items.inst.currentListManiac.Find (item => item.id == nextItemId) :
+															UIShop_Items.inst.currentListSurvivor.Find (item => item.id == nextItemId);
 					inst.Init (newItem);
 			}
     }

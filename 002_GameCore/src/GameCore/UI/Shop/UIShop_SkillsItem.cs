@@ -16,17 +16,17 @@ namespace GameCore.UI.Shop
 		public GalvaroSimpleButton btnBuy;
 		public GameObject objLock;
 
-		public void Init(int currentId, ShopItem shopItem)
+		public void Init(int index, ShopItem shopItem)
 		{
 			Reward skillReward = shopItem.rewards.FirstMatch(null);
-			ICharacter profileData = Profile.Inst.value.Characters.Get(skillReward.customId);
-			CharacterData dataData = Profile.Inst.value.Config.Characters[skillReward.customId];
+			ICharacter character = Profile.Inst.value.Characters.Get(skillReward.customId);
+			CharacterData characterConfig = Profile.Inst.value.Config.Characters[skillReward.customId];
 
-			bool isUnlocked = profileData.Unlocked.value;
+			bool isUnlocked = character.Unlocked.value;
 			// Three columns 535 apart, centred around x = 0, with rows 270 down; index 4 goes to
 			// (0, -270).
-			int horizontalOffset = (currentId) % 3;
-			int verticalOffset = (currentId) / 3;
+			int horizontalOffset = (index) % 3;
+			int verticalOffset = (index) / 3;
 			transform.localPosition = Vector3.right * (horizontalOffset - 1) * 535 + Vector3.up * verticalOffset * (-270);
 
 			btnBuy.gameObject.SetActiveSafe(isUnlocked);
@@ -35,9 +35,9 @@ namespace GameCore.UI.Shop
 
 			if (isUnlocked) 
 			{
-				labelName.text = dataData.name;
+				labelName.text = characterConfig.name;
 				labelPrice.text = string.Empty + shopItem.price;
-				ResourceCollection.MainResourcesCollection.GetCharacterImageHd(dataData.id, sprAvatar);
+				ResourceCollection.MainResourcesCollection.GetCharacterImageHd(characterConfig.id, sprAvatar);
 				labelDescription.text = "+1 уровень персонажа";
 
 				btnBuy.onClick.Clear();
@@ -53,13 +53,13 @@ namespace GameCore.UI.Shop
 			} 
 			else 
 			{
-				ResourceCollection.MainResourcesCollection.GetCharacterImageHd(dataData.id, sprAvatar);
+				ResourceCollection.MainResourcesCollection.GetCharacterImageHd(characterConfig.id, sprAvatar);
 				labelDescription.text = "Недоступен";
 			}
 			
 			// positionsOfIconImages holds 8 entries by default, so a ninth skill item would go
 			// past its end.
-			sprAvatar.transform.localPosition = UIShop_Skills.inst.positionsOfIconImages[currentId];
+			sprAvatar.transform.localPosition = UIShop_Skills.inst.positionsOfIconImages[index];
 		}
 	}
 }
