@@ -115,7 +115,7 @@ namespace GameCore.UI.Map
 
             if (observateController != null && observateController.playerData.role == Role.Survivor)
             {
-                bool specialInput = observateController == LevelController.instance.characterController;
+                bool isWatchingSelf = observateController == LevelController.instance.characterController;
 
                 if (useHeart)
                 {
@@ -123,21 +123,21 @@ namespace GameCore.UI.Map
                     // advancing.
                     if (observateController.playerObject.fear.value > 0.1f)
                     {
-                        var minimizer = 1 - observateController.playerObject.fear.value;
+                        var calmness = 1 - observateController.playerObject.fear.value;
                         // At fear 0.6 the factor is 0.4, giving a 0.85 s beat and amplitude 1.22.
-                        float heartbitTime = minHeartbit + (maxHeartbit - minHeartbit) * minimizer;
-                        var amplitude = minHeartbitAmplitude + (maxHeartbitAmplitude - minHeartbitAmplitude) * minimizer;
+                        float heartbitTime = minHeartbit + (maxHeartbit - minHeartbit) * calmness;
+                        var amplitude = minHeartbitAmplitude + (maxHeartbitAmplitude - minHeartbitAmplitude) * calmness;
                         sprSurvivalHeartbit.GetComponent<TweenScale>().duration = heartbitTime;
                         sprSurvivalHeartbit.GetComponent<TweenScale>().to = Vector3.one * amplitude;
                         // The tween beats only in the normal and adrenaline states.
-                        UpdateHeartBeat(minimizer > 0 && observateController.playerObject.CheckState(PlayerState.Normal, PlayerState.Adrenaline));
+                        UpdateHeartBeat(calmness > 0 && observateController.playerObject.CheckState(PlayerState.Normal, PlayerState.Adrenaline));
                     }
                 }
 
                 objCatchedText.SetActive(false);
                 sprSurvivalHeartbit.gameObject.SetActive(useHeart);
 
-                if (!specialInput)
+                if (!isWatchingSelf)
                 {
                     // Shown every frame while watching someone else, not the local character.
                     UIMapTopLine.inst.SetStatus(string.Format("Вы наблюдаете за игроком {0}", observateController.playerData.username), 0.075f);

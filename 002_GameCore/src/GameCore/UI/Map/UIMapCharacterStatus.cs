@@ -91,12 +91,12 @@ namespace GameCore.UI.Map {
         }
 
         void UpdateState(bool withAnimation = true) {
-            var newState = getState(currentState);
-            var lastState = getState(previousState);
+            var newIcon = getState(currentState);
+            var lastIcon = getState(previousState);
 
             // Two states that map to the same sprite (an unknown state and Normal both give
             // sprIcoNormal) change without animation.
-            if (newState == lastState) {
+            if (newIcon == lastIcon) {
                 withAnimation = false;
             }
 
@@ -121,7 +121,7 @@ namespace GameCore.UI.Map {
                     AudioManager.lastUsedSource.pitch = 1.5f;
                 }
             } else {
-                icoState.sprite2D = newState;
+                icoState.sprite2D = newIcon;
             }
         }
 

@@ -318,11 +318,11 @@ namespace GameCore.UI.Map {
         /// dictionary's key order.
         /// </summary>
         void Reposition() {
-            var timeBegun = 0;
+            var row = 0;
             // Copies the keys to a list before looping over them.
             foreach (var k in dictOfElements.Keys.ToList()) {
-                dictOfElements[k].transform.localPosition = prefab.transform.localPosition - Vector3.up * timeBegun * 85;
-                timeBegun
+                dictOfElements[k].transform.localPosition = prefab.transform.localPosition - Vector3.up * row * 85;
+                row
                     ++;
             }
         }

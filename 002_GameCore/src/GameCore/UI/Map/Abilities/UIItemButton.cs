@@ -46,8 +46,7 @@ namespace GameCore.UI.Map.Abilities
 
 		public void ClearPos()
 		{
-			Color col = new Color();
-			col = new Color(backFrame.color.r, backFrame.color.g, backFrame.color.b, 0.35f);
+			Color col = new Color(backFrame.color.r, backFrame.color.g, backFrame.color.b, 0.35f);
 			backFrame.color = col;
 			back.SetActiveSafe(false);
 			button.GetComponent<UI2DSprite>().sprite2D = null;
@@ -80,11 +79,11 @@ namespace GameCore.UI.Map.Abilities
 		{
 			// Detects a cooldown that was running and has now reached zero, then plays the ready
 			// cue at pitch 1.25 with a scale pop.
-			var firstSet = cooldownPanel.fillAmount < 1;
+			var wasCoolingDown = cooldownPanel.fillAmount < 1;
 			cooldownPanel.fillAmount = val;
 			// Dark overlay while fill is anything other than 1; fully transparent at exactly 1.
 			cooldownPanel.color = cooldownPanel.fillAmount != 1 ? new Color(0, 0, 0, .67f) : new Color(0, 0, 0, 0);
-			if (firstSet && cooldownPanel.GetComponent<UI2DSprite>().fillAmount <= 0)
+			if (wasCoolingDown && cooldownPanel.GetComponent<UI2DSprite>().fillAmount <= 0)
 			{
 				AudioSystem.AudioManager.Play("menu_click");
 				AudioSystem.AudioManager.lastUsedSource.pitch = 1.25f;

@@ -38,13 +38,13 @@ namespace GameCore.UI.Map.Abilities
 		{
 			PlayerObject me = LevelController.me;
 			if (me == null) return;
-			float intSlot = me.PlayerProperties.slots.value;
+			float slotCount = me.PlayerProperties.slots.value;
 			// Assumes the player has at least as many item slots as anchors; only the first
 			// `slots` of them are shown.
 			for (int i = 0; i < _slots.Length; i++)
 			{
 				_slots[i].Init(me.PlayerItems.slots[i]);
-				_slots[i].SetActiveSafe(i < intSlot);
+				_slots[i].SetActiveSafe(i < slotCount);
 			}
 		}
 
