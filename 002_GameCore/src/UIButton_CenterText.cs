@@ -8,23 +8,21 @@ public class UIButton_CenterText : MonoBehaviour
 {
     public GameObject text;
 
-    private UIWidget w;
-    private float currentSize;
+    private UIWidget widget;
+    private float lastWidth;
 
     public float offsetX = 210;
     private void Awake()
     {
-        w = text.GetComponent<UIWidget>();
+        widget = text.GetComponent<UIWidget>();
     }
     public void UpdateBtn()
     {
-        var fff = w.localSize;
-        
         // Repositions only when the width changed since the last call.
-        if (fff.x != currentSize)
+        if (widget.localSize.x != lastWidth)
         {
-            transform.localPosition = Vector3.left * (w.localSize.x / 2 - offsetX);
-            currentSize = w.localSize.x;
+            transform.localPosition = Vector3.left * (widget.localSize.x / 2 - offsetX);
+            lastWidth = widget.localSize.x;
         }
     }
 }

@@ -16,8 +16,7 @@ namespace GameCore.UI.LevelUp
         {
             ResourceCollection.MainResourcesCollection.GetCharacterImageHd(data.character, sprCharacter);
 
-            var charStats = data.level;
-            labelLevelNum.text = charStats.ToString();
+            labelLevelNum.text = data.level.ToString();
 
             UILevelUp.InitTween(gameObject.GetComponent<TweenScale>(), 1);
             UILevelUp.InitTween(labelLevelNum.transform.parent.GetComponent<TweenScale>(), 2);

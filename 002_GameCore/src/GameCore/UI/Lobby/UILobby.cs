@@ -56,13 +56,13 @@ namespace GameCore.UI.Lobby
             var multiplayer = MultiplayerCarrier.instance;
             var userId = Profile.Inst.value.UserId.value;
             var username = Profile.Inst.value.UserName.value;
-            var selectedCharacterId = Profile.Inst.value.Characters.SelectedCharacter.value;
-            var rank = Profile.Inst.value.Characters.Get(selectedCharacterId.Id).Rank.value;
-            var level = selectedCharacterId.Level.value;
-            var skillLevel = selectedCharacterId.SkillLevel.value;
+            var selectedCharacter = Profile.Inst.value.Characters.SelectedCharacter.value;
+            var rank = Profile.Inst.value.Characters.Get(selectedCharacter.Id).Rank.value;
+            var level = selectedCharacter.Level.value;
+            var skillLevel = selectedCharacter.SkillLevel.value;
             multiplayer.connectedStream.Listen(() =>
                                                {
-                                                   multiplayer.JoinLobby(userId, username, selectedCharacterId.Id, rank, level, skillLevel);
+                                                   multiplayer.JoinLobby(userId, username, selectedCharacter.Id, rank, level, skillLevel);
                                                    multiplayer.slots.ForEach(slot =>
                                                                              {
                                                                                  slot.Bind(player =>

@@ -29,9 +29,9 @@ namespace GameCore.UI.Rewards {
         public int newRank = -1;
         private int currentRank = -1;
 
-        private bool lastA;
-        private bool lastB;
-        private int lastC;
+        private bool lastIsManiakReward;
+        private bool lastIsWin;
+        private int lastCharId;
 
         public void Prepare(int charId) {
             DrawValues(Profile.Inst.value.Characters.Get(charId).Rank.value);
@@ -54,9 +54,9 @@ namespace GameCore.UI.Rewards {
         }
 
         public void Init(bool isManiakReward, bool isWin, int charId) {
-            lastA = isManiakReward;
-            lastB = isWin;
-            lastC = charId;
+            lastIsManiakReward = isManiakReward;
+            lastIsWin = isWin;
+            lastCharId = charId;
 
             // Only the element whose role matches the reward runs; the other keeps its Prepare
             // value.
@@ -111,7 +111,7 @@ namespace GameCore.UI.Rewards {
         }
 
         private void ReInit() {
-            Init(lastA, lastB, lastC);
+            Init(lastIsManiakReward, lastIsWin, lastCharId);
         }
     }
 }

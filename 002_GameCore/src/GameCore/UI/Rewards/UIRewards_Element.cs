@@ -27,20 +27,20 @@ namespace GameCore.UI.Rewards {
         /// <summary>
         /// This overload turns the blackout on; the rating overload turns it off.
         /// </summary>
-        public void Init(int iconCount, int exp, int gold, string description, int stepNum) {
+        public void Init(int iconId, int exp, int gold, string description, int stepNum) {
             blackout.SetActiveSafe(true);
 
             thisDescription = description;
 
-            Init(iconCount, exp, gold, string.Empty, description, stepNum);
+            Init(iconId, exp, gold, string.Empty, description, stepNum);
         }
 
-        public void Init(int iconCount, int exp, int gold, string rankText, string description, int stepNum) {
+        public void Init(int iconId, int exp, int gold, string rankText, string description, int stepNum) {
             ResetItem();
 
             gameObject.SetActiveSafe(true);
             sprIcon.transform.localPosition = new Vector3(0, 20, 0);
-            sprIcon.sprite2D = ResourceCollection.MainResourcesCollection.GetReward_Icon(iconCount);
+            sprIcon.sprite2D = ResourceCollection.MainResourcesCollection.GetReward_Icon(iconId);
             labelValue.enabled = true;
             // Only experience is shown on the tile; gold appears only in the tooltip.
             labelValue.text = string.Empty + exp;
