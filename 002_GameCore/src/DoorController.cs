@@ -73,13 +73,13 @@ public class DoorController : MonoBehaviour, IMapObjectController
                 // Setting _broken first stops later hits from making the door kinematic again.
                 _broken = true;
                 rigidBody.isKinematic = false;
-                var von2 = Point.FromAngle(direction);
+                var impulse = Point.FromAngle(direction);
                 // An impulse of length 8 along the break angle, applied at the collider's centre;
                 // the dust goes the opposite way.
-                von2.SetLength(8f);
+                impulse.SetLength(8f);
 
-                rigidBody.AddForceAtPosition(von2.Convert2DToTopDown(0), collider.bounds.center, ForceMode.Impulse);
-                InitParticle(-von2.Convert2DToTopDown(0));
+                rigidBody.AddForceAtPosition(impulse.Convert2DToTopDown(0), collider.bounds.center, ForceMode.Impulse);
+                InitParticle(-impulse.Convert2DToTopDown(0));
 
                 // The collider is moved to the Decors layer and off for 0.2 s so the impulse can
                 // push the door free before contact comes back.
@@ -116,8 +116,8 @@ public class DoorController : MonoBehaviour, IMapObjectController
                     var doorScale = gameObject.transform.localScale;
                     // A mirrored scale (x*z negative) reverses the swing; e.g. scale (-1,1,1)
                     // turns -90 into +90.
-                    float notFlipped = Math.Sign(doorScale.x * doorScale.z);
-                    openTween.to.y = openTween.from.y + (sign >= 0 ? -90 : 90) * notFlipped;
+                    float mirrorSign = Math.Sign(doorScale.x * doorScale.z);
+                    openTween.to.y = openTween.from.y + (sign >= 0 ? -90 : 90) * mirrorSign;
 
                     openTween.PlayForward();
                 }

@@ -12,15 +12,15 @@ public class HeartEnergyRegeneration {
 		/// </summary>
 		public static string UpdateTimer(long timeRemaining, string prefix, string postfix) {
             timeRemaining = Math.Max(timeRemaining, 0);
-            double timemilliseconds = timeRemaining * 0.001;//convert milliseconds to seconds;
-			double minutes = Math.Floor(timemilliseconds / 60f);
+            double seconds = timeRemaining * 0.001;//convert milliseconds to seconds;
+			double minutes = Math.Floor(seconds / 60f);
 			string result = string.Empty;
-            if (timemilliseconds <= 0) {
+            if (seconds <= 0) {
                 result = GetStringTime(0.ToString(), "00");
             }
             else {
-                timemilliseconds -= minutes * 60;
-                result = GetStringTime(minutes.ToString(), Math.Floor(timemilliseconds).ToString());
+                seconds -= minutes * 60;
+                result = GetStringTime(minutes.ToString(), Math.Floor(seconds).ToString());
             }
 
 			return prefix + result + postfix;

@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class ParticleEffect : MonoBehaviour
 {
-	public static TwoKeyDictionary<MoveController, string, ParticleEffect> d = new TwoKeyDictionary<MoveController, string, ParticleEffect>();
+	public static TwoKeyDictionary<MoveController, string, ParticleEffect> effectsByCharacter = new TwoKeyDictionary<MoveController, string, ParticleEffect>();
 	
 	private float timeToFinish;
 	public List<ParticleSystem> listOfEffects = new List<ParticleSystem>();
@@ -23,7 +23,7 @@ public class ParticleEffect : MonoBehaviour
 			return;
 		}
 
-		if (!d.ContainsKey(chControl) || !d[chControl].ContainsKey(prefabTag))
+		if (!effectsByCharacter.ContainsKey(chControl) || !effectsByCharacter[chControl].ContainsKey(prefabTag))
 		{
 			GameObject go;
 			if (setAsCharChild)
@@ -35,19 +35,19 @@ public class ParticleEffect : MonoBehaviour
 			go.transform.localEulerAngles = Vector3.zero;
 			go.transform.localScale = Vector3.one;
 
-			if (!d.ContainsKey(chControl))
-				d.Add(chControl, new Dictionary<string, ParticleEffect>());
+			if (!effectsByCharacter.ContainsKey(chControl))
+				effectsByCharacter.Add(chControl, new Dictionary<string, ParticleEffect>());
 
-			d[chControl].Add(prefabTag, go.transform.GetComponent<ParticleEffect>());
+			effectsByCharacter[chControl].Add(prefabTag, go.transform.GetComponent<ParticleEffect>());
 		}
 
 		// The root is reactivated on every call, so a later disable only stops emission and leaves
 		// the object active.
-		d[chControl][prefabTag].gameObject.SetActiveSafe(true);
+		effectsByCharacter[chControl][prefabTag].gameObject.SetActiveSafe(true);
 		if(false == setAsCharChild)
-			d[chControl][prefabTag].transform.localPosition = chControl.transform.localPosition;
+			effectsByCharacter[chControl][prefabTag].transform.localPosition = chControl.transform.localPosition;
 		
-		foreach (var p in d[chControl][prefabTag].listOfEffects)
+		foreach (var p in effectsByCharacter[chControl][prefabTag].listOfEffects)
 		{
 			if (isActive)
 			{
@@ -62,16 +62,16 @@ public class ParticleEffect : MonoBehaviour
 
 		// Each call keeps emission alive for 0.2 seconds; if calls stop coming, Update turns
 		// emission off.
-		d[chControl][prefabTag].timeToFinish = 0.2f;
+		effectsByCharacter[chControl][prefabTag].timeToFinish = 0.2f;
 	}
 
 	public static void EffectForceDisable(MoveController chControl, string prefabTag, float timer = 0f)
 	{
-		if (!d.ContainsKey(chControl) || !d[chControl].ContainsKey(prefabTag))
+		if (!effectsByCharacter.ContainsKey(chControl) || !effectsByCharacter[chControl].ContainsKey(prefabTag))
 			return;
 		
 		// Invoked by name, so renaming ForceDisable breaks this call without a compile error.
-		d[chControl][prefabTag].Invoke("ForceDisable", timer);
+		effectsByCharacter[chControl][prefabTag].Invoke("ForceDisable", timer);
 	}
 	
 	private void Update()

@@ -84,7 +84,7 @@ namespace GameCore.Prefabs
                 _controller.TransparentObject.AddRenderer(renderers[i]);
 
             if(_controller.playerObject.isLocal)
-                view.CharacterController.slopeLimit = 35;
+                view.CharacterController.slopeLimit = MoveController.LOCAL_PLAYER_SLOPE_LIMIT;
         }
 
         private void ClearView(View view)

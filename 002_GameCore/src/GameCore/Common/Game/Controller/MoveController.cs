@@ -18,7 +18,7 @@ namespace GameCore.Common.Game.Controller
         public PlayerObject         playerObject;
         private Rigidbody           RigidBody;
         private AudioSource         audioSource;
-        private float               lastManiakEvent;
+        private float               maniacLaughCooldown;
         
         public GameCore.Data.PlayerData playerData => playerObject.playerData;
         
@@ -182,7 +182,7 @@ namespace GameCore.Common.Game.Controller
             }
             if (LevelController.instance.characterController == this && playerData.role == Role.Survivor) {
                 // The cooldown counts down by fixedDeltaTime even though this runs in Update.
-                lastManiakEvent -= Time.fixedDeltaTime;
+                maniacLaughCooldown -= Time.fixedDeltaTime;
                 PlayerObject maniac = playerObject.level.maniacs.FirstMatch();
                 float distToManiac = maniac == null ? 0 : maniac.position.value.Distance(playerObject.position.value);
                 if (maniac != null && distToManiac < distanceWarningSound) {
@@ -191,13 +191,13 @@ namespace GameCore.Common.Game.Controller
                     // The laugh plays only when the cooldown has run out, and it is reset to 6
                     // seconds on every frame the maniac stays within 6 units, so it plays again
                     // only after the maniac leaves and 6 seconds pass.
-                    if (lastManiakEvent <= 0) {
+                    if (maniacLaughCooldown <= 0) {
                         AudioManager.Play("Laugh_Evil_02");
                     }
-                    lastManiakEvent = timeBetweenWarningSound;
+                    maniacLaughCooldown = timeBetweenWarningSound;
                 } else if (maniac == null) {
                     // With no maniac in the level the cooldown is held at 1.
-                    lastManiakEvent = 1;
+                    maniacLaughCooldown = 1;
                 }
             }
         }
