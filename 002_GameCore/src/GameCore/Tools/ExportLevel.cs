@@ -79,7 +79,7 @@ namespace GameCore.Tools
         /// <summary>
         /// Side effect: the parent of each exported object is renamed "#n" in the scene.
         /// </summary>
-        private T PrepareObject<T>(IMapObjectController gameObject) where T : GameInstance
+        private T PrepareObject<T>(IMapObjectController controller) where T : GameInstance
         {  
             var type = typeof(T);
             if (!_counters.ContainsKey(type))
@@ -91,10 +91,10 @@ namespace GameCore.Tools
             T instance = (T)System.Activator.CreateInstance(typeof(T));
             // The rename comes before the id is hashed; if the hashed path includes the parent
             // name, the id depends on the export order.
-            gameObject.GetParent().name = "#" + _counters[type];
-            gameObject.ExportPrepare(instance);
-            instance.uniqueId = SerializationUtil.GetGameObjectPathMD5(gameObject.GetGameObject());
-            instance.spawnPoint = gameObject.GetSpawnData();
+            controller.GetParent().name = "#" + _counters[type];
+            controller.ExportPrepare(instance);
+            instance.uniqueId = SerializationUtil.GetGameObjectPathMD5(controller.GetGameObject());
+            instance.spawnPoint = controller.GetSpawnData();
             
             return instance;
         }

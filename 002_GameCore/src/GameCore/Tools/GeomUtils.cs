@@ -23,8 +23,7 @@ namespace GameCore.Tools
             // can shift X/Z and not just height.
             if (heightOverride == default(Point))
             {
-                var a = AstarPath.active.GetNearest(Convert2DToTopDown(position, 0f)).position;
-                return a;
+                return AstarPath.active.GetNearest(Convert2DToTopDown(position, 0f)).position;
             }
             // With an override, X/Z come from position and only the height is taken from the node
             // nearest the override point.
@@ -141,15 +140,15 @@ namespace GameCore.Tools
             {
                 return true;
             }
-            Vector3 heightDifference = to - from;
+            Vector3 segment = to - from;
             // Visible means no collider on these layers lies within the full segment length.
-            return !Physics.Raycast(new Ray(from, heightDifference), heightDifference.magnitude, LayerMask.GetMask(layers));
+            return !Physics.Raycast(new Ray(from, segment), segment.magnitude, LayerMask.GetMask(layers));
         }
 
         static bool BasicRaycast(Vector3 from, Vector3 to, LayerMask layerMask)
         {
-            Vector3 heightDifference = to - from;
-            return !Physics.Raycast(new Ray(from, heightDifference), heightDifference.magnitude, layerMask);
+            Vector3 segment = to - from;
+            return !Physics.Raycast(new Ray(from, segment), segment.magnitude, layerMask);
         }
 
         public static Point MoveTo(Point @from, Point to, float delta)

@@ -20,12 +20,12 @@ namespace GameCore.Tools.CameraFollow
             if (target == null || target.playerObject == null || target.playerObject.PlayerMovement == null)
                 return;
 
-            var wantedPosition = transform.position;
-            var wantedPosition2 = target.transform.position;
+            var currentPosition = transform.position;
+            var targetPosition = target.transform.position;
 
             // The lerp factor depends on frame time: at 10 and 60 fps it closes about 17% of the
             // gap per frame.
-            transform.position = Vector3.Lerp(wantedPosition, wantedPosition2, moveDamping * Time.deltaTime);
+            transform.position = Vector3.Lerp(currentPosition, targetPosition, moveDamping * Time.deltaTime);
 
                 if (!rotate) return;
                 var wantedRotation = transform.localEulerAngles;

@@ -19,10 +19,10 @@ namespace GameCore.Tools.Physic {
         public static void Create(Data.Point at)
         {
             var newObject = PrefabObject.InstantiatePrefab("Flashbang");
-            var animateController = newObject.AddComponent<Flashlight>();
+            var flashlight = newObject.AddComponent<Flashlight>();
             // Full power at the local player, falling off linearly to 0 at a distance of 15 units.
-            animateController.power = Mathf.Clamp((1f - LevelController.me.Distance(at) / 15f), 0, 1);
-            animateController.isStunned = LevelController.me.stunned.value;
+            flashlight.power = Mathf.Clamp((1f - LevelController.me.Distance(at) / 15f), 0, 1);
+            flashlight.isStunned = LevelController.me.stunned.value;
 
             newObject.transform.localScale = Vector3.one * 0.3f;
             newObject.transform.position = GeomUtils.HeightRaycast(at) + Vector3.up * 3.0f;

@@ -41,8 +41,7 @@ namespace GameCore.Tools.Physic
             if (animateController != null
                 && !animateController.FlyingAnimationIsNull)
             {
-                GameObject flyingNullAnimation;
-                flyingNullAnimation = animateController.InitFlyingAnimation();
+                animateController.InitFlyingAnimation();
             }
 
             Data.PlayerObject playerObject = from as Data.PlayerObject;
@@ -107,10 +106,10 @@ namespace GameCore.Tools.Physic
             if (itemAnimateController != null
                 && !itemAnimateController.HitAnimationIsNull)
             {
-                GameObject hitNullAnimation;
-                hitNullAnimation = itemAnimateController.InitHitAnimation();
+                GameObject hitAnimation;
+                hitAnimation = itemAnimateController.InitHitAnimation();
 
-                hitNullAnimation.transform.position = gameObject.transform.position;
+                hitAnimation.transform.position = gameObject.transform.position;
             }
             
             if (soundTag != null)
