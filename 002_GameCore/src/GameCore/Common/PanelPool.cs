@@ -120,15 +120,15 @@ namespace GameCore.Common {
 			{
 				panelNames.Add(t.FullName);
 			}
-			var alwaysOpenPopupNames = new List<string>();
+			var levelUpAndRewardsNames = new List<string>();
 			// Both singletons must exist before this call, or reading instance.GetType() throws.
-			alwaysOpenPopupNames.Add(UILevelUp.instance.GetType().FullName);
-			alwaysOpenPopupNames.Add(UIRewards.instance.GetType().FullName);
+			levelUpAndRewardsNames.Add(UILevelUp.instance.GetType().FullName);
+			levelUpAndRewardsNames.Add(UIRewards.instance.GetType().FullName);
 			MonoBehaviour openLayout = null;
 			MonoBehaviour openToLayout = null;
 			foreach(string s in panel_pool.Keys)
 			{
-				if (alwaysOpenPopupNames.Contains(s))
+				if (levelUpAndRewardsNames.Contains(s))
 					continue; //Окно левелапа
 				// A DoNotDeactivate panel is skipped only when it is not in the list; a listed one
 				// is still turned on.
