@@ -20,7 +20,6 @@ namespace GameCore.Common.Game.Effects
         private ConnectionCollector _connections = new ConnectionCollector();
         private Cell<bool> _isShown = new Cell<bool>();
 
-        private ICell<float> _actionSlowFinalFunc;
         private ICell<float> _actionSlowFarFunc;
         private ICell<float> _actionSlowMidFunc;
         private ICell<float> _actionSlowCloseFunc;
@@ -193,7 +192,6 @@ namespace GameCore.Common.Game.Effects
             _connections.Dispose();
             _connections = null;
             _isShown.DisposeSafe(ref _isShown);
-            _actionSlowFinalFunc.DisposeSafe(ref _actionSlowFinalFunc);
             _actionSlowFarFunc.DisposeSafe(ref _actionSlowFarFunc);
             _actionSlowMidFunc.DisposeSafe(ref _actionSlowMidFunc);
             _actionSlowCloseFunc.DisposeSafe(ref _actionSlowCloseFunc);
