@@ -1,5 +1,6 @@
 using System;
 using GameCore.Data;
+using GameCore.Net.Rest;
 using GameCore.UI;
 using Xunit;
 
@@ -17,6 +18,20 @@ namespace Game.Tests
                 var user = ClientWorld.BackendUser();
                 Assert.Contains("UIMainMenu\n  labelMoney: " + user.Gold + "\n", Player.Program.Screen().Replace("\r", ""));
                 Assert.Equal(user.Name, Profile.Inst.value.UserName.value);
+            }
+        }
+
+        [Fact]
+        public void ARegisteredDeviceThatLostItsTokenLogsInToItsUserAndShowsTheMainMenu()
+        {
+            using (var client = new ClientWorld())
+            {
+                Assert.True(client.Run(ClientWorld.MainMenuShown));
+                var userId = Profile.Inst.value.UserId.value;
+                RestClient.Inst.DeleteToken();
+                client.Restart();
+                Assert.True(client.Run(ClientWorld.MainMenuShown));
+                Assert.Equal(userId, Profile.Inst.value.UserId.value);
             }
         }
 

@@ -523,11 +523,10 @@ namespace GameCore.Net.Rest
 		{
 			switch (errCode)
 			{
-				// Error 407 means the device is already registered. Logging in again needs the
-				// stored token; without it the flow stops with an error log.
+				// Error 407 means the device is already registered: it logs in by its device id, and
+				// once a token is stored, auth start goes on to main.
 				case 407:
-					if (_token == null) { Debug.LogError("OnAuthStartAlreadyExists & token is null"); return; }
-					CallAuthLogin(null);
+					CallAuthLogin(ok => { if (ok) CallAuthStart(_onAuthStart); });
 					break;
 			}
 		}
