@@ -97,7 +97,7 @@ namespace GameCore.Multiplayer {
 			_currentPlayer = null;
 			_joinCoro = null;
 
-			_simulation.Dispose();
+			_simulation?.Dispose();
 			_simulation = null;
 			GameHost.OnEventCall = null;
 		}
