@@ -231,13 +231,13 @@ namespace GameCore.Common.Game.AI
 			for(int i = 0 ; i < actionsCount ; i++)
 			{
 				var action = availableActions[i];
-				// Scanning stops at the first action that cannot break the current one; later
-				// actions are never considered, so list order matters.
-				if (currentAction != null && action.breakability <= currentAction.breakability) break;
+				// Only actions that can break the current one are considered, wherever they stand
+				// in the list.
+				if (currentAction != null && action.breakability <= currentAction.breakability) continue;
 				var priority = Player.level.random.GetRandom(action.priority, action.priorityDispersion);
-				// Actions whose Check fails stay in the list with priority 0 and can still win
-				// when nothing else scores higher.
-				action.resultPriority = action.Check() ? priority : 0;
+				// Actions whose Check fails are left out.
+				if (!action.Check()) continue;
+				action.resultPriority = priority;
 				filteredActions.Add(action);
 			}
 
