@@ -257,8 +257,9 @@ namespace GameCore.Tools.Serialization
         {
             PlayerData playerData = new PlayerData();
             var pos = offset;
-            playerData.Deserialize(data);
-            newOffset = pos;
+            // The serialized player data carries no length: it runs to the end of the buffer.
+            playerData.Deserialize(data.Skip(pos).ToArray());
+            newOffset = data.Length;
             
             return playerData;
         }
