@@ -46,10 +46,6 @@ namespace GameCore.UI.CharacterSelection
 
         private bool isActiveButton;
 
-        /// <summary>
-        /// Handlers are added on every OnEnable and never removed, so enabling the panel again adds
-        /// duplicate click handlers and bindings.
-        /// </summary>
         private static Action ahc = null;
 
         private ConnectionCollector _connections = new ConnectionCollector();
@@ -63,6 +59,9 @@ namespace GameCore.UI.CharacterSelection
 
         public void OnEnable()
         {
+            // EventDelegate.Add keeps one handler per method; the selection's binding of the last
+            // enable is let go before it is bound again.
+            _connections.Dispose();
             EventDelegate.Add(getInfoBtn.onClick, delegate
             {
                 AudioManager.Play("departure_notification");
